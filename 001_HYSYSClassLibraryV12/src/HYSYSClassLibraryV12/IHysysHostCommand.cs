@@ -1,0 +1,10 @@
+using System.Windows.Input;
+
+namespace BelneLia.TorroRex.HysysHostWrapper
+{
+    public interface IHysysHostCommand
+    {
+        ICommand GetCommand(string cmdname);
+        ICommand ManuallyEnterCommand { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using BelneLia.Visualisation.CommonShell;
+using System;
+
+namespace BelneLia.TorroRex.HysysHostWrapper
+{
+    public class HysysCheckFCCReadyEvent : RoutedCompositePresentationEvent<HysysCheckFCCReadyEventArgs>
+    {
+    }
+
+    public class HysysCheckFCCReadyEventArgs : EventArgs
+    {
+        public Infrastructure.IValvariaAssayRefsys RefsysFluidPkg { get; set; }
+
+        public bool IsReady { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using BelneLia.Visualisation.CommonShell;
+using System;
+
+namespace BelneLia.TorroRex.HysysHostWrapper
+{
+    public class HysysMakeFCCReadyEvent : RoutedCompositePresentationEvent<HysysMakeFCCReadyEventArgs>
+    {
+    }
+
+    public class HysysMakeFCCReadyEventArgs : EventArgs
+    {
+        public Infrastructure.IValvariaAssay TargetAssay { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using AMOS;
+using BelneLia.TorroRex.Infrastructure;
+
+namespace BelneLia.TorroRex.PropCalculatorWrapper
+{
+    public partial class PropCalculatorWrapper : IAfamCalculateAssay
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using BelneLia.TorroRex.Infrastructure;
+using AMOS;
+using System.Windows;
+
+namespace BelneLia.TorroRex.PropCalculatorWrapper
+{
+    public partial class PropCalculatorWrapper : IAfamCalculateAssay
+    {
+    }
+}

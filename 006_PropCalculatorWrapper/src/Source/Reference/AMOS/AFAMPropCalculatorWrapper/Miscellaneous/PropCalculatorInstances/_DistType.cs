@@ -1,0 +1,11 @@
+namespace BelneLia.TorroRex.PropCalculatorWrapper
+{
+    public enum DistType
+    {
+        Gamma,
+        Uniform,
+        Alter,
+        Scale,
+        Discrete
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace SCDVisualization.SCDModel
+{
+    class CSimulationDataCollectionConverter : ExpandableObjectConverter
+    {
+
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destType)
+        {
+            if (destType == typeof(string) && value is CSimulationDataCollection) 
+            {
+                return "Crude Column Feeds";
+            }
+            return base.ConvertTo(context, culture, value, destType);
+        }
+    }
+}
