@@ -45,7 +45,7 @@ namespace Belnelia.Integration.Pims.Integrator
             {
                 string desc = mode.Description;
                 string ModeName = mode.Name;
-                foreach (Crude crude in mode.Crudes)
+                foreach (var crude in mode.Crudes)
                 {
                     string CrudeName = crude.Name;
                     string CrudeDesc = crude.Description;
@@ -53,7 +53,7 @@ namespace Belnelia.Integration.Pims.Integrator
                     {
                         string CutDesc = cut.Description;
                         string CutName = cut.Name;
-                        foreach (Property property in cut.Properties)
+                        foreach (var property in cut.Properties)
                         {
                             string PropDesc = property.Description;
                         }

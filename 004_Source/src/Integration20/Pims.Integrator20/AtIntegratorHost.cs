@@ -9,6 +9,7 @@ using Belnelia.Integration.Pims.Integrator.Properties;
 using OrionEndPointDiscoveryContract;
 using PSCAssayContract;
 using PSCMessageContract;
+using Message = PSCMessageContract.Message;
 
 namespace Belnelia.Integration.Pims.Integrator
 {
@@ -589,7 +590,7 @@ namespace Belnelia.Integration.Pims.Integrator
 
                 // use the local proxy to submit to the local DataSvc to enable testing without orion
                 // proxy reference saved in config file
-                proxyLocal.SubmitAssays(_assays);
+                proxyLocal.SubmitAssays(assays);
 
                 showMsg(MsgSuccessfulSubmission, MsgSuccess);
             }
