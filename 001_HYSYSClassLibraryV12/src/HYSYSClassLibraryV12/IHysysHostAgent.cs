@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
-using BelneLia.TorroRex.UI.Infrastructure.CommonControls;
-using BelneLia.TorroRex.UI.Infrastructure.DataType;
-using Infrastructure;
-using Infrastructure.DataTypes;
 
 namespace BelneLia.TorroRex.HysysHostWrapper
 {

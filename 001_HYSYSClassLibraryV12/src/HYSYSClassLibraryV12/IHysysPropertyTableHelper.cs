@@ -1,5 +1,4 @@
 using System;
-using Infrastructure;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure.DataType;
 

@@ -1,6 +1,6 @@
-using System.Windows;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using BelneLia.Visualisation.CommonShell;
 
 using BelneLia.TorroRex.Infrastructure;

@@ -3,8 +3,7 @@ using System.Linq;
 using System.Windows;
 using BelneLia.TorroRex.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
-using BelneLia.TorroRex.UI.Infrastructure;
+using Unity;
 
 using SCDVisualization.SCDAccess;
 

@@ -1,7 +1,8 @@
 using BelneLia.TorroRex.HysysHostWrapper.Properties;
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.Visualisation.Controls.Plot;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,6 +1,7 @@
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.Visualisation.Controls.Plot;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using System.Windows;
 using System.Windows.Controls;
 

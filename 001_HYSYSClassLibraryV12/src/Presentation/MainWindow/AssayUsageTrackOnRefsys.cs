@@ -2,7 +2,7 @@ using System;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using UIIF = BelneLia.TorroRex.UI.Infrastructure;
 
 namespace BelneLia.TorroRex.HysysHostWrapper

@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using System.Collections.Generic;
-using VALVARIA.UI.Infrastructure;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
 
-using VALVARIA.Localization;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
 

@@ -1,10 +1,8 @@
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
-using System.Reflection;
-using System.Resources;
 
-using BelneLia.Utilities;
 using BelneLia.Visualisation.CommonShell;
 using BelneLia.TorroRex.Infrastructure;
 

@@ -272,7 +272,7 @@ namespace SCDVisualization.SCDModel
                 retVal = _scdComponentProcess.AddAssay((CAssay)scdObject);
                 if (retVal == 0)
                 {
-                    _scdComponent.Assays.Add((CMCSlate)scdObject);
+                    _scdComponent.Assays.Add((CAssay)scdObject);
                 }
             }
             else if (scdObject is CBlender)
@@ -280,7 +280,7 @@ namespace SCDVisualization.SCDModel
                 retVal = _scdComponentProcess.AddBlender((CBlender)scdObject);
                 if (retVal == 0)
                 {
-                    _scdComponent.Blenders.Add((CMCSlate)scdObject);
+                    _scdComponent.Blenders.Add((CBlender)scdObject);
                 }
             }
             else if (scdObject is CCrudeColumn)
@@ -288,7 +288,7 @@ namespace SCDVisualization.SCDModel
                 retVal = _scdComponentProcess.AddCrudeColumn((CCrudeColumn)scdObject);
                 if (retVal == 0)
                 {
-                    _scdComponent.CrudeColumns.Add((CMCSlate)scdObject);
+                    _scdComponent.CrudeColumns.Add((CCrudeColumn)scdObject);
                 }
             }
             else if (scdObject is CSplitter)
@@ -296,7 +296,7 @@ namespace SCDVisualization.SCDModel
                 retVal = _scdComponentProcess.AddSplitter((CSplitter)scdObject);
                 if (retVal == 0)
                 {
-                    _scdComponent.Splitters.Add((CMCSlate)scdObject);
+                    _scdComponent.Splitters.Add((CSplitter)scdObject);
                 }
             }
             else if (scdObject is CFeed)

@@ -11,7 +11,7 @@ using BelneLia.TorroRex.Utility;
 using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace BelneLia.TorroRex.HysysHostWrapper
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Windows.Forms;
 using Belnelia.SupplyChain.PIMS.ManagedXLP;
 
 /// <summary>
@@ -205,6 +204,12 @@ namespace SCDVisualization.SCDAccess
         [DllImport("XNLPCrudeMdl.dll", EntryPoint = "SetFixModelInputDataValue", CallingConvention = CallingConvention.Cdecl)]
         private static extern Int32 SetFixModelInputDataValue(IntPtr scdCtrlPtr, string vname, 
             double fixval, double termWt, [MarshalAs(UnmanagedType.I1)] bool isRelative);
+
+        [DllImport("XNLPCrudeMdl.dll", EntryPoint = "MakeAddReconObjVar", CallingConvention = CallingConvention.Cdecl)]
+        private static extern Int32 MakeAddReconObjVar(IntPtr scdCtrlPtr);
+
+        [DllImport("XNLPCrudeMdl.dll", EntryPoint = "ProcessFullCollection", CallingConvention = CallingConvention.Cdecl)]
+        private static extern Int32 ProcessFullCollection(IntPtr scdCtrlPtr);
 
         //Query
         [DllImport("XNLPCrudeMdl.dll", EntryPoint = "PropertyTypeCount", CallingConvention = CallingConvention.Cdecl)]
@@ -946,6 +951,18 @@ namespace SCDVisualization.SCDAccess
             double fixval, double termWt, bool isRelative)
         {
             return SetFixModelInputDataValue(scdCtrlPtr, vname, fixval, termWt, isRelative);
+        }
+
+        // Adds the reconciliation objective variable that the fixed model data values are weighed into
+        public Int32 MakeAddReconObjVar()
+        {
+            return MakeAddReconObjVar(scdCtrlPtr);
+        }
+
+        // Processes the configuration together with the collected fixed model data values
+        public Int32 ProcessFullCollection()
+        {
+            return ProcessFullCollection(scdCtrlPtr);
         }
 
         //Query

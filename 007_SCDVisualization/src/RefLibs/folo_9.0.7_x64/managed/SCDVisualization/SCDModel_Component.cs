@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 using System.Collections;
 namespace SCDVisualization.SCDModel

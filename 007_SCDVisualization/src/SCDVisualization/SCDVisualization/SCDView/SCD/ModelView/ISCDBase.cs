@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 namespace SCDVisualization.SCDModel {
     /// <summary>
     /// This class defines the interface for an SCDBase object

@@ -1,0 +1,21 @@
+// Other names this part's files use for one type: IValvaria*/VALVARIA* and older spellings, joined to the type's single definition.
+global using IValvariaAssay = BelneLia.TorroRex.Infrastructure.IAfamAssay;
+global using IValvariaAssayRefsys = BelneLia.TorroRex.Infrastructure.IAfamAssayRefsys;
+global using IValvariaCase = BelneLia.TorroRex.Infrastructure.IAfamCase;
+global using IValvariaCaseManager = BelneLia.TorroRex.Infrastructure.IAfamCaseManager;
+global using IValvariaComponent = BelneLia.TorroRex.Infrastructure.IAfamComponent;
+global using IValvariaComponentList = BelneLia.TorroRex.Infrastructure.IAfamComponentList;
+global using IValvariaCutDescription = BelneLia.TorroRex.Infrastructure.IAfamCutDescription;
+global using IValvariaPropertiesForCutsTable = BelneLia.TorroRex.Infrastructure.IAfamPropertiesForCutsTable;
+global using IValvariaProperty = BelneLia.TorroRex.Infrastructure.IAfamProperty;
+global using IValvariaPropertyInstance = BelneLia.TorroRex.Infrastructure.IAfamPropertyInstance;
+global using IValvariaPropertyList = BelneLia.TorroRex.Infrastructure.IAfamPropertyList;
+global using IValvariaPropertyValue = BelneLia.TorroRex.Infrastructure.IAfamPropertyValue;
+global using IValvariaUnitTable = BelneLia.TorroRex.Infrastructure.IAfamUnitTable;
+global using IValvariaUnitValue = BelneLia.TorroRex.Infrastructure.IAfamUnitValue;
+global using IValvariaAssayWatcher = BelneLia.TorroRex.UI.Infrastructure.IAfamAssayWatcher;
+global using VALVARIAAssayWatcherViewModel = BelneLia.TorroRex.UI.Infrastructure.AFAMAssayWatcherViewModel;
+global using VALVARIABasicViewModel = BelneLia.TorroRex.UI.Infrastructure.AFAMBasicViewModel;
+global using VALVARIAAssayWatcherManager = BelneLia.TorroRex.HysysHostWrapper.AFAMAssayWatcherManager;
+global using IAfamViewModel = BelneLia.TorroRex.UI.Infrastructure.IValvariaViewModel;
+global using ValvariaValueType = BelneLia.TorroRex.Infrastructure.AfamValueType;
