@@ -1,5 +1,4 @@
 using BelneLia.TorroRex.Infrastructure;
-using System.Windows;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,14 +1,8 @@
 using AMOS;
 using BelneLia.TorroRex.Infrastructure;
-using CIM.UILW;
-using CommonLib;
-using etmpext;
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 
-using Luminometer = MOL_SEPARATIONS.Luminometer;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

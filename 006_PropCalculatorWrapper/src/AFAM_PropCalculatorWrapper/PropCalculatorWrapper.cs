@@ -2,9 +2,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
     using System;
     using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Linq;
-    using BelneLia.TorroRex;
     using BelneLia.TorroRex.Infrastructure;
     using static BelneLia.TorroRex.PropCalculatorWrapper.Properties.AFAMPropCalculatorResources;
 

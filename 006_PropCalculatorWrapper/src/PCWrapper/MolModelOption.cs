@@ -1,5 +1,3 @@
-using AFAMSCDManagedWrapper;
-using MolecularCharacterizationWrapper;
 using System;
 using System.Globalization;
 using System.IO;
@@ -54,9 +52,9 @@ namespace BelneLia.TorroRex
                 }
 
                 CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
-                using (CsvUtilities.CsvFileReader parse = new CsvUtilities.CsvFileReader(resource))
+                using (CsvFileReader parse = new CsvFileReader(resource))
                 {
-                    CsvUtilities.CsvRow row = new CsvUtilities.CsvRow();
+                    CsvRow row = new CsvRow();
                     NumberStyles style = System.Globalization.NumberStyles.AllowDecimalPoint;
                     while (parse.ReadRow(row))
                     {

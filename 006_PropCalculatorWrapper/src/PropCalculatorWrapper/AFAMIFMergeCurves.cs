@@ -1,4 +1,3 @@
-using AMOS;
 using BelneLia.TorroRex.Infrastructure;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

@@ -1,6 +1,4 @@
 using BelneLia.TorroRex.Infrastructure;
-using AMOS;
-using System.Windows;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using WinList;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
 
 //Added references
-using BelneLia.TorroRex.PropCalculatorWrapper;
 using AMOS;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

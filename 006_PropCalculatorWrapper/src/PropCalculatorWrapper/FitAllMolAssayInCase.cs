@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using AMOS;
 using AMOSNonLinear;
-using BelneLia.TorroRex.PropCalculatorWrapper;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Reflection;
 
@@ -574,8 +572,6 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
 		bool _printTime = false;
 
-		IAfamAssay _myAssay = null;
-		MolModelAssay _myMolModelAssay = null;
 		Dictionary<KeyValuePair<int, string>, KeyValuePair<string, string>> _refSYSprops = null;
 
 		Dictionary<int, IAfamPropertyInstance> _refsysIDs = null;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.CalcEngine.DataInterface;
-using PROPLib6;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,10 +1,7 @@
-using BelneLia.TorroRex;
 using BelneLia.TorroRex.Infrastructure;
-using Infrastructure;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using System.Xml.Serialization;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
@@ -48,10 +45,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     foreach (var cut in validcuts)
                     {
 
-                        var properties = assay.MergedRawData.ValuesForCut(cut);
+                        var properties1 = assay.MergedRawData.ValuesForCut(cut);
                         bool informationExist = false;
 
-                        foreach (var prop in properties)
+                        foreach (var prop in properties1)
                         {
                             var name = prop.Key.Property.Name;
                             string byName = string.Empty;

@@ -2,17 +2,7 @@ using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management.Instrumentation;
-using BelneLia.TorroRex.Infrastructure;
-using BelneLia.AMOS;
-using BelneLia.AMOS.ManagedWrapper;
-using System.Windows;
 
-using BelneLia.AMOS.AMOSC;
-using System.Runtime.InteropServices.ComTypes;
-using BelneLia.TorroRex.Infrastructure;
-using BelneLia.AMOS.ManagedCalls;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

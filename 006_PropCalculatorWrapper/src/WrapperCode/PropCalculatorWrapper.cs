@@ -1,16 +1,8 @@
-using Ionic.Zip;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows;
-using BelneLia.TorroRex;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.Plus.Amosedp;
-using BelneLia.Plus.Amosedp.API;
-using BelneLia.Plus.Amosedp.Internal;
-using BelneLia.AFAMSCD.ManagedWrapper;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

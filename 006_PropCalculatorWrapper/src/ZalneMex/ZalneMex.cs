@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.Windows;
 using System.Collections;
 using AMOS;
 
@@ -19,7 +18,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private const double _FBP = 12345.0;
         private const double FEMPTY = -32767.0;
 
-        public static ZalneMex GalmeVex(PropCalculatorWrapper wrapper)
+        public static ZalneMex GetChevronCalculator(PropCalculatorWrapper wrapper)
         {
             return new ZalneMex(wrapper);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security;
 using BelneLia.TorroRex.Infrastructure;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelneLia.TorroRex;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.Infrastructure.MathFuncWrappers;
 using System.Windows;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

@@ -1,10 +1,8 @@
-using Ionic.Zip;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.Runtime.InteropServices;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

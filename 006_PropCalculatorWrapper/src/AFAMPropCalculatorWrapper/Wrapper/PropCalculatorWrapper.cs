@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
-using BelneLia.TorroRex.CalcEngine;
-using BelneLia.TorroRex.TableEngine;
-using System.Collections.Concurrent;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
@@ -16,22 +11,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
     public partial class PropCalculatorWrapper: IAfamCalculateAssay
     {
-        public const double NBS_RO60 = 998.9993;  // g/L
-        public const double FEMPTY = -32767;  
 
-        private int _pureIndex = -1;
         
-        /// <summary>
-        /// Estimates molecular weights from the input molecular weight property instances.
-        /// ANSI-Standard Practice D 3710-95 to estimate light end molecular weights.
-        /// </summary>
-        /// <param name="iKey">Specifies the correlation to use. 0 - that in ASTM D3710-95, 1 - Kesler-Lee </param>
-        /// <param name="molFrac">Mole fraction</param>
-        /// <returns></returns>
-        [DllImport("AFAMPropCalculator.dll", EntryPoint = "MolecularWeight")]
-        unsafe static extern double MolecularWeight(int iKey, double* molFrac);
 
-        IAfamPropertiesForCutsTable NonoverlapMergedRawData = null;
 
         private void PopulateColdProperty(IAfamAssay assay, bool byWt)
         {
@@ -462,7 +444,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             int adjIdx = CreateMicroCutPropertyInstance(assay, adjProp);
 
             double tempDiff = ColdPropertyTempDiff(assay);
-            for (int c = 0; c < assay.MicroCuts.Cuts.Count(); c++)
+            for (int c = 0; c < assay.MicroCuts.Cuts.Length; c++)
             {
                 if (c <= _pureIndex)
                     continue;

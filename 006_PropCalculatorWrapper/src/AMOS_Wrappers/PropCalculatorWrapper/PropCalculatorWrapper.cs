@@ -1,9 +1,7 @@
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
 	using System;
-	using System.Linq;
 	using BelneLia.TorroRex.Infrastructure;
-	using System.Windows;
 
 	/// <summary>
 	/// Implement IAfamCalculateAssay

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections;
 using AMOS;
 using BelneLia.TorroRex.Infrastructure;
-using System.Windows;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using AMOS;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

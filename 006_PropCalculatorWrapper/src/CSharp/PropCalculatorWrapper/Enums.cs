@@ -142,7 +142,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
 		C13NMRIsoParaffinicCarbon_Cip,
 		C13NMRTotalParaffinicCarbon_Ctp,
 		C13NMRNaphthenicCarbon_Cn,
-		C13NMRAromaticCarbon_Ca
+		C13NMRAromaticCarbon_Ca,
+		TBP
 	}
 
 	public enum MolClass {

@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows;
-using System.Windows.Media;
-using BelneLia.TorroRex.PropCalculatorWrapper;
 using BelneLia.TorroRex.Infrastructure;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

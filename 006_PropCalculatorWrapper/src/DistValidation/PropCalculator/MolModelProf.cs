@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -615,7 +614,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
       for (int i = 0; i < nComp; ++i) volFrac[i] *= type_avg[molTypes[i]];
     }
 
-    public void ComputeAssaySignals(DataQuality[] dataQualityStoredInAssay, Dictionary<string, double[,]> computedCompositeDistribution, double[] fixedMassFrac) {
+    public void ComputeAssaySignals(DataQuality[] dataQualityStoredInAssay, Dictionary<string, double[,]> computedCompositeDistribution, Dictionary<int, string> molTypeToRawDataClassMapping, out List<string> assaySignalList) {
 
 
       int nComp = MolModelSignal.NumberPure();
@@ -770,6 +769,24 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
       for (int i = 0; i < nType; ++i) if (type_avg[i] != 0) type_avg[i] = 1.0 / type_avg[i]; // Type_Avg
       for (int i = 0; i < nComp; ++i) volFrac[i] *= type_avg[molTypes[i]];
 
+      // the signals of the raw data: for each class and (carbon number, DBE) cell with data, the molecules of its types in that cell
+      assaySignalList = new List<string>();
+      int[] numCarbon = MolModelSignal.NumCarbon();
+      int[] dbe = MolModelSignal.MoleculeDBE();
+      foreach (KeyValuePair<string, double[,]> kv in computedCompositeDistribution) {
+        for (int cn = 0; cn < kv.Value.GetLength(0); ++cn) {
+          for (int d = 0; d < kv.Value.GetLength(1); ++d) {
+            if (kv.Value[cn, d] <= 0) continue;
+            string signal = "";
+            for (int i = 0; i < nComp; ++i) {
+              string rawDataClass;
+              if (numCarbon[i] == cn && dbe[i] == d && molTypeToRawDataClassMapping.TryGetValue(molTypes[i], out rawDataClass) && rawDataClass == kv.Key) signal += i + ":";
+            }
+            if (signal != "") assaySignalList.Add(signal);
+          }
+        }
+      }
+
     }
 
     public void ComputeAssayProf() {
@@ -825,7 +842,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
             P *= d.prob[ind[k] - d.lRange]; // Probability, prob starts from d.lRange on Prob[0]
             yy = true;
 
-            if (d.dType == Infrastructure.DistType.Discrete) {
+            if (d.dType == DistType.Discrete) {
               if (userSelectedMassFracDataQuality[g.comp1[j]] == DataQuality.CHARAC) {
                 userSelectedMassFracDataQuality[g.comp1[j]] = DataQuality.ADVFIX;
               } else if (userSelectedMassFracDataQuality[g.comp1[j]] == DataQuality.NORMAL) {

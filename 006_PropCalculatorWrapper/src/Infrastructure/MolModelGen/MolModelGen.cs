@@ -1,13 +1,7 @@
-using BelneLia.Utilities.XLP; 
-using System.Runtime.CompilerServices;
 using System.IO;
 using System.Diagnostics;
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using AMOS;
 using System.Globalization;
-using BelneLia.TorroRex.InfrastructureLibrary;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

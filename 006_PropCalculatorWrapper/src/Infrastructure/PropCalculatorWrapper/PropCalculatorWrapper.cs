@@ -1,12 +1,7 @@
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.Infrastructure.Common;
-using BelneLia.TorroRex.Infrastructure.Petroleum;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
-using BelneLia.Amos.RcpClient.Common;
-using BelneLia.Aspen.VersionInformation;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
@@ -23,7 +18,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private IAfamUnitTable _unitTable;
         private IAfamComponentList _compTable;
 
-        private int _pureIndex;
+        private int _pureIndex = -1;
         private List<string> petroleumComps;
         private double[][] CutDistillationCurves;
         private const double IBP = -12345.0;

@@ -3,8 +3,6 @@ using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelneLia.TorroRex.PropCalculatorWrapper;
-using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;

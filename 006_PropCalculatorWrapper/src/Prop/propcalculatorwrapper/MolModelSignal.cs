@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Globalization;
-using BelneLia.CatalystTech;
-using BelneLia.TorroRex.Framework;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Collections;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.Xml.Serialization;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using BelneLia.TorroRex.Helper;
 using BelneLia.TorroRex.Infrastructure;
 
 
@@ -278,9 +277,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 {
                                     IAfamComponent comp = ComponentList.FindComponent(name);
                                     double molepct = pv.Value.ValueSI;
-                                    double density = comp.GetPropertyByName("StdLiquidDensity").ValueSI;
+                                    double density1 = comp.GetPropertyByName("StdLiquidDensity").ValueSI;
                                     double MW = comp.GetPropertyByName("MolecularWeight").ValueSI;
-                                    double wholePureValue = molepct / 100 * MW / MWByCut[cut.Name] * densityByCut[cut.Name] / density * streamCutYield;
+                                    double wholePureValue = molepct / 100 * MW / MWByCut[cut.Name] * densityByCut[cut.Name] / density1 * streamCutYield;
                                     if (WholeBlend.ContainsKey(name)) WholeBlend[name] += wholePureValue;
                                     else WholeBlend.Add(name, wholePureValue);
 

@@ -1,8 +1,6 @@
 #region Using Directives
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using BelneLia.TorroRex.DataCollections;
 using BelneLia.TorroRex.Infrastructure;
 using System.Linq;
 

@@ -2,16 +2,6 @@ using System;
 using System.Collections.Generic;                           // Needed to create the lists
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;  // Needed for IAfamAssay
-using OLE;
-using MathLIB;
-using MxLPWrapper;
-using GenOpLPWrapper;
-using System.Reflection.Emit;
-using NetTrace;
-using BelneLia.ThermysSC;
-using System.Resources;
-using Ionic.Zip;
-using BelneLia.TorroRex.PropCalculatorWrapper.Properties;
 
 // This DLL is the assay manager calculator COM wrapper.  It houses the IAfamCalculateAssay interface
 // which will call the individual classes needed to be run by the COM object.

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.AfamAssayConvert;
-using BelneLia.TorroRex.ErrorHandlingClasses;
-using BelneLia.TorroRex.AFAMManagedWrapper;
-using System.Collections;
 #pragma warning disable 1591
 namespace BelneLia.TorroRex.PropCalculatorWrapper{
 public partial class PropCalculatorWrapper : IAfamCalculateAssay
@@ -90,7 +85,7 @@ public partial class PropCalculatorWrapper : IAfamCalculateAssay
         molBasedCharacterization = assay.MolecularCharacterization;
         if (molBasedCharacterization)
         {
-            MolModelBlendingParameters molBlender = GetMolecularBased();
+            var molBlender = GetMolecularBased();
             if (null == molBlender)
                 molBasedCharacterization = false;
         }

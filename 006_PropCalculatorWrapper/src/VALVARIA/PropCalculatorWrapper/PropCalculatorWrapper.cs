@@ -1,12 +1,6 @@
 using System;
-using System.Windows;
-using Infrastructure;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Controls;
-using ManagedLIB;
-using Ionic.Zip;
-using BelneLia.TorroRex.Infrastructure;
 
 
 
@@ -45,15 +39,15 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
             double[] P, N, ARO;
             if (VolToWt)
             {
-                P = GetValvariaProps(assay.MicroCuts, "ParaffinsByVol");
-                N = GetValvariaProps(assay.MicroCuts, "NaphthenesByVol");
-                ARO = GetValvariaProps(assay.MicroCuts, "AromByVol");
+                P = GetAfamProps(assay.MicroCuts, "ParaffinsByVol");
+                N = GetAfamProps(assay.MicroCuts, "NaphthenesByVol");
+                ARO = GetAfamProps(assay.MicroCuts, "AromByVol");
             }
             else
             {
-                P = GetValvariaProps(assay.MicroCuts, "ParaffinsByWt");
-                N = GetValvariaProps(assay.MicroCuts, "NaphthenesByWt");
-                ARO = GetValvariaProps(assay.MicroCuts, "AromByWt");
+                P = GetAfamProps(assay.MicroCuts, "ParaffinsByWt");
+                N = GetAfamProps(assay.MicroCuts, "NaphthenesByWt");
+                ARO = GetAfamProps(assay.MicroCuts, "AromByWt");
             }
             for (int j1 = 0; j1 < P.Length; j1++)
             {
@@ -67,8 +61,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
             if ((VolToWt & bPNAWtDef) || (!VolToWt & bPNAVolDef))
             {
                 // SG of P, N, ARO by watson k factor method
-                double[] dSG = GetValvariaProps(assay.MicroCuts, "StdLiquidDensity");
-                double[] dBoilT = GetValvariaProps(assay.MicroCuts, "CentroidBoilTemp");
+                double[] dSG = GetAfamProps(assay.MicroCuts, "StdLiquidDensity");
+                double[] dBoilT = GetAfamProps(assay.MicroCuts, "CentroidBoilTemp");
                 dP = new double[assay.MicroCuts.Cuts.Length];
                 dN = new double[assay.MicroCuts.Cuts.Length];
                 dARO = new double[assay.MicroCuts.Cuts.Length];
@@ -342,12 +336,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
                 string pvol_prop_name = "ParaffinsByVol";
                 string nvol_prop_name = "NaphthenesByVol";
                 string arovol_prop_name = "AromByVol";
-                double[] SG_vec = GetValvariaProps(apfct, sg_prop_name);
-                double[] mws = GetValvariaProps(apfct, mw_prop_name);
-                double[] boilT_K = GetValvariaProps(apfct, tb_prop_name);
-                double[] pbyvol_vec = GetValvariaProps(apfct, pvol_prop_name);
-                double[] nbyvol_vec = GetValvariaProps(apfct, nvol_prop_name);
-                double[] aroVol_vec = GetValvariaProps(apfct, arovol_prop_name);
+                double[] SG_vec = GetAfamProps(apfct, sg_prop_name);
+                double[] mws = GetAfamProps(apfct, mw_prop_name);
+                double[] boilT_K = GetAfamProps(apfct, tb_prop_name);
+                double[] pbyvol_vec = GetAfamProps(apfct, pvol_prop_name);
+                double[] nbyvol_vec = GetAfamProps(apfct, nvol_prop_name);
+                double[] aroVol_vec = GetAfamProps(apfct, arovol_prop_name);
                 for (int i = 0; i < mws.Count(); i++)
                 {
                     if (pbyvol_vec == null || nbyvol_vec == null || aroVol_vec == null || pbyvol_vec[i] == FEMPTY || nbyvol_vec[i] == FEMPTY || aroVol_vec[i] == FEMPTY)

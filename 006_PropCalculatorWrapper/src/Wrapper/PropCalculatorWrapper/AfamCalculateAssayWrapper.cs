@@ -1,7 +1,4 @@
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.PETROMART_WEB_REFERENCE;
-using BelneLia.TorroRex.PropCalculatorWrapper.Controller;
-using AssayData.Assay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -471,9 +468,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 arcIndex++;
             }
 
-            Blend_CBTBlendMixingRule(BlendAssay);
+            Blend_CBTBlendMixingRuleMC(BlendAssay);
 
-            Blend_CriticalPropertyCalculation(AssayInputs, volmPercentMc, volfractions, BlendAssay);
+            Blend_CriticalPropertyCalculationMC(AssayInputs, volmPercentMc, volfractions, BlendAssay);
             var property = BlendAssay.MicroCuts.Properties;
             var len = property.Length;
             for (var i = 0; i < len; i++)

@@ -1,10 +1,7 @@
-using BelneLia.TorroRex.PropCalculatorWrapper;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Diagnostics;
-using System.Runtime.Remoting.Contexts;
 using System.Globalization;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

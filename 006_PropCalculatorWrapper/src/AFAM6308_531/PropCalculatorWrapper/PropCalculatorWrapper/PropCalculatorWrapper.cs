@@ -4,7 +4,6 @@ using System.Linq;
 
 
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.PropCalculatorWrapper;
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
     /// <summary>

@@ -2,7 +2,6 @@ using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
     //! Invokes calculation methods included in AFAM PropCalculator DLL.
@@ -11,12 +10,6 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
     */
     public partial class PropCalculatorWrapper : IAfamCalculateAssay
     {
-        ///<summary>
-        /// Invokes Healy_RONMON method included in AFAM PropCalculator DLL.
-        ///</summary>
-        [DllImport("AFAMPropCalculator.dll")]
-        unsafe static extern bool Healy_RONMON(double[] VolumeFraction, int nVolumeFraction,
-             double[] RON, double[] MON, double[] Olefins, double[] Aromatics, double* BlendedRON, double* BlendedMON);
 
         public double GetFirstMicroCutCompositionForLightEndGC(string myProp, string parameter, CutInfo cutinf)
         {

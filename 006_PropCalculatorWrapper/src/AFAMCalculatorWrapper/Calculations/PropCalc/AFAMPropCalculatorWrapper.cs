@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.ManagedWrappers;
 using System.Linq;
-using BelneLia.TorroRex.AfamCalbcPerform;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

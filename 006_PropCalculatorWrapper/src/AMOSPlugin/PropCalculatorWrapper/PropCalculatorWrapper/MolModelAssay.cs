@@ -349,7 +349,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 				nPure = MolModelSignal.NumberPure();
 			}
 
-			nType = MolModelSignal.NumberType();
+			this.nType = MolModelSignal.NumberType();
 
 			tbK = new double[MolModelSignal.Tbk().Count()];
 			for (int i = 0; i < MolModelSignal.Tbk().Count(); i++)

@@ -1,8 +1,6 @@
-using System;
 
 
 
-using System.Runtime.InteropServices;
 
 using BelneLia.TorroRex.Infrastructure;
 
@@ -16,15 +14,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
     {
 
-        public const double FEMPTY = -32767.0;
-
-        [DllImport("AFAMPropCalculator.dll", EntryPoint = "MolecularWeight")]
-
-        unsafe static extern double MolecularWeight(int iKey, double* molFrac);
 
 
 
-        IAfamComponentList _compTable = null;
+
+
 
         IAfamAssay _myAssay = null; //keep reference to the assay object
 

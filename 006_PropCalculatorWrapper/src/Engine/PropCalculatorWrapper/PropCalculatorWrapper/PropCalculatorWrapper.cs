@@ -3,10 +3,7 @@ using BelneLia.TorroRex.Infrastructure;
 using System.Linq;
 using System.Collections.Generic;
 
-using AMOS.Collections;
 
-using BelneLia.TorroRex.UtilitiesWrapper;
-using AMOS.HYSYS;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -285,7 +285,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     int colIndex = assay.MicroCuts.Properties.IndexOf(ccrInstance);
                     if (colIndex > 0)
                     {
-                        for (int i = 0; i < assay.MicroCuts.Cuts.Count(); i ++)
+                        for (int i = 0; i < assay.MicroCuts.Cuts.Length; i ++)
                         {
                             if(assay.MicroCuts[i, colIndex] == null)
                             {
@@ -312,7 +312,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     int colIndex = assay.MicroCuts.Properties.IndexOf(mcrInstance);
                     if (colIndex > 0)
                     {
-                        for (int i = 0; i < assay.MicroCuts.Cuts.Count(); i++)
+                        for (int i = 0; i < assay.MicroCuts.Cuts.Length; i++)
                         {
                             if (assay.MicroCuts[i, colIndex] == null)
                             {

@@ -2,47 +2,17 @@ using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
-using static BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
-using System.Windows;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
     public partial class PropCalculatorWrapper : IAfamCalculateAssay
     {
-        public const double FEMPTY = -32767;
-        private IAfamComponentList _compTable;
 
         #region OOMF
 
         #region OOMF methods
 
-        /// <summary>
-        /// Gets molecular weight of given mole fractions
-        /// </summary>
-        /// <param name="iKey">The key.</param>
-        /// <param name="molFrac">The mole fraction.</param>
-        /// <returns></returns>
-        [DllImport("AFAMPropCalculator.dll")]
-        private static unsafe extern double MolecularWeight(int iKey, double* molFrac);
 
-        /// <summary>
-        /// Estimate composition from TBP data
-        /// </summary>
-        /// <param name="tbp">The TBP.</param>
-        /// <param name="Yield">The yield.</param>
-        /// <param name="nYPoint">The distillation yield's length.</param>
-        /// <param name="nbp">The normal boiling points.</param>
-        /// <param name="Comp">The composition.</param>
-        /// <param name="nCPoint">The normal boiling points length.</param>
-        [DllImport("AFAMPropCalculator.dll")]
-        private static unsafe extern bool Blend_GetCompFromTBP(double* tbp, double* Yield, int nYPoint, double* nbp, double* Comp, int nCPoint);
-        [DllImport("AFAMPropCalculator.dll")]
-        private static unsafe extern void Blend_GetD86CompOption(int refD86Size, double* refD86Yield, double* refD86, double* nbp, double* retComp, int CompSize);
-        [DllImport("AFAMPropCalculator.dll")]
-        private static unsafe extern void Blend_GetD2887Comp(int refD2887Size, double* refD2887Yield, double* refD2887, double* nbp, double* retComp, int CompSize);
-        [DllImport("AFAMPropCalculator.dll")]
-        private static unsafe extern void Blend_GetD1160Comp(int refD1160Size, double* refD1160Yield, double* refD1160, double* nbp, double* retComp, int CompSize);
         #endregion
 
         private bool SetSCDCalibrationResults(IAfamCutCrudes CutCrudeObject, IAfamCutCrudesSCDCalibTower tower, string[] ProdName, double[] ecpTemp, double[] ecpOffset, double[] siTops, double[] siBottoms, double[] CalcProdYields, double[][] CalcProdDistTemp, double[] ProdYields, double[][] ProdDistTemp)

@@ -1,7 +1,6 @@
 using System;
 using BelneLia.TorroRex.Infrastructure;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

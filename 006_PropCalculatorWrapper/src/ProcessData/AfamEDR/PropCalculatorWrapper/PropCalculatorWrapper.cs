@@ -1,11 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using AmosEngine;
-using BelneLia.TorroRex.Utilities;
-using Ionic.Zip;
-using BelneLia.TorroRex.BaseEnumerations;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
-using System.Dynamic;
 
 [assembly: CLSCompliant(true)]
 namespace BelneLia.TorroRex.PropCalculatorWrapper

@@ -1,4 +1,3 @@
-using BelneLia.TorroRex.PropCalculatorWrapper;
 using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;

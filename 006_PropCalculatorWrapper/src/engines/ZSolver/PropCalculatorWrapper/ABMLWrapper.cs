@@ -1,16 +1,8 @@
 using Belnelia.SupplyChain.PIMS.ManagedXLP;
 
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.Data;
-using Belnelia.SupplyChain.PIMS.Managed;
-using AMOS;
-using BelneLia.TorroRex.Data.Infrastructure.DataTransferObjects;
-using Ionic.Zip;
-using System.ComponentModel.Design;
-using System.Reflection.Emit;
 
 //ABML is Aspen Built Method Library.  This compiles method functions produced in MLDevelop in the Simulation Engineering center into a library that can used
 //by FASA to execute the methods to handle special property blending calculations. For example, pour points (cold filterability) using complex calculations

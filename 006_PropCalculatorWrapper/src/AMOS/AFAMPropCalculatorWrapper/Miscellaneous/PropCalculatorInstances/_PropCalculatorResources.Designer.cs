@@ -1,5 +1,4 @@
 namespace BelneLia.TorroRex.PropCalculatorWrapper.Properties {
-    using System;
     
     
     /// <summary>

@@ -1,20 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 
-using Aspen.AMX.ExcelEngine;
-using Aspen.AMX.ExchangeObjects;
-using Aspen.AMX.Exceptions;
 
-using BelneLia.ALIB;
-using BelneLia.BelneLiaEngineeringXL.PropertyCalculatorInterface;
-using BelneLia.BelneLiaEngineeringXL;
 
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.PackageService;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
@@ -409,7 +400,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private double RecutMONLeaded(IAfamPropertyInstance myapi, CutInfo cutinf)
         {
             double ret = FEMPTY;
-            ret = VolumeBlend("MONLeaded", cutinf);
+            ret = VolumeBlend("MONLeaded", cutinf, 0.95);
             if (ret == FEMPTY)  //not defined directly
             {
                 double MONClear = FEMPTY;
@@ -448,7 +439,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private double RecutRONLeaded(IAfamPropertyInstance myapi, CutInfo cutinf)
         {
             double ret = FEMPTY;
-            ret = VolumeBlend("RONLeaded", cutinf);
+            ret = VolumeBlend("RONLeaded", cutinf, 0.95);
             if (ret == FEMPTY)  //not defined directly
             {
                 double RONClear = FEMPTY;
@@ -487,7 +478,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private double RecutDONLeaded(IAfamPropertyInstance myapi, CutInfo cutinf)
         {
             double ret = FEMPTY;
-            ret = VolumeBlend("DONLeaded", cutinf);
+            ret = VolumeBlend("DONLeaded", cutinf, 0.95);
             if (ret == FEMPTY)  //not defined directly
             {
                 double LeadConc = myapi.Parameter.ValueSI;
@@ -505,11 +496,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private double RecutLuminometerNumber(CutInfo cutinf)
         {
             double ret = FEMPTY;
-            ret = MassBlend("LuminometerNumber", cutinf);
+            ret = MassBlend("LuminometerNumber", cutinf, 0.95);
             if (ret == FEMPTY)
             {
 
-                ret = SmokePoint(cutinf);
+                ret = SmokePoint(cutinf, 0.95);
                 if (ret == FEMPTY)
                 {
                     // ASTM 1322 from Goodyear petroleum handbook

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.Infrastructure.Implementation.Converter;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

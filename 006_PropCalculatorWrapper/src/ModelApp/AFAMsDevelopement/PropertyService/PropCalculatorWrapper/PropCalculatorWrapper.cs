@@ -1,20 +1,11 @@
 using System;
-using System.IO;
-using System.Xml.Serialization;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
 
-using BelneLia.Aspen;
-using BelneLia.Common;
 
-using Aspen.Property.Core;
-using Aspen.Asset.Afam.Common;
-using Aspen.Property.Calculation;
 
-using Aspen.Utilities.LogHelper;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.MDF;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -1,11 +1,6 @@
 using System;
 
-using BelneLia.TorroRex.Basic;
-using BelneLia.TorroRex.AFAMSupportLib;
-using BelneLia.TorroRex.Enum;
 using BelneLia.TorroRex.Infrastructure;
-using BelneLia.TorroRex.Spline;
-using SCDVisualization;
 using SCDVisualization.SCDAccess;
 using System.Collections.Generic;
 using System.Linq;

@@ -73,7 +73,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             IAfamPropertyInstance centroidinst = assay.CreatePropertyInstance("CentroidBoilTemp");
             List<IAfamCutDescription> testCuts = validCuts.ToList();
 
-            if (assay.AdvSetting.ShiftingMethod == 1)
+            if (assay.AdvSetting.ShiftingMethod == ShiftMethod.Aggressive)
                 InsertOverlappingCuts(assay, testCuts);
 
             foreach (IAfamCutDescription cut in testCuts)

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using BelneLia.TorroRex.Infrastructure.ExceptionProvider;
 using BelneLia.TorroRex.Infrastructure;
-using System.Xml.Linq;
 
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
-using System.Text.RegularExpressions;
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
     public partial class PropCalculatorWrapper : IAfamCalculateAssay

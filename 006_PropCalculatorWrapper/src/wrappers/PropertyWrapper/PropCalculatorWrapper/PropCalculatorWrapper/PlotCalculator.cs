@@ -1,6 +1,5 @@
 using BelneLia.TorroRex.Infrastructure;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -312,12 +311,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     continue; // CPI-6284, restricting downopt yields to only yield predictions below max temp
                 }
-                double x = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
-                double y = this._wrapper.ReCutProperty(this._assay, _property, cut);
-                if (y == FEMPTY)
+                double x1 = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
+                double y1 = this._wrapper.ReCutProperty(this._assay, _property, cut);
+                if (y1 == FEMPTY)
                     continue;
-                if (!theDict.ContainsKey(x))
-                    theDict.Add(x, y);
+                if (!theDict.ContainsKey(x1))
+                    theDict.Add(x1, y1);
             }
             numberOfPoints = theDict.Count<KeyValuePair<double, double>>();
             if (numberOfPoints < 3) // just a precaution for minimum number of points for spline
@@ -855,20 +854,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 if (this._wrapper.IsWholeCrude(cut))
                     continue;
-                double x = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
+                double x0 = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
                 if (this._assay.AssayType == AfamAssayType.MicroAssay)
-                    x = ((cut.LowerTemperature.ValueSI + cut.UpperTemperature.ValueSI) / 2);
-                if (x < 0)
+                    x0 = ((cut.LowerTemperature.ValueSI + cut.UpperTemperature.ValueSI) / 2);
+                if (x0 < 0)
                 {
                     continue;
                 }
-                if (x > 704.4)
+                if (x0 > 704.4)
                 {
                     continue;
                 }
-                double y = this._wrapper.ReCutPropertyMC(this._assay, this._property, cut);
-                if (!theDict.ContainsKey(x))
-                    theDict.Add(x, y);
+                double y0 = this._wrapper.ReCutPropertyMC(this._assay, this._property, cut);
+                if (!theDict.ContainsKey(x0))
+                    theDict.Add(x0, y0);
             }
             numberOfPoints = theDict.Count<KeyValuePair<double, double>>();
             double[] temperatures = new double[theDict.Count<KeyValuePair<double, double>>()];
@@ -1033,8 +1032,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             for (int i = 0; i < numberOfPoints; i++)
             {
                 IAfamCutDescription cutNow = this._assay.CreateCut();
-                cutNow.LowerTemperature.SetValueInUnits(mLower[i]);
-                cutNow.UpperTemperature.SetValueInUnits(mUpper[i]);
+                cutNow.LowerTemperature.SetValueSI(mLower[i]);
+                cutNow.UpperTemperature.SetValueSI(mUpper[i]);
                 this._wrapper.CalculateProperty(this._assay, cutNow, dataPropertyInstance, pValue);
                 if(pValue.VType == AfamValueType.Value)
                     mAnalyzedVal[i] = pValue.ValueSI;
@@ -1194,20 +1193,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 if (this._wrapper.IsWholeCrude(cut))
                     continue;
-                double x = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
+                double x1 = this._wrapper.ReCutProperty(this._assay, centroidPropertyInstance, cut);
                 if (this._assay.AssayType == AfamAssayType.MicroAssay)
-                    x = ((cut.LowerTemperature.ValueSI + cut.UpperTemperature.ValueSI) / 2);
-                if (x < 0)
+                    x1 = ((cut.LowerTemperature.ValueSI + cut.UpperTemperature.ValueSI) / 2);
+                if (x1 < 0)
                 {
                     continue;
                 }
-                if (x > 704.4)
+                if (x1 > 704.4)
                 {
                     continue;
                 }
-                double y = this._wrapper.ReCutPropertyMC(this._assay, this._property, cut);
-                if (!theDict.ContainsKey(x))
-                    theDict.Add(x, y);
+                double y1 = this._wrapper.ReCutPropertyMC(this._assay, this._property, cut);
+                if (!theDict.ContainsKey(x1))
+                    theDict.Add(x1, y1);
             }
             numberOfPoints = theDict.Count<KeyValuePair<double, double>>();
             double[] temperatures = new double[theDict.Count<KeyValuePair<double, double>>()];
@@ -1301,8 +1300,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             for (int i = 0; i < this._numberOfPoints; i++)
             {
                 IAfamCutDescription cutNow = this._assay.CreateCut();
-                cutNow.LowerTemperature.SetValueInUnits(mLower[i]);
-                cutNow.UpperTemperature.SetValueInUnits(mUpper[i]);
+                cutNow.LowerTemperature.SetValueSI(mLower[i]);
+                cutNow.UpperTemperature.SetValueSI(mUpper[i]);
                 this._wrapper.CalculateProperty(this._assay, cutNow, this._property, pValue);
                 if (pValue.VType == AfamValueType.Value)
                 {

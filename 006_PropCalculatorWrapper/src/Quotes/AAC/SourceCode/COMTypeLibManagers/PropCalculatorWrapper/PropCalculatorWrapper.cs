@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.PropCalculatorWrapper.Properties;
-using AMOS.ASSAYLib;
 
 /// <summary>
 /// BelneLia.TorroRex.PropCalculatorWrapper Namespace

@@ -2,8 +2,6 @@ using BelneLia.TorroRex.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Security.Principal;
 using System.IO;
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {

@@ -6,6 +6,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         Uniform,
         Alter,
         Scale,
-        Discrete
+        Discrete,
+        Triangle
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using BelneLia.TorroRex.Infrastructure;
 using AMOS;
-using AWrapperModel;
 
 namespace BelneLia.TorroRex.PropCalculatorWrapper
 {
