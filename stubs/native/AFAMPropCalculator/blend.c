@@ -2,7 +2,8 @@
  * Stand-in for AFAMPropCalculator.dll: blending indices, fuel properties and bulk correlations.
  * Externs served (006 Infrastructure/PropCalculatorWrapper/PropCalculatorWrapper.cs; Healy_RONMON also declared in
  * AFAMBlend/HYSYS_Blend/PropCalculatorWrapper.cs):
- *   AnilinePointIndex1, AnilinePointFromIndex1Mix, CloudPointIndex1, CloudPointFromIndex1Mix, FreezePointIndex1,
+ *   AnilinePointIndex1, AnilinePointFromIndex1Mix, CloudPointIndex1, CloudPointFromIndex1Mix, CloudPointIndex2,
+ *   CloudPointFromIndex2Mix, FreezePointIndex1,
  *   FreezePointFromIndex1Mix, PourPointIndex1, PourPointFromIndex1Mix, FlashPointIndex1, FlashPointFromIndex1Mix,
  *   RVPIndex1, RVPFromIndex1Mix, Blend_ViscosityIndex1, Blend_ViscosityFromIndex1Mix, Blend_ViscosityIndex2,
  *   Blend_ViscosityFromIndex2Mix, Blend_FreezePoint, PourPointMix1, PourPointMix2, FlashPointMix1, CloudPointMix1,
@@ -64,6 +65,9 @@ static double pp2i(double b) { return F2K(log(b) / 0.03); }
 static double cp2(double t) { return pow(t * 1.8 / 600, 16.7); }
 static double cp2i(double b) { return pow(b, 1 / 16.7) * 600 / 1.8; }
 static double sp(double s) { return s > 0 ? 1 / s : FEMPTY; }
+
+double CloudPointIndex2(double CloudPointIndex) { return CloudPointIndex == FEMPTY || CloudPointIndex <= 0 ? FEMPTY : cp2(CloudPointIndex); }
+double CloudPointFromIndex2Mix(double CloudPointIdx2Mix) { return CloudPointIdx2Mix == FEMPTY || CloudPointIdx2Mix <= 0 ? FEMPTY : cp2i(CloudPointIdx2Mix); }
 
 double Blend_FreezePoint(double *VolFrac, double *FreezePoint, int nComp) { return mix(VolFrac, FreezePoint, nComp, FreezePointIndex1, FreezePointFromIndex1Mix); }
 double PourPointMix1(double *VolFrac, double *PourPoints, int nComp) { return mix(VolFrac, PourPoints, nComp, PourPointIndex1, PourPointFromIndex1Mix); }

@@ -2,14 +2,14 @@
  * Stand-in for AFAMPropCalculator.dll: distillation curves.
  * Externs served (006 Infrastructure/PropCalculatorWrapper/PropCalculatorWrapper.cs; Blend_GetCompFromTBP and
  * Blend_Get*Comp also declared in IXRIRO++/AFAM_DC++/PropCalculatorWrapper.cs):
- *   SetOptionsNew, API3A11_D86toTBPOption, API3A11_TBPtoD86Option, API3A31_D2887toTBP, API3A31_TBPtoD2887,
+ *   SetOptionsNew, API3A11_D86toTBPOption, API3A11_TBPtoD86Option, API6_TBPtoD86, API3A31_D2887toTBP, API3A31_TBPtoD2887,
  *   Blend_D1160toTBP, Blend_TBPtoD1160, BlendD86toTBPOption, BlendD2887toTBP, BlendD1160toTBP,
  *   D86BaseSizeOption, D2887BaseSize, D1160BaseSize, D86ValidYieldsOption, D2887ValidYields, D1160ValidYields,
  *   TBPValidYields, Blend_TBP, Blend_CBP, Blend_D86Option, Blend_D2887, Blend_D1160, Blend_ModifiedD2887,
  *   Blend_D2887fromTBP, Blend_GetCompFromTBP, Blend_GetD86CompOption, Blend_GetD2887Comp, Blend_GetD1160Comp,
  *   Blend_GetTBPFromYield, Blend_GetTBPCutsFromNBP, Blend_NBPTempBound
  * Temperatures in K (the engine passes K although the old headers say deg R), yields as fractions.
- * D86 <-> TBP: Daubert's method (API Technical Data Book 3A1.1, 1994) at 0,10,30,50,70,90,100 %.
+ * D86 <-> TBP: Daubert's method (API Technical Data Book 3A1.1, 1994; the 6th edition's procedure) at 0,10,30,50,70,90,100 %.
  * D2887 <-> TBP: Daubert's method (API 3A3.2) at 5,10,30,50,70,90,95,100 wt %, the 50 % points taken equal.
  * D1160 <-> TBP: API 3A2.1 at 10 mmHg (50 % and above equal; the chart for the 0-10 and 10-50 % intervals is
  * not reproduced: plain formula dTBP = 1.1 dD1160), with the atmospheric-equivalent temperatures brought to and
@@ -94,6 +94,7 @@ static void tbpToD1160(const double *t, double *d)
 
 int API3A11_D86toTBPOption(double *TBP_6, double *D86_6) { d86ToTbp(D86_6, TBP_6); return 1; }
 int API3A11_TBPtoD86Option(double *TBP_66, double *D86_6) { tbpToD86(TBP_66, D86_6); return 1; }
+int API6_TBPtoD86(double *TBP_66, double *D86_6) { tbpToD86(TBP_66, D86_6); return 1; }
 int API3A31_D2887toTBP(double *tbp, double *d2887) { daubert(8, 3, SDA, SDB, d2887, tbp, d2887[3], 0); return 1; }
 int API3A31_TBPtoD2887(double *TBP_8, double *D2887) { daubert(8, 3, SDA, SDB, TBP_8, D2887, TBP_8[3], 1); return 1; }
 int Blend_D1160toTBP(double *TBP_4, double *d1160) { d1160ToTbp(d1160, TBP_4); return 1; }

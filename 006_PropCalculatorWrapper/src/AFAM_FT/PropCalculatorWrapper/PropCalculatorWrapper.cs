@@ -621,8 +621,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
         public double PC_CloudPointIndex1(double CloudPointIndex) { return CloudPointIndex1(CloudPointIndex); }
         public double PC_CloudPointFromIndex1Mix(double CloudPointIdx1Mix) { return CloudPointFromIndex1Mix(CloudPointIdx1Mix); }
-        public double PC_CloudPointIndex2(double CloudPointIndex) { return PC_CloudPointIndex2(CloudPointIndex); }
-        public double PC_CloudPointFromIndex2Mix(double CloudPointIdx2Mix) { return PC_CloudPointFromIndex2Mix(CloudPointIdx2Mix); }
+        public double PC_CloudPointIndex2(double CloudPointIndex) { return CloudPointIndex2(CloudPointIndex); }
+        public double PC_CloudPointFromIndex2Mix(double CloudPointIdx2Mix) { return CloudPointFromIndex2Mix(CloudPointIdx2Mix); }
 
         /// <summary>
         /// This function converts TBP to ASTM D86 for heavy hydrocarbons according to API Technical Data Book Chapter 3
@@ -630,7 +630,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         /// <param name="TBP_66">TBP_66 curve. 100 vol % cut temperatures in deg R.</param>
         /// <param name="D86_6">IBP, 10vol%, ...90vol%, FBP  in deg R.</param>
         /// <returns>True, if successfully, otherwise False</returns>
-        public double PC_API6_TBPtoD86(double[] TBP_66, double[] D86_6) { return PC_API6_TBPtoD86(TBP_66, D86_6); }
+        public bool PC_API6_TBPtoD86(double[] TBP_66, double[] D86_6) { return API6_TBPtoD86(TBP_66, D86_6); }
 
         /// <summary>
         /// This function blends fuel octane numbers (RON and MON).  Blended numbers
