@@ -18,4 +18,5 @@ global using VALVARIAAssayWatcherViewModel = BelneLia.TorroRex.UI.Infrastructure
 global using VALVARIABasicViewModel = BelneLia.TorroRex.UI.Infrastructure.AFAMBasicViewModel;
 global using VALVARIAAssayWatcherManager = BelneLia.TorroRex.HysysHostWrapper.AFAMAssayWatcherManager;
 global using IAfamViewModel = BelneLia.TorroRex.UI.Infrastructure.IValvariaViewModel;
+global using IAfamDocument = BelneLia.TorroRex.UI.Infrastructure.IValvariaDocument;
 global using ValvariaValueType = BelneLia.TorroRex.Infrastructure.AfamValueType;

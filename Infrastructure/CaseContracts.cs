@@ -30,6 +30,7 @@ namespace BelneLia.TorroRex.Infrastructure
         IAfamPropertyList PropertyTable(bool global);
         IAfamUnitTable UnitTable(bool global);
         IAfamComponentList ComponentTable();
+        bool CheckSpiralLink();
     }
 
     public interface IAfamDocument
@@ -42,6 +43,14 @@ namespace BelneLia.TorroRex.Infrastructure
     /// </summary>
     public interface IAfamCalculateAssay
     {
+        bool CharacterizeAssay(IAfamAssay assay);
+        bool CharacterizeAssayOverWrite(IAfamAssay assay);
+        bool SolveBlend(IAfamAssay assay);
+        void ReCut(IAfamAssay assay, IAfamPropertiesForCutsTable target);
+        int ReCutRefSYSTable(IAfamAssay assay);
+        bool CalculateProperty(IAfamAssay assay, IAfamCutDescription cut, IAfamPropertyInstance property, IAfamPropertyValue value);
+        bool RefreshMCSegmentProfile(IAfamAssay assay, Dictionary<string, string> advClassesUserSelectedList);
+        bool IDMCSegmentProfile(IAfamAssay assay, Dictionary<string, string> advClassesFoundList);
     }
 
     /// <summary>

@@ -13,14 +13,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
     {
     }
 
-    public class PlugInInfo
-    {
-        public string DllName { get; set; }
-        public string DllPath { get; set; }
-        public string MappingName { get; set; }
-        public string ModuleName { get; set; }
-    }
-
     public interface IValvariaUIPrpertyFilter
     {
         bool IsFilterOut(IAfamProperty prop);

@@ -9,7 +9,6 @@ using BelneLia.TorroRex.UI.Infrastructure.DataType;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.Localization;
 using BelneLia.TorroRex.Utility;
-using BelneLia.TorroRex.ExternalAssaySupport;
 using System.Windows.Input;
 using System.Windows;
 using System.Xml;
@@ -887,7 +886,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 {
                     component.RefsysName = format.Lable;
                 }
-                component.ValvariaName = string.Empty;
+                component.AfamName = string.Empty;
             }
             else
             {

@@ -104,7 +104,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
 				aFAMRefreshAssayWatcherRibbonEventArgs.Tag = (((userControl as IAfamCommonControl).IsTabItemSelected(AFAMAssayWatcherControl.PlotItemTag)) ? "Plot" : "Other");
 				aFAMAssayWatcherViewModel.EventAggregator.GetEvent<AFAMRefreshAssayWatcherRibbonEvents>().Publish(aFAMRefreshAssayWatcherRibbonEventArgs);
 				aFAMAssayWatcherViewModel.EventAggregator.GetEvent<AFAMUpdatePlotGalleryEvent>().Publish(new AFAMUpdatePlotGalleryEventArgs());
-				base.Dispatcher.BeginInvoke(new Action(() => ((userControl as IAfamCommonControl).SetKeyboardFocus())), DispatcherPriority.Loaded, new object[0]);
+				base.Dispatcher.BeginInvoke(new Action(() => (userControl as IAfamCommonControl).SetKeyboardFocus()), DispatcherPriority.Loaded, new object[0]);
 			}
 		}
 

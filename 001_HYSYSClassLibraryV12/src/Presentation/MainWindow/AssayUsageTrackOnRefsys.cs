@@ -32,7 +32,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             if (vm == null)
                 return DownloadAssaySourceEnum.NotDownload;
 
-            Infrastructure.IValvariaAssay assay = vm.GetDataObject() as Infrastructure.IValvariaAssay;
+            IValvariaAssay assay = vm.GetDataObject() as IValvariaAssay;
             if (assay == null || assay.Description == null)
                 return DownloadAssaySourceEnum.NotDownload;
 

@@ -66,8 +66,8 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                             {
                                 if (data is IValvariaViewModel)
                                 {
-                                    BelneLia.TorroRex.Infrastructure.IValvariaAssay aS = tabELE.GetDataObject() as BelneLia.TorroRex.Infrastructure.IValvariaAssay;
-                                    BelneLia.TorroRex.Infrastructure.IValvariaAssay aS2 = (data as IValvariaViewModel).GetDataObject() as BelneLia.TorroRex.Infrastructure.IValvariaAssay;
+                                    IValvariaAssay aS = tabELE.GetDataObject() as IValvariaAssay;
+                                    IValvariaAssay aS2 = (data as IValvariaViewModel).GetDataObject() as IValvariaAssay;
                                     if (aS != null && aS2 != null && Object.Equals(aS.uuid, aS2.uuid))
                                         existingContent = data;
                                 }
@@ -84,7 +84,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             }
         }
 
-        public IValvariaViewModel CreateBackBlendingAssayViewModel(BelneLia.TorroRex.Infrastructure.IValvariaAssay assay)
+        public IValvariaViewModel CreateBackBlendingAssayViewModel(IValvariaAssay assay)
         {
             IValvariaViewModel backBlendingViewModel = UnityContainer.Resolve<IValvariaViewModel>("HysysBackBlendingAssayViewModel");
             backBlendingViewModel.Name = assay.Name;
@@ -99,7 +99,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             IValvariaDocument valvariaDocument = UnityContainer.Resolve<IValvariaDocument>();
             IHysysHostCommand hysysHostCommand = UnityContainer.Resolve<IHysysHostCommand>();
 
-            BelneLia.TorroRex.Infrastructure.IValvariaCase valvariaCase = valvariaDocument.GetCurrentCase();
+            IValvariaCase valvariaCase = valvariaDocument.GetCurrentCase();
 
             if (valvariaCase == null) return;
             foreach (var assay in valvariaCase.Assays)
@@ -120,7 +120,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                                 {
                                     if (data is IValvariaViewModel)
                                     {
-                                        BelneLia.TorroRex.Infrastructure.IValvariaAssay aS2 = (data as IValvariaViewModel).GetDataObject() as BelneLia.TorroRex.Infrastructure.IValvariaAssay;
+                                        IValvariaAssay aS2 = (data as IValvariaViewModel).GetDataObject() as IValvariaAssay;
 
                                         if (assay != null && aS2 != null && Object.Equals(assay.uuid, aS2.uuid))
                                             existingContent = data;
@@ -151,7 +151,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             options.IsShowDialogOnTaskBar = true;
             options.IsDebugEnvironment = false;
 
-            BelneLia.TorroRex.Infrastructure.IValvariaCaseManager caseManager = UnityContainer.Resolve<BelneLia.TorroRex.Infrastructure.IValvariaCaseManager>();
+            IValvariaCaseManager caseManager = UnityContainer.Resolve<IValvariaCaseManager>();
             bool executeResult = false;
             if (caseManager != null)
                 executeResult = caseManager.CheckSpiralLink();

@@ -1032,7 +1032,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
         private IValvariaPropertiesForCutsTable getCutPropertyTable(Guid assayID, bool isInput, int tableType)
         {
             //find assay from current document
-            IValvariaAssay assay = _unityContainer.Resolve<IValvariaDocument>().GetCurrentCase().Assays.FirstOrDefault((BelneLia.TorroRex.Infrastructure.IValvariaAssay a) => Equals(a.uuid, assayID));
+            IValvariaAssay assay = _unityContainer.Resolve<IValvariaDocument>().GetCurrentCase().Assays.FirstOrDefault((IValvariaAssay a) => Equals(a.uuid, assayID));
             if (assay == null)
                 return null;
 

@@ -9,7 +9,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
 
     public class HysysCheckFCCReadyEventArgs : EventArgs
     {
-        public Infrastructure.IValvariaAssayRefsys RefsysFluidPkg { get; set; }
+        public IValvariaAssayRefsys RefsysFluidPkg { get; set; }
 
         public bool IsReady { get; set; }
     }

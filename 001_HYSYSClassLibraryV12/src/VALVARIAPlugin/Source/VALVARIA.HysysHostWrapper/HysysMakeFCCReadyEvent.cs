@@ -9,6 +9,6 @@ namespace BelneLia.TorroRex.HysysHostWrapper
 
     public class HysysMakeFCCReadyEventArgs : EventArgs
     {
-        public Infrastructure.IValvariaAssay TargetAssay { get; set; }
+        public IValvariaAssay TargetAssay { get; set; }
     }
 }

@@ -21,7 +21,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
 
         public void Initialize()
         {
-            _container.RegisterType<IValvariaViewModel, VALVARIAAssayWatcherViewModel>("VALVARIAAssayWatcherViewModel");
+            _container.RegisterType<IValvariaViewModel, VALVARIAAssayWatcherViewModel>("AFAMAssayWatcherViewModel");
             _screenFactoryCatalog.RegisterScreenFactory(VALVARIAAssayWatcherScreen.FactoryKey, typeof(VALVARIAAssayWatcherScreen));
             _container.RegisterType<IValvariaAssayWatcher, VALVARIAAssayWatcherManager>(new ContainerControlledLifetimeManager());
             _container.RegisterType<IHysysHostCommand, HysysHostCommands>();

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BelneLia.TorroRex.Infrastructure
+{
+    /// <summary>
+    /// A pure component with its constants (SI) by property name.
+    /// </summary>
+    public class AfamComponent : IAfamComponent
+    {
+        private readonly IAfamPropertyList _propertyList;
+        private readonly Dictionary<string, double> _constants = new Dictionary<string, double>();
+
+        public AfamComponent(IAfamPropertyList propertyList, string name, string casNumber, string formula, string group)
+        {
+            _propertyList = propertyList;
+            Name = name;
+            DisplayName = name;
+            HysysDisplayName = name;
+            CASNumber = casNumber;
+            Formula = formula;
+            Group = group;
+            Aliases = new List<string>();
+            MaxBP = VALVARIAPreDefineValue.FEMPTY;
+            StdDeviation = VALVARIAPreDefineValue.FEMPTY;
+        }
+
+        public string Name { get; private set; }
+        public string DisplayName { get; set; }
+        public string HysysDisplayName { get; set; }
+        public int HysysID { get; set; }
+        public string CASNumber { get; private set; }
+        public string Formula { get; set; }
+        public string Group { get; private set; }
+        public IEnumerable<string> Aliases { get; private set; }
+        public double MaxBP { get; set; }
+        public double StdDeviation { get; set; }
+        public string MCCompMappingID { get; set; }
+        public string MCClassMapping { get; set; }
+        public string MCSpecialClassType { get; set; }
+        public int MCCarbonNumber { get; set; }
+        public int MCBranchCount { get; set; }
+        public string MCBranchType { get; set; }
+
+        /// <summary>Constants by property name, in SI (e.g. MolecularWeight, StdLiquidDensity, CriticalTemperature).</summary>
+        public Dictionary<string, double> Constants
+        {
+            get { return _constants; }
+        }
+
+        /// <summary>DIPPR 101 liquid viscosity coefficients A..E, Tmin, Tmax (K); null when not known.</summary>
+        public double[] ViscosityCoefficients { get; set; }
+
+        public IAfamPropertyValue BoilingPoint
+        {
+            get { return Constant("NormalBoilingPoint", "Temperature"); }
+        }
+
+        public IAfamPropertyValue GetProperty(IAfamProperty property)
+        {
+            return GetPropertyByName(property.Name);
+        }
+
+        /// <summary>
+        /// The constant as a value; an empty value when the component has none.
+        /// </summary>
+        public IAfamPropertyValue GetPropertyByName(string propertyName)
+        {
+            IAfamProperty property = _propertyList.Find(propertyName);
+            return Constant(propertyName, property == null ? "Dimensionless" : property.UnitDimensionName);
+        }
+
+        private IAfamPropertyValue Constant(string propertyName, string dimensionName)
+        {
+            AfamPropertyValue value = new AfamPropertyValue(null, dimensionName, null);
+            double constant;
+            if (_constants.TryGetValue(propertyName, out constant))
+            {
+                value.ValueSI = constant;
+            }
+            return value;
+        }
+
+        public double[] ViscParams()
+        {
+            return ViscosityCoefficients;
+        }
+    }
+
+    /// <summary>
+    /// The pure components, read from Data/Components.tsv.
+    /// </summary>
+    public class AfamComponentList : IAfamComponentList
+    {
+        private readonly IAfamPropertyList _propertyList;
+        private readonly List<AfamComponent> _components = new List<AfamComponent>();
+
+        public AfamComponentList(string fileName, IAfamPropertyList propertyList)
+        {
+            _propertyList = propertyList;
+            string[] header;
+            foreach (string[] row in AfamDataFile.Read(fileName, out header))
+            {
+                AfamComponent component = (AfamComponent)AddComponent(row[0], row[3], row[4], row[1]);
+                component.HysysID = int.Parse(row[2]);
+                for (int i = 5; i < 13; i++)
+                {
+                    if (row[i].Length > 0)
+                    {
+                        component.Constants[header[i]] = AfamDataFile.Number(row[i]);
+                    }
+                }
+                if (row[13].Length > 0)
+                {
+                    component.ViscosityCoefficients = row.Skip(13).Take(7).Select(t => AfamDataFile.Number(t)).ToArray();
+                }
+            }
+        }
+
+        public IEnumerable<IAfamComponent> Components
+        {
+            get { return _components; }
+        }
+
+        public bool RefsysFlag { get; set; }
+
+        public IAfamComponent FindComponent(string componentName)
+        {
+            return _components.FirstOrDefault(c => c.Name == componentName || c.Aliases.Contains(componentName));
+        }
+
+        /// <summary>
+        /// The name of the component shown under the display name; null when there is none.
+        /// </summary>
+        public string GetComponentNameByDisplayName(string displayName)
+        {
+            AfamComponent component = _components.FirstOrDefault(c => c.DisplayName == displayName || c.HysysDisplayName == displayName);
+            return component == null ? null : component.Name;
+        }
+
+        /// <summary>
+        /// The display name of the component; the name itself when the list has no such component.
+        /// </summary>
+        public string GetDisplayNameByComponentName(string componentName)
+        {
+            IAfamComponent component = FindComponent(componentName);
+            return component == null ? componentName : component.DisplayName;
+        }
+
+        public IEnumerable<IAfamComponent> ComponentsByGroup(string groupName)
+        {
+            return _components.Where(c => c.Group == groupName).ToList();
+        }
+
+        public string[] ComponentNamesByGroup(string groupName)
+        {
+            return ComponentsByGroup(groupName).Select(c => c.Name).ToArray();
+        }
+
+        public IAfamComponent AddComponent(string name, string casNumber, string formula, string type)
+        {
+            AfamComponent component = new AfamComponent(_propertyList, name, casNumber, formula, type);
+            _components.Add(component);
+            return component;
+        }
+    }
+}

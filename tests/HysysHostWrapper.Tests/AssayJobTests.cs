@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BelneLia.TorroRex;
+using BelneLia.TorroRex.HysysHostWrapper;
+using BelneLia.TorroRex.Infrastructure;
+using BelneLia.TorroRex.UI.Infrastructure;
+using BelneLia.Visualisation.CommonShell;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Modularity;
+using Microsoft.Practices.Composite.Presentation.Commands;
+using Unity;
+using Xunit;
+
+namespace HysysHostWrapper.Tests
+{
+    /// <summary>
+    /// H3 to H8 as the HYSYS adaptor calls them, on the in-memory model (a case manager and a current case) with the
+    /// plug-in's module loaded and its host commands made (HysysHostAgent.Initialize does that; they hold the container
+    /// for the simulation-environment calls); the shell's document and view models are plain test doubles.
+    /// </summary>
+    public class AssayJobTests
+    {
+        private readonly UnityContainer _container = new UnityContainer();
+        private readonly EventAggregator _eventAggregator = new EventAggregator();
+        private readonly AfamCase _case;
+        private readonly AFAMBasicViewModel _caseModel = new AFAMBasicViewModel { Name = "Case" };
+
+        public AssayJobTests()
+        {
+            _container.RegisterInstance<IEventAggregator>(_eventAggregator);
+            _container.RegisterInstance<IScreenFactoryCatalog>(new ScreenFactoryCatalog());
+            _container.RegisterInstance<ICommonShellViewRegistry>(new CommonShellViewRegistry());
+            new ModuleManager(_container, new ModuleCatalog().AddModule(typeof(Module))).Run();
+            _container.Resolve<IHysysHostCommand>();
+            var manager = new AfamCaseManager(_container);
+            _container.RegisterInstance<IAfamUnitTable>(manager.UnitTable(true));
+            _container.RegisterInstance<IAfamPropertyList>(manager.PropertyTable(true));
+            _container.RegisterInstance<IAfamComponentList>(manager.ComponentTable());
+            _case = new AfamCase(manager);
+            _caseModel.Children.Add(new AFAMBasicViewModel { Name = "Assays" });
+            _container.RegisterType<IValvariaViewModel, AFAMBasicViewModel>("VALVARIAAssayViewModel");
+            _container.RegisterInstance<IValvariaDocument>(Fake<IValvariaDocument>.With(new Dictionary<string, object>
+            {
+                { "GetCurrentCase", _case },
+                { "GetCurrentCaseModel", _caseModel },
+                { "GetAssayViewModelByUUID", new Func<object[], object>(a => _caseModel.Children[0].Children.FirstOrDefault(vm => Equals((vm.GetDataObject() as IAfamAssay).uuid, a[0]))) }
+            }));
+        }
+
+        private static string ReadData(string name)
+        {
+            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(AssayJobTests).Assembly.CodeBase).LocalPath), "data", name));
+        }
+
+        private HysysPropertyTableHelper Helper()
+        {
+            return new HysysPropertyTableHelper(_container, _eventAggregator);
+        }
+
+        // H4: an assay from a CSV file holds its cuts, their values and its TBP curve, has the fluid package and is in the tree.
+        [Fact]
+        public void AssayFromCsvHoldsItsCutsAndValues()
+        {
+            IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
+
+            Guid id = Helper().CreateAssayFromCSVFile("FP1", ReadData("Assay.csv"));
+
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            Assert.Equal(assay.uuid, id);
+            Assert.Equal("Sample1", assay.Name);
+            Assert.Same(fp, assay.RefsysFluidPkg);
+            IAfamPropertiesForCutsTable input = assay.namedRawDataCuts["Input"];
+            Assert.Equal(new[] { "Naphtha", "Kerosene", "Diesel", "Residue" }, input.Cuts.Cuts.Select(c => c.Name));
+            IAfamPropertyInstance density = Assert.Single(input.Properties.PropertyInstancesForProperty("StdLiquidDensity"));
+            Assert.Equal(850, input[input.Cuts[2], density].ValueSI, 6);
+            Assert.Equal(VALVARIAPreDefineValue.IBP, input.Cuts[0].LowerTemperature.ValueSI);
+            Assert.Equal(7, assay.DistillationData.Properties.Length);
+            Assert.Same(assay, Assert.Single(_caseModel.Children[0].Children).GetDataObject());
+        }
+
+        // H4: an assay from HYSYS's assay XML holds its cuts and values.
+        [Fact]
+        public void AssayFromXmlHoldsItsCutsAndValues()
+        {
+            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            Assert.Equal(assay.uuid, id);
+            Assert.Equal("Sample2", assay.Name);
+            IAfamPropertiesForCutsTable input = assay.namedRawDataCuts["Input"];
+            Assert.Equal(new[] { "Naphtha", "Residue" }, input.Cuts.Cuts.Select(c => c.Name));
+            IAfamPropertyInstance sulfur = Assert.Single(input.Properties.PropertyInstancesForProperty("SulfurByWt"));
+            Assert.Equal(2.9, input[input.Cuts[1], sulfur].ValueSI, 6);
+            Assert.Equal(VALVARIAPreDefineValue.FBP, input.Cuts[1].UpperTemperature.ValueSI);
+        }
+
+        // H4: assay XML that cannot be read gives an empty id and no assay; a missing assay has no characterized data.
+        [Fact]
+        public void InvalidAssayXmlGivesEmptyId()
+        {
+            Assert.Equal(Guid.Empty, Helper().CreateAssayFromXml("FP1", "<Assay Name=\"X\">"));
+            Assert.Equal(Guid.Empty, Helper().CreateAssayFromXml("FP1", "<Assay />"));
+            Assert.Empty(_case.Assays);
+            Assert.Null(Helper().GetCharacterizeData(Guid.NewGuid()));
+        }
+
+        // H6: HYSYS display units that no unit set holds make a new unit set, which the case then uses.
+        [Fact]
+        public void DisplayUnitSetIsCreatedWhenNoneMatches()
+        {
+            var changes = new List<VALVARIAGlobalUnitSetChangedEventArgs>();
+            _eventAggregator.GetEvent<VALVARIAGlobalUnitSetChangedEvent>().Subscribe(e => changes.Add(e));
+            var hysysUnits = new Dictionary<string, string> { { "Temperature", "F" }, { "Pressure", "kPa" } };
+
+            Helper().SetDisplayUnits("SI", hysysUnits);
+            Helper().SetDisplayUnits("SI", hysysUnits);
+
+            Assert.Equal("CustomerUS0", _case.CurrentUnits.Name);
+            Assert.Equal("F", _case.CurrentUnits.GetUnitValueForDimension("Temperature").Name);
+            Assert.Equal("kPa", _case.CurrentUnits.GetUnitValueForDimension("Pressure").Name);
+            Assert.Single(changes);
+        }
+
+        // H8: a cell of the distillation table is read back in HYSYS units (C), whatever unit the data came in;
+        // results are only given for a calculated assay.
+        [Fact]
+        public void DistillationCellIsReadInHysysUnits()
+        {
+            Guid id = Helper().CreateAssayFromCSVFile("FP1", "Name: Hot\nTBP,\n%Vol,Temperature (F)\n10,122\n50,212\n");
+            var link = new HysysObjectLinkSupport(_container, _eventAggregator);
+
+            Assert.Equal(100, link.GetAssayDistillationCutPropertyValue(id, true, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 50, 0, 1), 6);
+            Assert.Equal(50, link.GetAssayDistillationCutPropertyValue(id, true, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 10, 0, 1), 6);
+            Assert.True(double.IsNaN(link.GetAssayDistillationCutPropertyValue(id, true, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 50, 1, 1)));
+            Assert.True(double.IsNaN(link.GetAssayDistillationCutPropertyValue(id, false, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 50, 0, 1)));
+            Assert.Equal(new[] { "10% ", "50% " }, link.GetAssayDistillationTablePropertyInstances(id, true));
+        }
+
+        // H4: an assay restored from HYSYS keeps the property table HYSYS had as the data to characterize over.
+        [Fact]
+        public void RestoredAssayKeepsTheHysysPropertyTable()
+        {
+            IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
+            string table = "Name: Sample2\nProperty Table,\nCut,IBP (C),FBP (C),StdLiquidDensity (kg/m3),SulfurByWt (%)\nNBP[0]150*,140,160,745.5,0.1\nNBP[0]450*,400,FBP,930,2.5\n";
+
+            Guid id = Helper().RestoreHYSYSAssay("FP1", ReadData("Assay.xml"), table);
+
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            Assert.Equal(assay.uuid, id);
+            Assert.Same(fp, assay.RefsysFluidPkg);
+            Assert.Equal((int)ValvariaOverwriteOptions.RefSYS, assay.OverWriteType);
+            IAfamPropertiesForCutsTable csv = assay.namedRawDataCuts["InputByCSV"];
+            Assert.Equal(new[] { "NBP[0]150*", "NBP[0]450*" }, csv.Cuts.Cuts.Select(c => c.Name));
+            IAfamPropertyInstance density = Assert.Single(csv.Properties.PropertyInstancesForProperty("StdLiquidDensity"));
+            Assert.Equal(930, csv[csv.Cuts[1], density].ValueSI, 6);
+            Assert.Equal(2, assay.namedRawDataCuts["Input"].Cuts.Length);
+        }
+
+        // H4: an assay without a fluid package gives no characterized data; HYSYS is told why.
+        [Fact]
+        public void AssayWithoutFluidPackageGivesNoCharacterizedData()
+        {
+            var messages = new List<VALVARIAPublishMessageToHYSYSEventArgs>();
+            _eventAggregator.GetEvent<VALVARIAPublishMessageToHYSYSEvent>().Subscribe(e => messages.Add(e));
+            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+
+            Assert.Null(Helper().GetCharacterizeData(id));
+            Assert.Contains("Sample2", Assert.Single(messages).Message);
+        }
+
+        // H3: renaming a fluid package renames the case's default one too, and HYSYS hears old and new name.
+        [Fact]
+        public void FluidPackageRenameFollowsTheDefault()
+        {
+            IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
+            _case.DefaultRefsysFP = "FP1";
+            var changes = new List<AFAMHYSYSFluidPackageEventArgs>();
+            _eventAggregator.GetEvent<AFAMHYSYSFluidPackageEvent>().Subscribe(e => changes.Add(e));
+
+            Helper().UpdateFluidPackageName(fp.uuid, "FP2");
+            Helper().UpdateFluidPackageName(Guid.NewGuid(), "FP3");
+
+            Assert.Equal("FP2", fp.FluidPackageName);
+            Assert.Equal("FP2", _case.DefaultRefsysFP);
+            var change = Assert.Single(changes);
+            Assert.Equal(HYSYSFluidPackageChangeType.UpdateName, change.ChangeType);
+            Assert.Equal("FP1", change.OldName);
+            Assert.Equal("FP2", change.NewName);
+        }
+
+        // H5: a clone gets a free name; the assay is switched to another fluid package, then removed.
+        [Fact]
+        public void SimulationAssaysAreClonedSwitchedAndRemoved()
+        {
+            IAfamAssayRefsys fp2 = _case.CreateFluidPackage("FP2");
+            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+            var deleted = new List<Guid>();
+            _eventAggregator.GetEvent<VALVARIAAssayDeletedEvent>().Subscribe(e => deleted.AddRange(e.AssaysID));
+
+            Guid clone = Helper().CloneAssayInSimEnv(id, "Sample2");
+            Helper().SwitchAssayFluidPackageInSimEnv(clone, fp2.uuid);
+            bool removed = Helper().RemoveAssayInSimEnv(id);
+
+            IAfamAssay copy = Assert.Single(_case.Assays);
+            Assert.Equal(clone, copy.uuid);
+            Assert.Equal("Sample2 - 1", copy.Name);
+            Assert.Same(fp2, copy.RefsysFluidPkg);
+            Assert.True(removed);
+            Assert.Equal(new[] { id }, deleted);
+            Assert.Equal(2, copy.namedRawDataCuts["Input"].Cuts.Length);
+        }
+
+        // H5: auto-characterization is switched for the assays that differ, and only those are announced.
+        [Fact]
+        public void AutocharacterizationIsSwitchedForAssaysThatDiffer()
+        {
+            Guid first = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+            Guid second = Helper().CreateAssayFromCSVFile("FP1", ReadData("Assay.csv"));
+            _case.Assays.First(a => a.uuid == first).IsAutoCharacterize = true;
+            var announced = new List<Guid>();
+            _eventAggregator.GetEvent<VALVARIASetAssayAutoCharacterizeFlagEvent>().Subscribe(e => announced.AddRange(e.AssaysID));
+
+            Helper().SetAutocharacterizationForAllAssays(true);
+
+            Assert.All(_case.Assays, a => Assert.True(a.IsAutoCharacterize));
+            Assert.Equal(new[] { second }, announced);
+        }
+
+        // H5: editing an assay in the simulation environment opens its assay watcher for the stream.
+        [Fact]
+        public void EditInSimulationOpensTheAssayWatcher()
+        {
+            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+            var shown = new List<ShowScreenEventArgs>();
+            _eventAggregator.GetEvent<ShowScreenEvent>().Subscribe(e => shown.Add(e));
+
+            Helper().EditSelectedAssayInSimEnv(id, "Feed1");
+
+            ShowScreenEventArgs screen = Assert.Single(shown);
+            Assert.Equal(VALVARIAAssayWatcherScreen.FactoryKey, screen.ScreenFactoryKey);
+            var subject = Assert.IsType<AFAMAssayWatcherScreenSubject>(screen.ScreenSubject);
+            Assert.Equal("Feed1", subject.StreamName);
+            Assert.Equal(id, (((AFAMAssayWatcherViewModel)subject.ViewModel).Assay).uuid);
+        }
+
+        // H7: a user property is edited by the shell's property manager; adding and removing one is announced.
+        [Fact]
+        public void UserPropertiesGoToThePropertyManagerAndAreAnnounced()
+        {
+            var edited = new List<object>();
+            var propertyManager = new AFAMBasicViewModel();
+            propertyManager.ResetCommand("EditUserPropertyInHysys", new DelegateCommand<object>(p => edited.Add(p)));
+            _container.RegisterInstance<IValvariaViewModel>("VALVARIAPropertyManagerViewModel", propertyManager);
+            var customizations = new List<VALVARIAPropertyCustomizationEventArgs>();
+            _eventAggregator.GetEvent<VALVARIAPropertyCustomizationEvent>().Subscribe(e => customizations.Add(e));
+            IAfamProperty sulfur = _container.Resolve<IAfamPropertyList>().Find("SulfurByWt");
+            Guid added = Guid.NewGuid();
+            Guid removed = Guid.NewGuid();
+
+            Helper().EditUserProperty(sulfur);
+            Helper().PublishEventForAddingProperty(added);
+            Helper().PublishEventForRemovingProperty(removed);
+
+            Assert.Same(sulfur, Assert.Single(edited));
+            Assert.Equal(new[] { added, removed }, customizations.Select(c => c.PropertyId));
+            Assert.Equal(VALVARIAPropertyCustomerizationType.CustomerAddingProperty, customizations[0].CustomizationType);
+            Assert.Equal(VALVARIAPropertyCustomerizationType.CustomerRemovingProperty, customizations[1].CustomizationType);
+        }
+    }
+}
