@@ -1,4 +1,5 @@
-// Clicks OK on the integrator's message boxes as PIMS's user would, after writing their caption and text.
+// Clicks OK on the integrator's message boxes as PIMS's user would, after writing their caption and text
+// (to the log, if one is given) and keeping them. The integrator tests use it too.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,12 +14,17 @@ namespace PimsHost
         private readonly System.Threading.Timer timer;
         private readonly TextWriter log;
         private readonly HashSet<Form> seen = new HashSet<Form>();
+        private readonly List<string> captions = new List<string>();
+        private readonly List<string> texts = new List<string>();
 
-        public DialogCloser(TextWriter log)
+        public DialogCloser(TextWriter log = null)
         {
             this.log = log;
-            timer = new System.Threading.Timer(_ => CloseDialogs(), null, 200, 200);
+            timer = new System.Threading.Timer(_ => CloseDialogs(), null, 100, 100);
         }
+
+        public List<string> Captions { get { lock (captions) return new List<string>(captions); } }
+        public List<string> Texts { get { lock (captions) return new List<string>(texts); } }
 
         private void CloseDialogs()
         {
@@ -37,7 +43,14 @@ namespace PimsHost
                 if (form.IsHandleCreated && form.Visible && form.Modal && seen.Add(form))
                 {
                     FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    log.WriteLine("MessageBox [" + form.Text + "] " + (text == null ? "" : text.GetValue(form)));
+                    string message = text == null ? "" : (string)text.GetValue(form);
+                    lock (captions)
+                    {
+                        captions.Add(form.Text);
+                        texts.Add(message);
+                    }
+                    if (log != null)
+                        log.WriteLine("MessageBox [" + form.Text + "] " + message);
                     form.BeginInvoke((MethodInvoker)(() =>
                     {
                         if (form.AcceptButton != null)

@@ -6,6 +6,7 @@ using System.ServiceModel;
 using AspenPimsDataSource;
 using Belnelia.Integration.Pims.Integrator;
 using OrionServer;
+using PimsHost;
 using PSCAssayContract;
 using Xunit;
 
