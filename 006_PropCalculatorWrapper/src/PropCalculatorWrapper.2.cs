@@ -437,7 +437,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     // Find the root multiplier
                     double mult = FindRootMultiplier(wholeCrude, bulkValue, pures, microCutVals, volByMolFracs, method,
                         mCutInst.Property.Name, assay, _unitTable, isConvert);
-                    if (mult != FEMPTY && isConvert && method != null)
+                    if (mult != FEMPTY && (isConvert && method != null || method == "MassBlend" || method == "VolumeBlend"))
                         mult *= 100;
                     // Apply the adjustment equation to the values of microCutVals
                     if (mult != FEMPTY)

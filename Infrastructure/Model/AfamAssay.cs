@@ -297,8 +297,23 @@ namespace BelneLia.TorroRex.Infrastructure
             Engine.ReCut(this, table);
         }
 
+        /// <summary>
+        /// The RefSYS property table gets a cut for each hypothetical component of the fluid package (its boiling range,
+        /// named as in the simulator), into which the engine recuts the micro-cuts.
+        /// </summary>
         public void ReCutRefSYSPropertyTable()
         {
+            RefSYSPropertyTable.Reset();
+            if (RefsysFluidPkg != null)
+            {
+                foreach (IRefsysComponent component in RefsysFluidPkg.Complist.Where(c => c.IsHypo))
+                {
+                    IAfamCutDescription cut = RefSYSPropertyTable.Cuts.CreateCut();
+                    cut.Name = component.RefsysName;
+                    cut.LowerTemperature.ValueSI = component.IBP;
+                    cut.UpperTemperature.ValueSI = component.FBP;
+                }
+            }
             Engine.ReCutRefSYSTable(this);
         }
 
@@ -342,7 +357,8 @@ namespace BelneLia.TorroRex.Infrastructure
         }
 
         /// <summary>
-        /// The bulk (whole crude, IBP to FBP) value of the property in the merged input; an empty value when none is given.
+        /// The bulk (whole crude, IBP to FBP) value of the property in the merged input; when none is given, that of the
+        /// characterized assay (recut from its micro-cuts), else an empty value.
         /// </summary>
         public IAfamParameterizedPropertyValue BulkProperty(IAfamPropertyInstance instance)
         {
@@ -350,6 +366,11 @@ namespace BelneLia.TorroRex.Infrastructure
             IAfamCutDescription wholeCrude = MergedRawData.Cuts.Cuts.FirstOrDefault(c =>
                 c.LowerTemperature.Relationship == AfamRelative.rlInitialBoilingPoint && c.UpperTemperature.Relationship == AfamRelative.rlFinalBoilingPoint);
             IAfamPropertyValue value = data == null || wholeCrude == null ? null : MergedRawData[wholeCrude, data];
+            if (value == null && ((AfamAssayDescription)Description).Status == ValvariaAssayStatus.Characterized)
+            {
+                // not in the input: the characterized whole crude, recut from the micro-cuts
+                value = CutProperty(instance, AFAMPreDefineValue.IBP, AFAMPreDefineValue.FBP);
+            }
             return (IAfamParameterizedPropertyValue)(value ?? instance.CreatePropertyValue());
         }
 

@@ -146,9 +146,32 @@ namespace BelneLia.TorroRex.Infrastructure
             ComputedCompositeDistribution = new Dictionary<string, double[,]>();
             AdvClassesUserSelectedList = new Dictionary<string, string>();
             DicAvgProperty = new Dictionary<string, List<IAfamPropertyValue>>();
+            for (int i = 0; i < ClassCount; i++)
+            {
+                ListClassWeight.Add(new AfamAssayMCParam());
+                DicAvgProperty.Add("Class" + i, new List<IAfamPropertyValue>
+                {
+                    new AfamPropertyValue(null, "MassDensity", null), new AfamPropertyValue(null, "Temperature", null), new AfamPropertyValue(null, "Dimensionless", null)
+                });
+            }
+            for (int i = 0; i < ViscosityParamCount; i++)
+            {
+                ListViscosity.Add(new AfamAssayMCParam());
+            }
+            for (int i = 0; i < DistributionCount; i++)
+            {
+                ListMolDistribution.Add(new AfamAssayMCMolDist());
+            }
             RegTol = 1.0e-6;
             RegMaxIter = 100;
         }
+
+        /// <summary>
+        /// Sizes of the lists as the engine reads them: its molecular classes (ClassWeightParamName, with the class
+        /// averages of density, boiling point and critical point in DicAvgProperty), its viscosity parameters and the
+        /// distributions of MolModelGen.csv, in their order. DictionaryMolDist is filled by name by the assay's form.
+        /// </summary>
+        public const int ClassCount = 22, ViscosityParamCount = 4, DistributionCount = 76;
 
         public string MCAssayVersion { get; set; }
         public string MolecularBasedLibraryVersion { get; set; }
@@ -195,9 +218,12 @@ namespace BelneLia.TorroRex.Infrastructure
 
         public bool EnableRegression { get; set; }
 
+        /// <summary>
+        /// The molecular input is complete once a profile has given the assay its class weights.
+        /// </summary>
         public bool InputComplete
         {
-            get { return MassFrac != null; }
+            get { return ListClassWeight.Sum(w => w.MCParamValue) > 0; }
         }
 
         public double RegTol { get; set; }
@@ -207,6 +233,39 @@ namespace BelneLia.TorroRex.Infrastructure
         public double Residual { get; set; }
         public string ObjectiveFunction { get; set; }
         public int NumberOfIteration { get; set; }
+    }
+
+    /// <summary>
+    /// A parameter of the molecular characterization (a class weight, a viscosity parameter, a distribution parameter).
+    /// </summary>
+    public class AfamAssayMCParam : IAfamAssayMCParamBase
+    {
+        public string MCParamName { get; set; }
+        public string MCClassName { get; set; }
+        public double MCParamValue { get; set; }
+        public int MCParamStatus { get; set; }
+        public bool MCToBeRegressed { get; set; }
+        public double LowerBound { get; set; }
+        public double UpperBound { get; set; }
+    }
+
+    public class AfamAssayMCMolDist : IAfamAssayMCMolDist
+    {
+        public AfamAssayMCMolDist()
+        {
+            Parameter1 = new AfamAssayMCParam();
+            Parameter2 = new AfamAssayMCParam();
+        }
+
+        public string BelongToClass { get; set; }
+        public string DistributionName { get; set; }
+        public string StructureName { get; set; }
+        public double MCConstant { get; set; }
+        public int FunctionType { get; set; }
+        public IAfamAssayMCParamBase Parameter1 { get; private set; }
+        public IAfamAssayMCParamBase Parameter2 { get; private set; }
+        public double[] DiscreteProfileProbability { get; set; }
+        public bool ProfileHasDiscreteProbabilityValues { get; set; }
     }
 
     public class AfamAssayMCRegData : IAfamAssayMCRegData

@@ -104,16 +104,16 @@ namespace BelneLia.TorroRex.Infrastructure
             {
                 AfamComponent component = (AfamComponent)AddComponent(row[0], row[3], row[4], row[1]);
                 component.HysysID = int.Parse(row[2]);
-                for (int i = 5; i < 13; i++)
+                for (int i = 5; i < 14; i++)
                 {
                     if (row[i].Length > 0)
                     {
                         component.Constants[header[i]] = AfamDataFile.Number(row[i]);
                     }
                 }
-                if (row[13].Length > 0)
+                if (row[14].Length > 0)
                 {
-                    component.ViscosityCoefficients = row.Skip(13).Take(7).Select(t => AfamDataFile.Number(t)).ToArray();
+                    component.ViscosityCoefficients = row.Skip(14).Take(7).Select(t => AfamDataFile.Number(t)).ToArray();
                 }
             }
         }

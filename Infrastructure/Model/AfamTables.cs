@@ -227,10 +227,24 @@ namespace BelneLia.TorroRex.Infrastructure
             Merge(table, true);
         }
 
+        /// <summary>
+        /// A working copy: the same columns, copies of the cuts and values (the engine edits the copy's cuts).
+        /// </summary>
         public IAfamPropertiesForCutsTable CopyTable()
         {
             AfamPropertiesForCutsTable copy = new AfamPropertiesForCutsTable(_assay, Name);
-            copy.Merge(this);
+            copy.Properties.Merge(Properties);
+            foreach (IAfamCutDescription cut in Cuts.Cuts)
+            {
+                IAfamCutDescription cutCopy = copy.Cuts.CreateCut();
+                cutCopy.Name = cut.Name;
+                CopyValue(cut.LowerTemperature, cutCopy.LowerTemperature);
+                CopyValue(cut.UpperTemperature, cutCopy.UpperTemperature);
+                foreach (KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue> value in ValuesForCut(cut))
+                {
+                    CopyValue(value.Value, copy.CreateAt(cutCopy, value.Key));
+                }
+            }
             return copy;
         }
 

@@ -1,14 +1,21 @@
 // The shell's part, as the assay manager's shell does it at start: creates the Unity container and the event
 // aggregator, the case manager with a current case and the document, registers the engine (PropCalculatorWrapper)
-// as IAfamCalculateAssay, and loads the DataTest and PIMS support modules through the module manager. Then, as a
-// user of the test data would, builds the sample assay (IAfamTestData.Assay), characterizes it and prints the
-// characterized table in the case's current units.
+// as IAfamCalculateAssay and what the modules ask of the shell, and loads the DataTest, PIMS support and HYSYS
+// plug-in modules through the module manager.
+// Without arguments, as a user of the test data would, builds the sample assay (IAfamTestData.Assay), characterizes it
+// and prints the characterized table in the case's current units.
+// With a fluid-package XML file and an assay CSV file, runs as in HYSYS: the plug-in manager starts the HYSYS plug-in
+// (HysysHostAgent.Initialize), then, as the HYSYS adaptor does, creates the fluid package and the assay from the files,
+// switches the assay to auto-characterization and prints the property table the plug-in sends back (GetCharacterizeData).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
-using System.Windows.Input;
+using System.Xml.Linq;
 using BelneLia.TorroRex;
 using BelneLia.TorroRex.AfamPIMSSupport;
+using BelneLia.TorroRex.HysysHostWrapper;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.PropCalculatorWrapper;
 using BelneLia.TorroRex.UI.Infrastructure;
@@ -25,24 +32,82 @@ namespace AfamHost
         public static int Main(string[] args)
         {
             IUnityContainer container = new UnityContainer();
-            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            IEventAggregator eventAggregator = new EventAggregator();
+            container.RegisterInstance<IEventAggregator>(eventAggregator);
             container.RegisterInstance<IScreenFactoryCatalog>(new ScreenFactoryCatalog());
             container.RegisterInstance<ICommonShellViewRegistry>(new CommonShellViewRegistry());
+            container.RegisterInstance<IShellApplication>(new ShellApplication(eventAggregator));
+            container.RegisterInstance<IValvariaOptions>(new ValvariaOptions());
+            container.RegisterInstance<IValvariaNavigatorTreeNode>(new ValvariaNavigatorTreeNode());
 
             AfamCaseManager manager = new AfamCaseManager(container);
             container.RegisterInstance<IAfamCaseManager>(manager);
             container.RegisterInstance<IAfamUnitTable>(manager.UnitTable(true));
-            Document document = new Document(new AfamCase(manager));
+            container.RegisterInstance<IAfamPropertyList>(manager.PropertyTable(true));
+            container.RegisterInstance<IAfamComponentList>(manager.ComponentTable());
+            ValvariaDocument document = new ValvariaDocument(new AfamCase(manager));
             container.RegisterInstance<IAfamDocument>(document);
             container.RegisterInstance<IValvariaDocument>(document);
+            container.RegisterType<IValvariaViewModel, VALVARIAAssayViewModel>("VALVARIAAssayViewModel");
             container.RegisterType<IAfamCalculateAssay, PropCalculatorWrapper>(new ContainerControlledLifetimeManager());
 
             ModuleCatalog catalog = new ModuleCatalog()
                 .AddModule(typeof(BelneLia.TorroRex.DataTest.Module))
-                .AddModule(typeof(AfamPIMSSupportModule));
-            new ModuleManager(container, catalog).Run();
+                .AddModule(typeof(AfamPIMSSupportModule))
+                .AddModule(typeof(BelneLia.TorroRex.HysysHostWrapper.Module));
+            ModuleManager moduleManager = new ModuleManager(container, catalog);
+            container.RegisterInstance<IModuleCatalog>(catalog);
+            container.RegisterInstance<IModuleManager>(moduleManager);
+            moduleManager.Run();
             Console.WriteLine("Modules: " + string.Join(", ", catalog.Modules.Select(m => m.ModuleName)));
 
+            return args.Length == 2 ? RunInHysys(container, args[0], args[1]) : RunSample(container);
+        }
+
+        /// <summary>
+        /// The HYSYS plug-in started by the plug-in manager, then called as the HYSYS adaptor calls it; HYSYS's side of the
+        /// events is answered here. Exit code 0 when the plug-in sends a property table back, 1 when it sends none.
+        /// </summary>
+        private static int RunInHysys(IUnityContainer container, string fluidPackageFile, string assayFile)
+        {
+            IEventAggregator eventAggregator = container.Resolve<IEventAggregator>();
+            IAfamCase afamCase = container.Resolve<IValvariaDocument>().GetCurrentCase();
+            // HYSYS can use a fluid package that holds at least three hypothetical components, the rule the plug-in applies
+            // itself when HYSYS updates a fluid package; HYSYS shows the plug-in's messages.
+            eventAggregator.GetEvent<VALVARIAConfirmFluidPackageIsValidEvent>().Subscribe(e =>
+                e.IsValid = afamCase.FindFluidPackage(e.FluidPackageId).Complist.Count(c => c.IsHypo) >= 3);
+            eventAggregator.GetEvent<VALVARIAPublishMessageToHYSYSEvent>().Subscribe(e => Console.WriteLine("Message to HYSYS: " + e.Message));
+
+            IHysysHostAgent agent = container.Resolve<IHysysHostAgent>();
+            Console.WriteLine("HYSYS plug-in started: " + agent.Initialize(null) + ", run mode " + container.Resolve<IValvariaOptions>().RunMode);
+
+            IHysysPropertyTableHelper helper = new HysysPropertyTableHelper(container, eventAggregator);
+            string fluidPackageXml = File.ReadAllText(fluidPackageFile);
+            string fluidPackageName = (string)XDocument.Parse(fluidPackageXml).Root.Element("FluidTransfer").Attribute("Name");
+            IAfamAssayRefsys fluidPackage = afamCase.FindFluidPackage(helper.CreateFluidPackage(fluidPackageName, fluidPackageXml));
+            Console.WriteLine("Fluid package: " + fluidPackage.FluidPackageName + ", valid " + fluidPackage.IsValid + ", components "
+                + string.Join(", ", fluidPackage.Complist.Select(c => c.RefsysName + (c.IsHypo ? "" : " = " + c.AfamName))));
+
+            Guid assayId = helper.CreateAssayFromCSVFile(fluidPackageName, File.ReadAllText(assayFile));
+            IAfamAssay assay = afamCase.Assays.First(a => a.uuid == assayId);
+            Console.WriteLine("Assay: " + assay.Name + ", fluid package " + assay.FluidPackageName);
+            helper.SetAutocharacterizationForAssays(new List<Guid> { assayId }, true);
+
+            string table = helper.GetCharacterizeData(assayId);
+            Console.WriteLine("Characterized: " + (assay.Description.Status == ValvariaAssayStatus.Characterized));
+            foreach (string error in assay.Errors)
+            {
+                Console.WriteLine("  " + error);
+            }
+            Console.Write(table);
+            return string.IsNullOrEmpty(table) ? 1 : 0;
+        }
+
+        /// <summary>
+        /// The sample assay of the test data, characterized. Exit code 0 when the engine answered, 1 when it threw.
+        /// </summary>
+        private static int RunSample(IUnityContainer container)
+        {
             IAfamTestData testData = container.Resolve<IAfamTestData>();
             IAfamAssay assay = testData.Assay;
             Console.WriteLine("Assay: " + assay.Name + " in case " + testData.AfamCase.uuid + ", units " + testData.AfamCase.CurrentUnits.Name);
@@ -106,53 +171,6 @@ namespace AfamHost
                 return "FBP";
             }
             return value.GetValueInUnits(unit).ToString("0.#", CultureInfo.InvariantCulture);
-        }
-    }
-
-    /// <summary>
-    /// The shell's document as far as the modules use it: the current case. There are no views here.
-    /// </summary>
-    public class Document : IValvariaDocument
-    {
-        private readonly IAfamCase _case;
-
-        public Document(IAfamCase afamCase)
-        {
-            _case = afamCase;
-        }
-
-        public IAfamCase GetCurrentCase()
-        {
-            return _case;
-        }
-
-        public IValvariaViewModel GetCurrentCaseModel()
-        {
-            return null;
-        }
-
-        public IValvariaViewModel GetAssayViewModelByUUID(Guid assayId)
-        {
-            return null;
-        }
-
-        public void RunCommand(string commandName, object args)
-        {
-        }
-
-        public ICommand GetCommand(string commandName)
-        {
-            return null;
-        }
-
-        public void ResetCommand(string commandName, ICommand command)
-        {
-        }
-
-        public bool DisplayContextRibbon { get; set; }
-
-        public void SetupHelpEvent()
-        {
         }
     }
 }

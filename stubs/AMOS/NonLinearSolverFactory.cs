@@ -123,7 +123,13 @@ namespace AMOSNonLinear
             double fTol = GetDouble("RelFTol", 1e-10);
             var lm = new LevenbergMarquardtMinimizer(1e-3, 1e-15, 1e-15, fTol * 0.5 * r0.Sum(v => v * v), maxIter);
             double[] xBest = x;
-            try
+            if (isFixed.All(v => v))
+            {
+                // nothing to vary: the starting point is the solution
+                status = Converged;
+                numIter = 0;
+            }
+            else try
             {
                 NonlinearMinimizationResult result = lm.FindMinimum(model, Vector<double>.Build.Dense(x),
                     finite ? Vector<double>.Build.Dense(lb) : null, finite ? Vector<double>.Build.Dense(ub) : null, null, isFixed.ToList());

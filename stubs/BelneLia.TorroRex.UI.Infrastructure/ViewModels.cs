@@ -1,6 +1,6 @@
 // Stand-in for the shell's UI infrastructure (BelneLia.TorroRex.UI.Infrastructure), view models: the view-model
 // contract of the assay tree, a plain base view model keeping its data object, children and commands, and the
-// view models, screen subjects and screens that 001 registers or opens.
+// view models, screen subjects and screens that 001 registers or opens; a plain assay node with its characterization view.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -111,6 +111,31 @@ namespace BelneLia.TorroRex.UI.Infrastructure
 
     public class VALVARIAPropertyTableViewModel : AFAMBasicViewModel
     {
+    }
+
+    /// <summary>An assay's node in the case tree, with its characterization view.</summary>
+    public class VALVARIAAssayViewModel : AFAMBasicViewModel
+    {
+        public VALVARIAAssayViewModel()
+        {
+            Children.Add(new ValvariaCharacterizationViewModel { Parent = this });
+        }
+    }
+
+    /// <summary>The characterization view of an assay, holding the extra tabs a host adds.</summary>
+    public class ValvariaCharacterizationViewModel : AFAMBasicViewModel, IValvariaContentManager
+    {
+        private readonly List<IValvariaUIContent> _contents = new List<IValvariaUIContent>();
+
+        public IEnumerable<IValvariaUIContent> AdditionalContents
+        {
+            get { return _contents; }
+        }
+
+        public void InsertUIItem(IValvariaUIContent item)
+        {
+            _contents.Add(item);
+        }
     }
 
     public class TreeNavigatorViewModel

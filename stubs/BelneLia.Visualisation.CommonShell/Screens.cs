@@ -1,7 +1,10 @@
 // Stand-in for the CommonShell (BelneLia.Visualisation.CommonShell), screens: what a part asks of the shell to
-// show, find, activate and close screens, and the registries the shell hands to each module.
+// show, find, activate and close screens, and the registries the shell hands to each module; a plain shell
+// application whose one window shows a screen for each ShowScreenEvent.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Practices.Composite.Events;
 
 namespace BelneLia.Visualisation.CommonShell
 {
@@ -66,6 +69,61 @@ namespace BelneLia.Visualisation.CommonShell
     public interface IShellApplication
     {
         IShellWindow ActiveWindow { get; }
+    }
+
+    /// <summary>A screen of the shell: what it shows.</summary>
+    public class Screen : IScreen
+    {
+        public object ScreenSubject { get; set; }
+    }
+
+    /// <summary>A window of the shell: its screens, the last shown or activated one active.</summary>
+    public class ShellWindow : IShellWindow
+    {
+        private readonly List<IScreen> _screens = new List<IScreen>();
+
+        public IScreen ActiveScreen { get; private set; }
+
+        public void ShowScreen(IScreen screen)
+        {
+            _screens.Add(screen);
+            ActiveScreen = screen;
+        }
+
+        public IScreen FindScreen(Func<IScreen, bool> predicate)
+        {
+            return _screens.FirstOrDefault(predicate);
+        }
+
+        public void ActivateScreen(IScreen screen)
+        {
+            ActiveScreen = screen;
+        }
+
+        public void CloseScreen(IScreen screen)
+        {
+            _screens.Remove(screen);
+            if (ActiveScreen == screen)
+            {
+                ActiveScreen = _screens.LastOrDefault();
+            }
+        }
+    }
+
+    /// <summary>The shell with one window, which shows a new screen for each ShowScreenEvent.</summary>
+    public class ShellApplication : IShellApplication
+    {
+        private readonly ShellWindow _window = new ShellWindow();
+
+        public ShellApplication(IEventAggregator eventAggregator)
+        {
+            eventAggregator.GetEvent<ShowScreenEvent>().Subscribe(e => _window.ShowScreen(new Screen { ScreenSubject = e.ScreenSubject }));
+        }
+
+        public IShellWindow ActiveWindow
+        {
+            get { return _window; }
+        }
     }
 
     public interface IScreenFactoryCatalog

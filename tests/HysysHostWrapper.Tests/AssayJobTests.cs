@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BelneLia.TorroRex;
 using BelneLia.TorroRex.HysysHostWrapper;
@@ -8,7 +7,6 @@ using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
 using Xunit;
@@ -16,47 +14,32 @@ using Xunit;
 namespace HysysHostWrapper.Tests
 {
     /// <summary>
-    /// H3 to H8 as the HYSYS adaptor calls them, on the in-memory model (a case manager and a current case) with the
-    /// plug-in's module loaded and its host commands made (HysysHostAgent.Initialize does that; they hold the container
-    /// for the simulation-environment calls); the shell's document and view models are plain test doubles.
+    /// H3 to H8 as the HYSYS adaptor calls them, in the host (the plug-in's module loaded and started, the in-memory model
+    /// with the engine, the shell's document and view models).
     /// </summary>
     public class AssayJobTests
     {
-        private readonly UnityContainer _container = new UnityContainer();
-        private readonly EventAggregator _eventAggregator = new EventAggregator();
+        private readonly HysysHost _host = new HysysHost();
         private readonly AfamCase _case;
-        private readonly AFAMBasicViewModel _caseModel = new AFAMBasicViewModel { Name = "Case" };
+        private readonly EventAggregator _eventAggregator;
+        private readonly UnityContainer _container;
 
         public AssayJobTests()
         {
-            _container.RegisterInstance<IEventAggregator>(_eventAggregator);
-            _container.RegisterInstance<IScreenFactoryCatalog>(new ScreenFactoryCatalog());
-            _container.RegisterInstance<ICommonShellViewRegistry>(new CommonShellViewRegistry());
-            new ModuleManager(_container, new ModuleCatalog().AddModule(typeof(Module))).Run();
-            _container.Resolve<IHysysHostCommand>();
-            var manager = new AfamCaseManager(_container);
-            _container.RegisterInstance<IAfamUnitTable>(manager.UnitTable(true));
-            _container.RegisterInstance<IAfamPropertyList>(manager.PropertyTable(true));
-            _container.RegisterInstance<IAfamComponentList>(manager.ComponentTable());
-            _case = new AfamCase(manager);
-            _caseModel.Children.Add(new AFAMBasicViewModel { Name = "Assays" });
-            _container.RegisterType<IValvariaViewModel, AFAMBasicViewModel>("VALVARIAAssayViewModel");
-            _container.RegisterInstance<IValvariaDocument>(Fake<IValvariaDocument>.With(new Dictionary<string, object>
-            {
-                { "GetCurrentCase", _case },
-                { "GetCurrentCaseModel", _caseModel },
-                { "GetAssayViewModelByUUID", new Func<object[], object>(a => _caseModel.Children[0].Children.FirstOrDefault(vm => Equals((vm.GetDataObject() as IAfamAssay).uuid, a[0]))) }
-            }));
+            _case = _host.Case;
+            _eventAggregator = _host.EventAggregator;
+            _container = _host.Container;
+            _container.Resolve<IHysysHostAgent>().Initialize(null);
         }
 
         private static string ReadData(string name)
         {
-            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(AssayJobTests).Assembly.CodeBase).LocalPath), "data", name));
+            return HysysHost.ReadData(name);
         }
 
         private HysysPropertyTableHelper Helper()
         {
-            return new HysysPropertyTableHelper(_container, _eventAggregator);
+            return _host.Helper();
         }
 
         // H4: an assay from a CSV file holds its cuts, their values and its TBP curve, has the fluid package and is in the tree.
@@ -77,7 +60,33 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(850, input[input.Cuts[2], density].ValueSI, 6);
             Assert.Equal(VALVARIAPreDefineValue.IBP, input.Cuts[0].LowerTemperature.ValueSI);
             Assert.Equal(7, assay.DistillationData.Properties.Length);
-            Assert.Same(assay, Assert.Single(_caseModel.Children[0].Children).GetDataObject());
+            Assert.Same(assay, _host.Document.GetAssayViewModelByUUID(id).GetDataObject());
+        }
+
+        // H4: an assay from CSV, characterized by the engine on its input cuts, gives HYSYS a row for each hypo component
+        // of the fluid package: a component within one cut has that cut's density, one across two cuts lies between.
+        [Fact]
+        public void CharacterizedAssayFromCsvGivesHysysThePropertyTable()
+        {
+            Helper().CreateFluidPackage("FP1", ReadData("FluidPackage.xml"));
+            Guid id = Helper().CreateAssayFromCSVFile("FP1", ReadData("Assay.csv"));
+            Helper().SetAutocharacterizationForAssays(new List<Guid> { id }, true);
+
+            string data = Helper().GetCharacterizeData(id);
+
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            Assert.Equal(ValvariaAssayStatus.Characterized, assay.Description.Status);
+            Assert.Equal(new[] { "Naphtha", "Kerosene", "Diesel", "Residue" }, assay.Characterization.Cuts.Cuts.Select(c => c.Name));
+            string[] lines = data.Trim().Split('\n').Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "Name: Sample1", "Property Table," }, lines.Take(2));
+            int density = Array.IndexOf(lines[2].Split(','), "StdLiquidDensity (kg/m3)");
+            Dictionary<string, string[]> rows = lines.Skip(3).Select(l => l.Split(',')).ToDictionary(r => r[0]);
+            Assert.Equal(new[] { "NBP[0]150*", "NBP[0]180*", "NBP[0]450*" }, rows.Keys);
+            Assert.Equal(new[] { "140", "160" }, rows["NBP[0]150*"].Skip(1).Take(2));
+            Assert.Equal(745, double.Parse(rows["NBP[0]150*"][density]), 6);
+            Assert.InRange(double.Parse(rows["NBP[0]180*"][density]), 745.1, 799.9);
+            Assert.Equal("FBP", rows["NBP[0]450*"][2]);
+            Assert.Equal(960, double.Parse(rows["NBP[0]450*"][density]), 6);
         }
 
         // H4: an assay from HYSYS's assay XML holds its cuts and values.
@@ -129,7 +138,7 @@ namespace HysysHostWrapper.Tests
         public void DistillationCellIsReadInHysysUnits()
         {
             Guid id = Helper().CreateAssayFromCSVFile("FP1", "Name: Hot\nTBP,\n%Vol,Temperature (F)\n10,122\n50,212\n");
-            var link = new HysysObjectLinkSupport(_container, _eventAggregator);
+            var link = _host.ObjectLink();
 
             Assert.Equal(100, link.GetAssayDistillationCutPropertyValue(id, true, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 50, 0, 1), 6);
             Assert.Equal(50, link.GetAssayDistillationCutPropertyValue(id, true, VALVARIAPreDefineValue.IBP, VALVARIAPreDefineValue.FBP, 10, 0, 1), 6);

@@ -30,7 +30,8 @@ namespace BelneLia.TorroRex.HysysHostWrapper
         }
 
         /// <summary>
-        /// The unit HYSYS keeps a property of this dimension in; metals and nitrogen contents are in ppm.
+        /// The unit HYSYS keeps a property of this dimension (HYSYS's or the model's name) in; metals and nitrogen
+        /// contents are in ppm.
         /// </summary>
         /// <returns>the unit name, or empty when HYSYS has no internal unit for the dimension</returns>
         public static string GetHYSYSInternalUnitValue(string dimensionName, string propName)
@@ -50,10 +51,13 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 case "Temperature":
                     return "C";
                 case "Standard Density":
+                case "MassDensity":
                     return "kg/m3";
                 case "Kinematic Visc.":
+                case "KinematicViscosity":
                     return "cSt";
                 case "Acidity":
+                case "AcidNumber":
                     return "mg KOH/g";
                 case "Mass":
                     return "kg";
@@ -62,6 +66,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 case "Pressure":
                     return "kPa";
                 case "Small Length":
+                case "Length":
                     return "m";
                 case "Volume":
                     return "m3";

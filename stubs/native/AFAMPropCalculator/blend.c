@@ -196,8 +196,8 @@ int Blend_APIVisc(double Kw, double APIgr, double *kinVisc100F, double *kinVisc2
 int Blend_estimateCtoHRatio(double Tb, double spGr, double *CtoHratio)
 {
     if (Tb == FEMPTY || spGr == FEMPTY || Tb <= 0) return 0;
-    double T = Tb * 1.8, S = sgOf(spGr);
-    *CtoHratio = 3.4707e-3 * exp(1.485e-2 * T + 16.94 * S - 1.2492e-2 * T * S) * pow(T, -2.725) * pow(S, -6.798);
+    double T = Tb, S = sgOf(spGr);
+    *CtoHratio = 3.4707 * exp(1.485e-2 * T + 16.94 * S - 1.2492e-2 * T * S) * pow(T, -2.725) * pow(S, -6.798);
     return 1;
 }
 

@@ -84,16 +84,15 @@ int afam_spline(int n, const double *x, const double *y, int m, const double *xv
     return 1;
 }
 
-/* Cubic spline in log-log scale where every x and y is positive, else in linear scale. */
+/* Cubic spline of log y against x where every y is positive (values stay positive beyond the ends), else in linear scale. */
 int Blend_spline(int ndata, double *x, double *y, int npnts, double *xval, double *yval)
 {
     int logs = ndata > 0;
-    for (int i = 0; i < ndata; i++) if (x[i] <= 0 || y[i] <= 0) logs = 0;
-    for (int j = 0; j < npnts; j++) if (xval[j] <= 0) logs = 0;
+    for (int i = 0; i < ndata; i++) if (y[i] <= 0) logs = 0;
     if (!logs) return afam_spline(ndata, x, y, npnts, xval, yval);
     double *lx = malloc(sizeof(double) * ndata), *ly = malloc(sizeof(double) * ndata), *lv = malloc(sizeof(double) * (npnts + 1));
-    for (int i = 0; i < ndata; i++) { lx[i] = log(x[i]); ly[i] = log(y[i]); }
-    for (int j = 0; j < npnts; j++) lv[j] = log(xval[j]);
+    for (int i = 0; i < ndata; i++) { lx[i] = x[i]; ly[i] = log(y[i]); }
+    for (int j = 0; j < npnts; j++) lv[j] = xval[j];
     int ok = afam_spline(ndata, lx, ly, npnts, lv, yval);
     for (int j = 0; j < npnts; j++) yval[j] = exp(yval[j]);
     free(lx); free(ly); free(lv);

@@ -12,6 +12,11 @@
  * product properties are blended from the micro-cuts by yield (by volume, by weight, inverse, or the
  * temperature at a percent distilled for the T01..T99 rules). The XLP matrix is written as text.
  * Separation indexes and ECP offsets are kept and reported but do not enter the solve.
+ * Fixed model data (reconciliation targets) name a product (its flow), a tagged product property, a feed (its
+ * rate) or a model variable. The XLP file holds the case text, the matrix and the fixed data, so that the
+ * simulation host stand-in (oomfhost) rebuilds the same model from it. With the preference TRACELEVEL HIGH every
+ * solve through an entry point appends the product flows to XNLPCrudeMdl.trc in the work directory (or the
+ * current directory).
  * Names are at most 61 characters; name lists are returned as consecutive NUL-terminated strings.
  * File names may use a backslash as directory separator (the callers build Windows paths), as Mono's
  * IOMAP allows.
@@ -57,6 +62,7 @@ typedef struct {
     Opt *opts; Prop *props; Slate *slates; Crude *crudes; Feed *feeds; Mixer *mixers;
     Column *cols; Splitter *splits; Var *vars; VarSet *sets; FixData *fix;
     char *xlp;
+    char workDir[1024];
 } Model;
 
 #define GROW(arr, n) (arr = realloc(arr, sizeof(*(arr)) * ((n) + 1)), memset(&(arr)[n], 0, sizeof(*(arr))), &(arr)[(n)++])
@@ -467,6 +473,57 @@ static int solveAll(Model *m)
     return status;
 }
 
+/* the product flows of every solved column, appended to the trace file when TRACELEVEL is HIGH */
+static void trace(Model *m)
+{
+    char path[1200];
+    if (strcmp(option(m, "TRACELEVEL", "LOW"), "HIGH") != 0) return;
+    snprintf(path, sizeof path, "%s%sXNLPCrudeMdl.trc", m->workDir, m->workDir[0] ? "/" : "");
+    FILE *f = openFile(path, "a");
+    if (!f) return;
+    for (int i = 0; i < m->ncol; i++) {
+        Column *c = &m->cols[i];
+        if (!c->config || !c->solved) continue;
+        fprintf(f, "SOLVE\t%s\t%.10g\n", c->name, c->feed);
+        for (int j = 0; j < c->npure; j++) fprintf(f, "PRODUCT\t%s\t%.10g\n", c->pures[j].strm, c->pures[j].flow);
+        for (int j = 0; j < c->ncut; j++) fprintf(f, "PRODUCT\t%s\t%.10g\n", c->cuts[j].name, c->cuts[j].flow);
+    }
+    fclose(f);
+}
+
+/* the model quantity a fixed datum names: a product's flow, a tagged product property, a feed's rate, or a variable */
+static double fixedDataValue(Model *m, const char *name)
+{
+    char n[NAMELEN * 2];
+    for (int i = 0; i < m->ncol; i++) {
+        Column *c = &m->cols[i];
+        for (int j = 0; j < c->ncut; j++) {
+            Cut *cut = &c->cuts[j];
+            if (strcmp(cut->name, name) == 0) return c->solved ? cut->flow : NAN;
+            for (int k = 0; k < cut->nprop; k++)
+                if (cut->props[k].tag[0] && strcmp(cut->props[k].tag, name) == 0) {
+                    snprintf(n, sizeof n, "%s%s", cut->name, cut->props[k].prop);
+                    return getVar(m, n, NAN);
+                }
+        }
+        for (int j = 0; j < c->npure; j++) if (strcmp(c->pures[j].strm, name) == 0) return c->solved ? c->pures[j].flow : NAN;
+    }
+    Feed *f = findFeed(m, name);
+    if (f) return feedFlowInput(m, f);
+    return getVar(m, name, NAN);
+}
+
+/* reconciliation objective: weighted L1 distance of the fixed data */
+static double reconObjective(Model *m)
+{
+    double obj = 0;
+    for (int i = 0; i < m->nfix; i++) {
+        double v = fixedDataValue(m, m->fix[i].name);
+        if (isfinite(v)) obj += m->fix[i].weight * fabs(v - m->fix[i].value);
+    }
+    return obj;
+}
+
 /* input variables back to the definitions they came from */
 static void resetInputs(Model *m, int toDefinitions)
 {
@@ -496,8 +553,10 @@ static void resetInputs(Model *m, int toDefinitions)
 
 int XSCDcreate(void **ctrl, int traceLev, const char *systemDir, const char *workDir, const char *oomfDir)
 {
-    *ctrl = calloc(1, sizeof(Model));
-    return *ctrl ? 0 : 1;
+    Model *m = calloc(1, sizeof(Model));
+    *ctrl = m;
+    if (m && workDir) snprintf(m->workDir, sizeof m->workDir, "%s", workDir);
+    return m ? 0 : 1;
 }
 
 int XSCDdestroy(Model *m)
@@ -1205,7 +1264,7 @@ int RestoreConfiguration(Model *m, const char *file)
         if (!strcmp(k, "SCDCASE")) status = 0;
         else if (status != 0) break;                  /* not a case file of this model */
         else if (!strcmp(k, "END")) break;
-        else if (!strcmp(k, "PREF") && n >= 3) rc = SetCrudeMdlPreference(m, t[1], t[2]);
+        else if (!strcmp(k, "PREF") && n >= 2) rc = SetCrudeMdlPreference(m, t[1], n > 2 ? t[2] : "");
         else if (!strcmp(k, "PROP") && n >= 7) rc = addProp(m, t[1], atoi(t[2]), atof(t[3]), atof(t[4]), atoi(t[5]), atoi(t[6]));
         else if (!strcmp(k, "SLATE") && n >= 3) rc = AddMicroCutSlateDefinition(m, t[1], atoi(t[2]));
         else if (!strcmp(k, "MC") && n >= 6) rc = AddMicroCutDefToSlate(m, t[1], t[2], atof(t[3]), atof(t[4]), (unsigned char)atoi(t[5]));
@@ -1277,7 +1336,9 @@ int ReInitializeModelVariables(Model *m)
     char n[NAMELEN * 2];
     resetInputs(m, 0);
     for (int i = 0; i < m->nfeed; i++) { snprintf(n, sizeof n, "%s.FLOW", m->feeds[i].name); setVar(m, n, m->feeds[i].est); }
-    return solveAll(m);
+    int status = solveAll(m);
+    trace(m);
+    return status;
 }
 
 /* ---------------- variable sets ---------------- */
@@ -1504,12 +1565,12 @@ int GetNamedOutputSetVars(Model *m, const char *name, unsigned char *names, doub
 
 /* ---------------- solves and results ---------------- */
 
-int SolveModelDirect(Model *m) { return solveAll(m); }
+int SolveModelDirect(Model *m) { int status = solveAll(m); trace(m); return status; }
 
 /* the open-equation form has the same solution as the closed form here */
-int SolveModelOpenEquation(Model *m) { return solveAll(m); }
+int SolveModelOpenEquation(Model *m) { return SolveModelDirect(m); }
 
-int EvaluateClosedFormModel(Model *m) { return solveAll(m); }
+int EvaluateClosedFormModel(Model *m) { return SolveModelDirect(m); }
 
 static Slate *streamOf(Model *m, const char *prodName, double **flows, double *flow)
 {
@@ -1601,8 +1662,9 @@ int GetMicroCutAssayStreamValues(Model *m, const char *colName, const char *tag,
 
 int SetFixModelDataValue(Model *m, const char *name, double value, double weight, unsigned char isRelative, unsigned char biasIndep)
 {
-    FixData *d = GROW(m->fix, m->nfix);
-    cpy(d->name, name);
+    FixData *d = NULL;
+    for (int i = 0; i < m->nfix && !d; i++) if (strcmp(m->fix[i].name, name) == 0) d = &m->fix[i];
+    if (!d) { d = GROW(m->fix, m->nfix); cpy(d->name, name); }
     d->value = value;
     d->weight = weight;
     return 0;
@@ -1610,7 +1672,9 @@ int SetFixModelDataValue(Model *m, const char *name, double value, double weight
 
 int SetFixModelInputDataValue(Model *m, const char *name, double value, double weight, unsigned char isRelative)
 {
-    setVar(m, name, value);
+    char n[NAMELEN * 2];
+    snprintf(n, sizeof n, findFeed(m, name) ? "%s.FLOW" : "%s", name);
+    setVar(m, n, value);
     return SetFixModelDataValue(m, name, value, weight, isRelative, 0);
 }
 
@@ -1625,12 +1689,7 @@ int ProcessFullCollection(Model *m)
 {
     int status = ProcessConfiguration(m);
     if (status == 0) status = solveAll(m);
-    double obj = 0;
-    for (int i = 0; i < m->nfix; i++) {
-        double v = getVar(m, m->fix[i].name, NAN);
-        if (isfinite(v)) obj += m->fix[i].weight * fabs(v - m->fix[i].value);
-    }
-    setVar(m, "RECONOBJ", obj);
+    setVar(m, "RECONOBJ", reconObjective(m));
     return status;
 }
 
@@ -1687,11 +1746,14 @@ int GenerateXLPMatrix(Model *m, void *workingXLP)
     return status;
 }
 
+/* the case text, then the matrix and the fixed model data: the simulation host rebuilds the model from it */
 int GeneratePersistAsXLPFile(Model *m, const char *file)
 {
     int status = GenerateXLPMatrix(m, NULL);
-    FILE *f = openFile(file, "w");
+    if (persist(m, file, 0) != 0) return 1;
+    FILE *f = openFile(file, "a");
     if (!f) return 1;
     fputs(m->xlp, f);
+    for (int i = 0; i < m->nfix; i++) fprintf(f, "FIX\t%s\t%.17g\t%.17g\n", m->fix[i].name, m->fix[i].value, m->fix[i].weight);
     return fclose(f) == 0 ? status : 1;
 }

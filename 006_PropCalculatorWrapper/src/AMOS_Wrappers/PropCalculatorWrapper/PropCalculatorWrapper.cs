@@ -663,7 +663,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (SimID < 0) { return bRetVal; }
                 // prepare calibration OOMF script and get calibration results without modifying the tower again
                 bRetVal = RunOOMFCalibration(sColTag, num_prod, ProdNameTag, ecpTempini, ecpOffsetini, siTopsini, siBottomsini, ecpTempMin, ecpOffsetMin, siTopsMin, siBottomsMin, ecpTempMax, ecpOffsetMax, siTopsMax, siBottomsMax, ProdYields, ProdDistNum, ProdDistTemp, ProdTBPwtFactor, ResCvgTol, MaxIter, MinIter, CalibMinCutBackRatio, CalibMaxCutbackIterations, ecpTemp, ecpOffset, siTops, siBottoms, CalcProdYields, CalcProdDistTemp, SimID);
-                bRetVal = CloseSimulation(sModelPath);
+                bRetVal &= CloseSimulation(sModelPath);
                 return bRetVal;
             }
             #endregion

@@ -428,7 +428,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     molDist.Parameter2.MCToBeRegressed = false;
                     molDist.FunctionType = (int)dists[iSig].dType;
                     if (isQuantile) molDist.Parameter1.MCParamValue = dists[iSig].p1;
-                    if (isTriPoint) molDist.Parameter2.MCParamValue = dists[iSig].p2;
+                    if (isQuantile) molDist.Parameter2.MCParamValue = dists[iSig].p2;
                     molDist.Parameter2.LowerBound = dists[iSig].lRange;
                     molDist.Parameter2.UpperBound = dists[iSig].uRange;
                     if (dists[iSig].isProbReadFromFile) molDist.ProfileHasDiscreteProbabilityValues = dists[iSig].isProbReadFromFile;

@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BelneLia.TorroRex;
+using BelneLia.TorroRex.Infrastructure;
+using BelneLia.TorroRex.PropCalculatorWrapper;
+using Unity;
+using Xunit;
+using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
+
+namespace PropCalculatorWrapper.Tests
+{
+    /// <summary>
+    /// E5 (blends and back-blends), E6 (shifts of micro-cut properties to measured data) and E7 (flash analysis,
+    /// TBP adjustment) through the engine as the model and the host reach it: IAfamAssay.Characterize (back-blend,
+    /// shifting) and the public methods of the engine registered as IAfamCalculateAssay; then the rules and error paths
+    /// they rest on. Values are the model's SI (C, %, kg/m3).
+    /// </summary>
+    public class BlendShiftFlashTests
+    {
+        /// <summary>The engine the case's container hands out, as the host resolves it.</summary>
+        private static Engine EngineOf(AfamCase afamCase)
+        {
+            return (Engine)afamCase.Manager.Container.Resolve<IAfamCalculateAssay>();
+        }
+
+        /// <summary>The whole-crude (IBP to FBP) value of a property, recut from the micro-cuts.</summary>
+        private static double Whole(IAfamAssay assay, string property, double parameter = double.NaN)
+        {
+            IAfamPropertyInstance instance = assay.CreatePropertyInstance(property);
+            if (!double.IsNaN(parameter))
+                instance.Parameter.ValueSI = parameter;
+            return assay.CutProperty(instance, AFAMPreDefineValue.IBP, AFAMPreDefineValue.FBP).ValueSI;
+        }
+
+        private static double[] MicroCutValues(IAfamAssay assay, string property)
+        {
+            IAfamPropertyInstance instance = assay.MicroCuts.Properties.PropertyInstancesForProperty(property).First();
+            return assay.MicroCuts.Cuts.Cuts.Select(c => assay.MicroCuts[c, instance].ValueSI).ToArray();
+        }
+
+        /// <summary>Multiplies every value of a property in the assay's raw data tables.</summary>
+        private static void Scale(IAfamAssay assay, string property, double factor)
+        {
+            foreach (IAfamPropertiesForCutsTable table in assay.namedRawDataCuts.Values)
+                foreach (IAfamPropertyInstance instance in table.Properties.PropertyInstancesForProperty(property).ToList())
+                    foreach (KeyValuePair<IAfamCutDescription, IAfamPropertyValue> cell in table.ValuesForProperty(instance).ToList())
+                        cell.Value.ValueSI *= factor;
+        }
+
+        /// <summary>Sets the whole-crude value of a property in the raw data table "Cuts".</summary>
+        private static void SetBulk(IAfamAssay assay, string property, double value)
+        {
+            IAfamPropertiesForCutsTable table = assay.namedRawDataCuts["Cuts"];
+            IAfamPropertyInstance instance = table.Properties.PropertyInstancesForProperty(property).First();
+            IAfamCutDescription crude = table.Cuts.Cuts.First(c => c.LowerTemperature.ValueSI == AFAMPreDefineValue.IBP && c.UpperTemperature.ValueSI == AFAMPreDefineValue.FBP);
+            table[crude, instance].ValueSI = value;
+        }
+
+        // E5: two characterized crudes blended half and half (by weight or by volume): the blend's sulfur and density lie
+        // between its parents' (by weight the sulfur is the plain mean, sulfur blending by mass), its yields make the whole.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void HalfAndHalfBlendLiesBetweenItsParents(bool byWeight)
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay sour = EngineHost.CrudeAssay(afamCase);
+            IAfamAssay sweet = EngineHost.CrudeAssay(afamCase);
+            sweet.Name = "Sweet";
+            Scale(sweet, "SulfurByWt", 0.3);
+            Scale(sweet, "StdLiquidDensity", 0.97);
+            Assert.True(sour.Characterize());
+            Assert.True(sweet.Characterize());
+            IAfamAssay blend = afamCase.CreateAssay("Blend");
+
+            int rc = EngineOf(afamCase).Blend_Calculation(new List<IAfamAssay> { sour, sweet }, new List<double> { 0.5, 0.5 }, byWeight, null, blend);
+
+            Assert.Equal(0, rc);
+            double sulfur = Whole(blend, "SulfurByWt"), sourSulfur = Whole(sour, "SulfurByWt"), sweetSulfur = Whole(sweet, "SulfurByWt");
+            Assert.InRange(sulfur, sweetSulfur, sourSulfur);
+            if (byWeight)
+                Assert.Equal((sourSulfur + sweetSulfur) / 2, sulfur, 3);
+            Assert.InRange(Whole(blend, "StdLiquidDensity"), Whole(sweet, "StdLiquidDensity"), Whole(sour, "StdLiquidDensity"));
+            Assert.Equal(100, MicroCutValues(blend, "CutYieldByWt").Sum(), 3);
+            Assert.Equal(100, MicroCutValues(blend, "CutYieldByVol").Sum(), 3);
+        }
+
+        /// <summary>
+        /// The made-up crude characterized as a molecular assay from the library's initial profile, the weight of the
+        /// profile's first molecular class moved by <paramref name="shift"/> % to its third.
+        /// </summary>
+        private static IAfamAssay MolecularCrude(AfamCase afamCase, double shift)
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            assay.MolecularCharacterization = true;
+            Assert.True(EngineOf(afamCase).SetSelectedMolecularProfile(assay, "Initial profile.prof", true));
+            MolModelDist[] dists = MolModelGenToSignals.CopyDists();
+            for (int i = 0; i < dists.Length; i++)
+                assay.MolChar.DictionaryMolDist[dists[i].name] = assay.MolChar.ListMolDistribution[i];
+            assay.MolChar.ListClassWeight[0].MCParamValue -= shift;
+            assay.MolChar.ListClassWeight[2].MCParamValue += shift;
+            Assert.True(assay.Characterize());
+            return assay;
+        }
+
+        // E5, molecular assays blended half and half by weight (Blend_CalculationMC) into a molecular assay with a
+        // profile: its molecules are the mean of its parents' and its density lies between theirs.
+        [Fact]
+        public void HalfAndHalfMolecularBlendMixesTheMolecules()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay first = MolecularCrude(afamCase, 0), second = MolecularCrude(afamCase, 10);
+            IAfamAssay blend = afamCase.CreateAssay("Blend");
+            Assert.True(EngineOf(afamCase).SetSelectedMolecularProfile(blend, "Initial profile.prof", true));
+
+            int rc = EngineOf(afamCase).Blend_CalculationMC(new List<IAfamAssay> { first, second }, new List<double> { 0.5, 0.5 }, true, null, blend);
+
+            Assert.Equal(0, rc);
+            double[] mean = first.MolChar.MassFrac.Zip(second.MolChar.MassFrac, (a, b) => (a + b) / 2).ToArray();
+            Assert.Equal(mean.Length, blend.MolChar.MassFrac.Length);
+            for (int j = 0; j < mean.Length; j++)
+                Assert.Equal(mean[j], blend.MolChar.MassFrac[j], 12);
+            double low = Whole(first, "StdLiquidDensity"), high = Whole(second, "StdLiquidDensity");
+            Assert.InRange(Whole(blend, "StdLiquidDensity"), Math.Min(low, high), Math.Max(low, high));
+        }
+
+        // E5 rule: a source assay whose data were taken as characterized (an overwrite type) is not blended; no input, no blend.
+        [Fact]
+        public void BlendRefusesSourcesTheEngineDidNotCharacterize()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay crude = EngineHost.CrudeAssay(afamCase);
+            Assert.True(crude.Characterize());
+            IAfamAssay taken = EngineHost.CrudeAssay(afamCase);
+            taken.OverWriteType = 1;
+            IAfamAssay blend = afamCase.CreateAssay("Blend");
+            Engine engine = EngineOf(afamCase);
+
+            Assert.Equal(-1, engine.Blend_Calculation(new List<IAfamAssay> { crude, taken }, new List<double> { 0.5, 0.5 }, true, null, blend));
+            Assert.Equal(-1, engine.Blend_Calculation(null, new List<double>(), true, null, blend));
+            Assert.DoesNotContain(MicroCutValues(blend, "CutYieldByWt"), y => y > 0);
+        }
+
+        /// <summary>
+        /// A back-blend assay: three heavy streams (naphtha, diesel, residue) with yields by mass, densities and TBP
+        /// points, and a light stream (LPG) of propane and n-butane; the yields by mass sum to 100.
+        /// </summary>
+        private static IAfamAssay BackBlendAssay(AfamCase afamCase, int tbpPoints = 3)
+        {
+            IAfamAssay assay = afamCase.CreateAssay("Back-blend");
+            assay.IsBackBlend = true;
+            IAfamPropertiesForCutsTable heavy = assay.BackBlend.HeavyStreamRaw;
+            IAfamPropertyInstance yield = heavy.Properties.CreatePropertyInstance("CutYieldByWt");
+            IAfamPropertyInstance density = heavy.Properties.CreatePropertyInstance("StdLiquidDensity");
+            double[] percents = { 10, 50, 90 };
+            IAfamPropertyInstance[] tbp = percents.Take(tbpPoints).Select(p =>
+            {
+                IAfamPropertyInstance instance = heavy.Properties.CreatePropertyInstance("Distillation Mass @ X Pct");
+                instance.Parameter.ValueSI = p;
+                instance.Method = "TBP";
+                return instance;
+            }).ToArray();
+            string[] names = { "Naphtha", "Diesel", "Residue" };
+            double[] lower = { 20, 180, 350 }, upper = { 180, 350, 800 }, yields = { 24, 34, 39 }, densities = { 740, 850, 980 };
+            double[][] temperatures = { new double[] { 60, 110, 170 }, new double[] { 200, 270, 340 }, new double[] { 380, 520, 760 } };
+            for (int k = 0; k < names.Length; k++)
+            {
+                IAfamCutDescription stream = heavy.Cuts.CreateCut();
+                stream.Name = names[k];
+                stream.LowerTemperature.ValueSI = lower[k];
+                stream.UpperTemperature.ValueSI = upper[k];
+                heavy.CreateAt(stream, yield).ValueSI = yields[k];
+                heavy.CreateAt(stream, density).ValueSI = densities[k];
+                for (int j = 0; j < tbp.Length; j++)
+                    heavy.CreateAt(stream, tbp[j]).ValueSI = temperatures[k][j];
+            }
+
+            IAfamPropertiesForCutsTable light = assay.BackBlend.LightStreamRaw;
+            IAfamCutDescription lpg = light.Cuts.CreateCut();
+            lpg.Name = "LPG";
+            lpg.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+            lpg.UpperTemperature.ValueSI = 20;
+            light.CreateAt(lpg, light.Properties.CreatePropertyInstance("CutYieldByWt")).ValueSI = 3;
+            foreach (var component in new[] { ("PROPANE", 30.0), ("N-BUTANE", 70.0) })
+            {
+                IAfamPropertyInstance composition = light.Properties.CreatePropertyInstance("MassComposition");
+                composition.Parameter.StringValue = component.Item1;
+                light.CreateAt(lpg, composition).ValueSI = component.Item2;
+            }
+            return assay;
+        }
+
+        // E5: the back-blend of the streams (Characterize -> SolveBlend -> CalculateBlendData, BackblendPure,
+        // CharacterizeBBAssay): micro-cut yields make the whole, the light stream's yield is in the light-end
+        // micro-cut, the naphtha range holds about the naphtha's yield and the density lies within the streams'.
+        [Fact]
+        public void BackBlendOfHeavyAndLightStreamsKeepsTheirYields()
+        {
+            IAfamAssay assay = BackBlendAssay(EngineHost.StartCase());
+
+            Assert.True(assay.Characterize(), string.Join("\n", assay.Errors));
+
+            double[] yields = MicroCutValues(assay, "CutYieldByWt");
+            Assert.Equal(100, yields.Sum(), 3);
+            Assert.Equal(3, yields[0], 3);
+            Assert.InRange(assay.CutProperty(assay.CreatePropertyInstance("CutYieldByWt"), 20, 180).ValueSI, 20, 28);
+            Assert.InRange(Whole(assay, "StdLiquidDensity"), 740, 980);
+        }
+
+        // E5 error paths, found by the input validation before the blend: a heavy stream needs three TBP points, and
+        // the light and heavy streams one yield basis.
+        [Theory]
+        [InlineData(2, false, "No valid distillation value available for backblend component")]
+        [InlineData(3, true, "Please use matching CutYield(Wt or Vol) property types in Light and Heavy Input")]
+        public void BackBlendInputErrorsStopTheBlend(int tbpPoints, bool lightByVolume, string error)
+        {
+            IAfamAssay assay = BackBlendAssay(EngineHost.StartCase(), tbpPoints);
+            if (lightByVolume)
+                assay.BackBlend.LightStreamRaw.Properties.CreatePropertyInstance("CutYieldByVol");
+
+            Assert.False(assay.Characterize());
+
+            Assert.Contains(assay.Errors, e => e.StartsWith("Error@") && e.Contains(error));
+        }
+
+        // E6: characterization shifts the micro-cut sulfur to the measured bulk (ShiftBulkPropertyAssay ->
+        // ShiftOneProperty) when the bulk is to be adjusted (the default), and leaves it to the cut data when skipped.
+        [Theory]
+        [InlineData(BulkOption.Adjust, true)]
+        [InlineData(BulkOption.Skip, false)]
+        public void BulkSulfurIsMatchedWhenAdjusted(BulkOption option, bool matched)
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            SetBulk(assay, "SulfurByWt", 2.0);
+            assay.PropertyBulkOptions.PropertyOptions["SulfurByWt"] = option;
+
+            Assert.True(assay.Characterize());
+
+            double sulfur = Whole(assay, "SulfurByWt");
+            if (matched)
+                Assert.Equal(2.0, sulfur, 3);
+            else
+                Assert.InRange(sulfur, 1.0, 1.9);
+        }
+
+        // E6, asked by the host on a characterized assay (ShiftSingleProperty): the micro-cut sulfur is shifted to the
+        // bulk when the property's bulk is to be adjusted; otherwise nothing is shifted.
+        [Theory]
+        [InlineData(BulkOption.Adjust, true)]
+        [InlineData(BulkOption.Skip, false)]
+        public void SinglePropertyIsShiftedToItsBulkWhenAdjusted(BulkOption option, bool shifted)
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            SetBulk(assay, "SulfurByWt", 2.0);
+            assay.PropertyBulkOptions.PropertyOptions["SulfurByWt"] = BulkOption.Skip;
+            Assert.True(assay.Characterize());
+            double before = Whole(assay, "SulfurByWt");
+            assay.PropertyBulkOptions.PropertyOptions["SulfurByWt"] = option;
+
+            Assert.Equal(shifted, EngineOf(afamCase).ShiftSingleProperty(assay, "SulfurByWt"));
+
+            Assert.Equal(shifted ? 2.0 : before, Whole(assay, "SulfurByWt"), 3);
+        }
+
+        // E6: paraffins, naphthenes and aromatics given by cut are shifted onto the micro-cuts by least squares
+        // (DoShiftPNA -> DoShifting over the AMOS solver): each cut recuts to its measured PNA.
+        [Fact]
+        public void PnaOfTheCutsIsMatchedByTheMicroCuts()
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            IAfamPropertiesForCutsTable table = assay.namedRawDataCuts["Cuts"];
+            double[] paraffins = { 70, 55, 45, 35 }, naphthenes = { 25, 30, 30, 30 };
+            var pna = new[] { "ParaffinsByWt", "NaphthenesByWt", "AromByWt" }.Select(p => table.Properties.CreatePropertyInstance(p)).ToArray();
+            List<IAfamCutDescription> cuts = table.Cuts.Cuts.Where(c => c.LowerTemperature.ValueSI != AFAMPreDefineValue.IBP || c.UpperTemperature.ValueSI != AFAMPreDefineValue.FBP).Take(4).ToList();
+            for (int i = 0; i < cuts.Count; i++)
+            {
+                table.CreateAt(cuts[i], pna[0]).ValueSI = paraffins[i];
+                table.CreateAt(cuts[i], pna[1]).ValueSI = naphthenes[i];
+                table.CreateAt(cuts[i], pna[2]).ValueSI = 100 - paraffins[i] - naphthenes[i];
+            }
+
+            Assert.True(assay.Characterize());
+
+            for (int i = 0; i < cuts.Count; i++)
+            {
+                Assert.Equal(paraffins[i], assay.CutProperty(assay.CreatePropertyInstance("ParaffinsByWt"), cuts[i]).ValueSI, 0);
+                Assert.Equal(naphthenes[i], assay.CutProperty(assay.CreatePropertyInstance("NaphthenesByWt"), cuts[i]).ValueSI, 0);
+            }
+        }
+
+        // E6: the micro-cut densities are fitted to the cut densities by least squares (DoShiftMatchInput over the AMOS
+        // solver) and the bulk density is then matched (ShiftBulkDensity): each cut recuts to its measured density and
+        // the whole crude to its bulk, here set apart from the cuts' own mean.
+        [Fact]
+        public void MicroCutDensitiesMatchTheCutsAndTheBulk()
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            SetBulk(assay, "StdLiquidDensity", 880);
+
+            Assert.True(assay.Characterize());
+
+            Assert.Equal(880, Whole(assay, "StdLiquidDensity"), 0);
+            IAfamPropertyInstance density = assay.CreatePropertyInstance("StdLiquidDensity");
+            for (int i = 1; i < EngineHost.CutYields.Length - 1; i++)
+            {
+                double recut = assay.CutProperty(density, EngineHost.CutLower[i], EngineHost.CutUpper[i]).ValueSI;
+                Assert.InRange(recut, EngineHost.CutDensities[i] * 0.98, EngineHost.CutDensities[i] * 1.02);
+            }
+        }
+
+        // E7: the TBP curve redistributed towards heavier or lighter (AdjustTBPCurve on the yields by mole,
+        // AdjustTBPCurve2 on the whole crude's TBP): the yields still make the whole, and the whole crude's mid-boiling
+        // point moves the way asked.
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(1, false)]
+        [InlineData(2, true)]
+        [InlineData(2, false)]
+        public void AdjustedTbpCurveKeepsTheWholeAndMovesTheMidPoint(int method, bool heavier)
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            Assert.True(assay.Characterize());
+            double before = Whole(assay, "Distillation Mass @ X Pct", 50);
+
+            if (method == 1)
+                EngineOf(afamCase).AdjustTBPCurve(assay, 10, 0.5, heavier);
+            else
+                EngineOf(afamCase).AdjustTBPCurve2(assay, 10, 0.5, heavier);
+
+            Assert.Equal(100, MicroCutValues(assay, "CutYieldByWt").Sum(), 3);
+            Assert.Equal(100, MicroCutValues(assay, "CutYieldByVol").Sum(), 3);
+            Assert.Equal(heavier ? 1 : -1, Math.Sign(Whole(assay, "Distillation Mass @ X Pct", 50) - before));
+        }
+
+        // E7: a flash analysis reconciled with the assay (FlashAssay). A bulk density alone: the TBP curve is shifted by
+        // least squares (DoShiftDistillation over AMOS, AdjustTBPCurve2) and the whole crude's density comes nearer the
+        // flash's. With a TBP: the assay is characterized again on the flash TBP (heavier here) and its own TBP input is
+        // restored. Either way the yields keep the mass balance.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FlashAnalysisIsReconciledWithTheAssay(bool withTbp)
+        {
+            const double FlashDensity = 900;
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            Assert.True(assay.Characterize());
+            double midBefore = Whole(assay, "Distillation Mass @ X Pct", 50), densityBefore = Whole(assay, "StdLiquidDensity");
+            IAfamPropertiesForCutsTable bulk = assay.FlashAssay.BulkTable;
+            bulk.CreateAt(EngineHost.WholeCrude(bulk), bulk.Properties.CreatePropertyInstance("StdLiquidDensity")).ValueSI = FlashDensity;
+            IAfamPropertiesForCutsTable tbp = assay.FlashAssay.DistillationTable;
+            IAfamCutDescription crude = EngineHost.WholeCrude(tbp);
+            for (int i = 0; withTbp && i < EngineHost.TbpPercents.Length; i++)
+            {
+                IAfamPropertyInstance point = tbp.Properties.CreatePropertyInstance("Distillation Mass @ X Pct");
+                point.Parameter.ValueSI = EngineHost.TbpPercents[i];
+                point.Method = "TBP";
+                tbp.CreateAt(crude, point).ValueSI = EngineHost.TbpTemperatures[i] + 40;
+            }
+
+            EngineOf(afamCase).FlashAssay(assay);
+
+            Assert.Equal(100, MicroCutValues(assay, "CutYieldByWt").Sum(), 3);
+            Assert.True(Whole(assay, "Distillation Mass @ X Pct", 50) > midBefore);
+            if (withTbp)
+                Assert.Equal(EngineHost.TbpTemperatures, assay.DistillationData.ValuesForCut(assay.DistillationData.Cuts.Cuts.First()).Select(v => v.Value.ValueSI));
+            else
+                Assert.True(Math.Abs(Whole(assay, "StdLiquidDensity") - FlashDensity) < Math.Abs(densityBefore - FlashDensity));
+        }
+
+        // E7 rule: without flash data the assay is left as it is.
+        [Fact]
+        public void FlashWithoutDataLeavesTheAssay()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            Assert.True(assay.Characterize());
+            double[] yields = MicroCutValues(assay, "CutYieldByWt");
+
+            EngineOf(afamCase).FlashAssay(assay);
+
+            Assert.Equal(yields, MicroCutValues(assay, "CutYieldByWt"));
+        }
+    }
+}
