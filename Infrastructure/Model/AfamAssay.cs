@@ -31,6 +31,8 @@ namespace BelneLia.TorroRex.Infrastructure
         private readonly AfamCase _case;
         private readonly List<string> _errors = new List<string>();
         private readonly Dictionary<IAfamPropertyInstance, IAfamGuidePointTable> _guidePoints = new Dictionary<IAfamPropertyInstance, IAfamGuidePointTable>();
+        /// <summary>The values of MergedRawData as the last merge gave them.</summary>
+        private readonly Dictionary<IAfamPropertyValue, string> _merged = new Dictionary<IAfamPropertyValue, string>();
 
         public AfamAssay(AfamCase afamCase, string name)
         {
@@ -236,12 +238,29 @@ namespace BelneLia.TorroRex.Infrastructure
             {
                 IAfamPropertiesForCutsTable data = OverWriteType == 2 && namedRawDataCuts.ContainsKey("InputByCSV") ? namedRawDataCuts["InputByCSV"] : MergedRawData;
                 ((AfamPropertiesForCutsTable)MicroCuts).InitializeShape(data);
+                if (!MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByMol").Any())
+                {
+                    // the engine works the molar yields out from the others into the cells it finds
+                    IAfamPropertyInstance instance = MicroCuts.Properties.CreatePropertyInstance("CutYieldByMol");
+                    foreach (IAfamCutDescription cut in MicroCuts.Cuts.Cuts)
+                    {
+                        MicroCuts.CreateAt(cut, instance);
+                    }
+                }
             }
             else
             {
                 CreateMicroCutSlate();
             }
-            ((AfamPropertiesForCutsTable)Characterization).InitializeShape(MergedRawData);
+            if (OverWriteType == 1)
+            {
+                // the engine adds estimated columns to the merged data and copies them column by column
+                ((AfamPropertiesForCutsTable)Characterization).ShareShape(MergedRawData);
+            }
+            else
+            {
+                ((AfamPropertiesForCutsTable)Characterization).InitializeShape(MergedRawData);
+            }
             ((AfamPropertiesForCutsTable)CharacterizedDistillation).InitializeShape(DistillationData);
             ((AfamPropertiesForCutsTable)CharacterizedComponents).InitializeShape(ComponentData);
 
@@ -319,10 +338,23 @@ namespace BelneLia.TorroRex.Infrastructure
 
         /// <summary>
         /// Merges the input again: the raw data tables (a back-blend assay: its heavy stream) into MergedRawData,
-        /// whose whole-crude cut holds the bulk values.
+        /// whose whole-crude cut holds the bulk values. What the engine wrote into the merged data since the last merge
+        /// (a value it changed or added, e.g. the bulk values of a flash analysis) stays over the input.
         /// </summary>
         public void RefreshSummaryAndBulk()
         {
+            List<Tuple<IAfamCutDescription, IAfamPropertyInstance, IAfamPropertyValue>> written = new List<Tuple<IAfamCutDescription, IAfamPropertyInstance, IAfamPropertyValue>>();
+            foreach (IAfamCutDescription cut in MergedRawData.Cuts.Cuts)
+            {
+                foreach (KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue> value in ((AfamPropertiesForCutsTable)MergedRawData).AllValuesForCut(cut))
+                {
+                    string merged;
+                    if (!_merged.TryGetValue(value.Value, out merged) || merged != value.Value.ValueStringSI)
+                    {
+                        written.Add(Tuple.Create(cut, value.Key, value.Value));
+                    }
+                }
+            }
             MergedRawData.Reset();
             if (IsBackBlend)
             {
@@ -334,6 +366,23 @@ namespace BelneLia.TorroRex.Infrastructure
                 {
                     MergedRawData.Merge(table);
                 }
+            }
+            _merged.Clear();
+            foreach (IAfamCutDescription cut in MergedRawData.Cuts.Cuts)
+            {
+                foreach (KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue> value in MergedRawData.ValuesForCut(cut))
+                {
+                    _merged[value.Value] = value.Value.ValueStringSI;
+                }
+            }
+            foreach (Tuple<IAfamCutDescription, IAfamPropertyInstance, IAfamPropertyValue> value in written)
+            {
+                // a value written through a column of another table goes into the merged column of its property
+                IAfamPropertyInstance instance = FindInstance(MergedRawData, value.Item2) ?? value.Item2;
+                ((AfamCutSet)MergedRawData.Cuts).Merge(value.Item1);
+                ((AfamPropertyInstanceList)MergedRawData.Properties).Merge(instance);
+                AfamPropertyValue afamValue = value.Item3 as AfamPropertyValue;
+                MergedRawData[value.Item1, instance] = afamValue == null ? value.Item3 : afamValue.CopyFor(instance);
             }
             _guidePoints.Clear();
         }

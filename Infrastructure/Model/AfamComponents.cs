@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace BelneLia.TorroRex.Infrastructure
 {
@@ -109,6 +110,21 @@ namespace BelneLia.TorroRex.Infrastructure
                     if (row[i].Length > 0)
                     {
                         component.Constants[header[i]] = AfamDataFile.Number(row[i]);
+                    }
+                }
+                // a hydrocarbon is wholly paraffinic, naphthenic or aromatic by its formula; an olefin is none of these
+                Match formula = Regex.Match(row[4], @"^C(\d*)H(\d+)$");
+                if (formula.Success)
+                {
+                    int carbons = formula.Groups[1].Length > 0 ? int.Parse(formula.Groups[1].Value) : 1;
+                    int hydrogens = int.Parse(formula.Groups[2].Value);
+                    double olefins;
+                    component.Constants.TryGetValue("OlefinsByVol", out olefins);
+                    string family = olefins > 0 ? null : hydrogens == 2 * carbons + 2 ? "Paraffins" : hydrogens == 2 * carbons ? "Naphthenes" : "Arom";
+                    foreach (string name in new[] { "Paraffins", "Naphthenes", "Arom" })
+                    {
+                        component.Constants[name + "ByVol"] = name == family ? 100.0 : 0.0;
+                        component.Constants[name + "ByWt"] = name == family ? 100.0 : 0.0;
                     }
                 }
                 if (row[14].Length > 0)

@@ -372,6 +372,17 @@ namespace BelneLia.TorroRex.Infrastructure
         }
 
         /// <summary>
+        /// Adds the column (a column of another table) unless this list has it.
+        /// </summary>
+        internal void Merge(IAfamPropertyInstance instance)
+        {
+            if (!_instances.Contains(instance))
+            {
+                _instances.Add(instance);
+            }
+        }
+
+        /// <summary>
         /// Adds the columns of the other list that this one has not.
         /// </summary>
         public void Merge(IAfamPropertyInstanceList other)

@@ -77,6 +77,17 @@ namespace BelneLia.TorroRex.Infrastructure
         }
 
         /// <summary>
+        /// Adds the cut (a cut of another table) unless this set has it.
+        /// </summary>
+        internal void Merge(IAfamCutDescription cut)
+        {
+            if (!_cuts.Contains(cut))
+            {
+                _cuts.Add(cut);
+            }
+        }
+
+        /// <summary>
         /// Adds the cuts of the other set that this one has not.
         /// </summary>
         public void Merge(IAfamCutSet cuts)
@@ -195,6 +206,18 @@ namespace BelneLia.TorroRex.Infrastructure
         }
 
         /// <summary>
+        /// All values of a cut, those written through columns of other tables too.
+        /// </summary>
+        internal List<KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue>> AllValuesForCut(IAfamCutDescription cut)
+        {
+            lock (_lock)
+            {
+                Dictionary<IAfamPropertyInstance, IAfamPropertyValue> row;
+                return _values.TryGetValue(cut, out row) ? row.ToList() : new List<KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue>>();
+            }
+        }
+
+        /// <summary>
         /// The values of a column, in cut order.
         /// </summary>
         public IEnumerable<KeyValuePair<IAfamCutDescription, IAfamPropertyValue>> ValuesForProperty(IAfamPropertyInstance instance)
@@ -278,6 +301,17 @@ namespace BelneLia.TorroRex.Infrastructure
             Reset();
             Cuts.Merge(table.Cuts);
             Properties.Merge(table.Properties);
+        }
+
+        /// <summary>
+        /// Makes this table hold the other table's cuts and its very columns, without values: a column the engine adds
+        /// to the other table is a column of this one too.
+        /// </summary>
+        internal void ShareShape(IAfamPropertiesForCutsTable table)
+        {
+            Reset();
+            Cuts.Merge(table.Cuts);
+            Properties = table.Properties;
         }
 
         /// <summary>

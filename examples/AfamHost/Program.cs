@@ -2,8 +2,8 @@
 // aggregator, the case manager with a current case and the document, registers the engine (PropCalculatorWrapper)
 // as IAfamCalculateAssay and what the modules ask of the shell, and loads the DataTest, PIMS support and HYSYS
 // plug-in modules through the module manager.
-// Without arguments, as a user of the test data would, builds the sample assay (IAfamTestData.Assay), characterizes it
-// and prints the characterized table in the case's current units.
+// Without arguments, as a user of the test data would, builds the sample assay (IAfamTestData.Assay), then an assay with
+// its own cuts (SampleCrude), characterizes them and prints their micro-cuts and characterized tables in the case's current units.
 // With a fluid-package XML file and an assay CSV file, runs as in HYSYS: the plug-in manager starts the HYSYS plug-in
 // (HysysHostAgent.Initialize), then, as the HYSYS adaptor does, creates the fluid package and the assay from the files,
 // switches the assay to auto-characterization and prints the property table the plug-in sends back (GetCharacterizeData).
@@ -49,6 +49,7 @@ namespace AfamHost
             container.RegisterInstance<IAfamDocument>(document);
             container.RegisterInstance<IValvariaDocument>(document);
             container.RegisterType<IValvariaViewModel, VALVARIAAssayViewModel>("VALVARIAAssayViewModel");
+            container.RegisterType<IValvariaViewModel, HysysBackBlendingAssayViewModel>("HysysBackBlendingAssayViewModel");
             container.RegisterType<IAfamCalculateAssay, PropCalculatorWrapper>(new ContainerControlledLifetimeManager());
 
             ModuleCatalog catalog = new ModuleCatalog()
@@ -104,14 +105,29 @@ namespace AfamHost
         }
 
         /// <summary>
-        /// The sample assay of the test data, characterized. Exit code 0 when the engine answered, 1 when it threw.
+        /// The sample assay of the test data, then the made-up crude built with its own cuts (SampleCrude) in the current
+        /// case, characterized. Exit code 0 when the engine answered for both, 1 when it threw.
         /// </summary>
         private static int RunSample(IUnityContainer container)
         {
             IAfamTestData testData = container.Resolve<IAfamTestData>();
             IAfamAssay assay = testData.Assay;
             Console.WriteLine("Assay: " + assay.Name + " in case " + testData.AfamCase.uuid + ", units " + testData.AfamCase.CurrentUnits.Name);
+            bool answered = Characterize(assay, testData.AfamCase.CurrentUnits);
 
+            IAfamCase afamCase = container.Resolve<IValvariaDocument>().GetCurrentCase();
+            IAfamAssay crude = SampleCrude.CrudeAssay(afamCase);
+            Console.WriteLine();
+            Console.WriteLine("Assay: " + crude.Name + " in case " + afamCase.uuid + ", units " + afamCase.CurrentUnits.Name);
+            return Characterize(crude, afamCase.CurrentUnits) && answered ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Characterizes the assay and prints the result, its errors, its micro-cuts and its characterized table.
+        /// True when the engine answered, false when it threw.
+        /// </summary>
+        private static bool Characterize(IAfamAssay assay, IValvariaUnitSet units)
+        {
             // The engine answers with the result and the assay's errors (input validation); it throws when it fails.
             bool characterized = false;
             bool answered = true;
@@ -130,34 +146,43 @@ namespace AfamHost
                 Console.WriteLine("  " + error);
             }
 
-            Print(assay.Characterization, testData.AfamCase.CurrentUnits);
-            return answered ? 0 : 1;
+            // the micro-cuts of the properties given in the input
+            Console.WriteLine("Micro-cuts:");
+            Print(assay.MicroCuts, units, assay.MergedRawData.Properties.PropertyInstances.Select(p => p.Property.Name).ToList());
+            Console.WriteLine("Characterized table:");
+            Print(assay.Characterization, units);
+            return answered;
         }
 
         /// <summary>
-        /// One line for the cuts, then one line for each property with its value in each cut ("-": none).
+        /// One line for the cuts, then one line for each property (of those named, if given) with its value in each cut
+        /// ("-": none); a property with no value in any cut is left out.
         /// </summary>
-        private static void Print(IAfamPropertiesForCutsTable table, IValvariaUnitSet units)
+        private static void Print(IAfamPropertiesForCutsTable table, IValvariaUnitSet units, ICollection<string> properties = null)
         {
             IAfamUnitValue temperature = units.GetUnitValueForDimension("Temperature");
+            List<string> labels = table.Cuts.Cuts.Select(cut =>
+                cut.Name + " " + Bound(cut.LowerTemperature, temperature) + "-" + Bound(cut.UpperTemperature, temperature)).ToList();
+            int width = Math.Max(14, labels.Select(l => l.Length + 1).DefaultIfEmpty().Max());
             Console.Write("{0,-34}", "Cut [" + temperature.Name + "]");
-            foreach (IAfamCutDescription cut in table.Cuts.Cuts)
-            {
-                Console.Write("{0,14}", cut.Name + " " + Bound(cut.LowerTemperature, temperature) + "-" + Bound(cut.UpperTemperature, temperature));
-            }
-            Console.WriteLine();
-            foreach (IAfamPropertyInstance instance in table.Properties.PropertyInstances)
+            Console.WriteLine(string.Concat(labels.Select(l => l.PadLeft(width))));
+            foreach (IAfamPropertyInstance instance in table.Properties.PropertyInstances.Where(p =>
+                (properties == null || properties.Contains(p.Property.Name)) && table.Cuts.Cuts.Any(c => !IsEmpty(table[c, p]))))
             {
                 IAfamUnitValue unit = units.GetUnitValueForDimension(instance.UnitDimensionName);
                 Console.Write("{0,-34}", instance.Description + " [" + unit.Name + "]");
                 foreach (IAfamCutDescription cut in table.Cuts.Cuts)
                 {
                     IAfamPropertyValue value = table[cut, instance];
-                    bool empty = value == null || value.VType == AfamValueType.Empty || value.ValueSI == VALVARIAPreDefineValue.FEMPTY;
-                    Console.Write("{0,14}", empty ? "-" : value.ValueInCurrentUnits.ToString("G6", CultureInfo.InvariantCulture));
+                    Console.Write((IsEmpty(value) ? "-" : value.ValueInCurrentUnits.ToString("G6", CultureInfo.InvariantCulture)).PadLeft(width));
                 }
                 Console.WriteLine();
             }
+        }
+
+        private static bool IsEmpty(IAfamPropertyValue value)
+        {
+            return value == null || value.VType == AfamValueType.Empty || value.ValueSI == VALVARIAPreDefineValue.FEMPTY;
         }
 
         private static string Bound(IAfamPropertyValue value, IAfamUnitValue unit)

@@ -1,6 +1,7 @@
 // Stand-in for the shell's UI infrastructure (BelneLia.TorroRex.UI.Infrastructure), view models: the view-model
 // contract of the assay tree, a plain base view model keeping its data object, children and commands, and the
-// view models, screen subjects and screens that 001 registers or opens; a plain assay node with its characterization view.
+// view models, screen subjects and screens that 001 registers or opens; a plain assay node with its characterization view
+// and its characterize commands, and a plain back-blending assay node.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,7 +9,9 @@ using System.Linq;
 using System.Text;
 using System.Windows.Input;
 using BelneLia.TorroRex.Infrastructure;
+using BelneLia.TorroRex.Localization;
 using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
 
 namespace BelneLia.TorroRex.UI.Infrastructure
@@ -113,13 +116,28 @@ namespace BelneLia.TorroRex.UI.Infrastructure
     {
     }
 
-    /// <summary>An assay's node in the case tree, with its characterization view.</summary>
+    /// <summary>
+    /// An assay's node in the case tree, with its characterization view. Its characterize commands (by cut and by bulk
+    /// properties) characterize its assay; matching the bulk properties is the shell's, here the assay characterizes as it does.
+    /// </summary>
     public class VALVARIAAssayViewModel : AFAMBasicViewModel
     {
         public VALVARIAAssayViewModel()
         {
             Children.Add(new ValvariaCharacterizationViewModel { Parent = this });
+            ResetCommand(VALVARIABasicScreensResource.MenuItem_CharacterizeAllAssaysCutProperties, new DelegateCommand<object>(args => Characterize()));
+            ResetCommand(VALVARIABasicScreensResource.MenuItem_CharacterizeAllAssaysBulkProperties, new DelegateCommand<object>(args => Characterize()));
         }
+
+        private void Characterize()
+        {
+            ((IAfamAssay)GetDataObject()).Characterize();
+        }
+    }
+
+    /// <summary>A back-blending assay's node in the case tree.</summary>
+    public class HysysBackBlendingAssayViewModel : AFAMBasicViewModel
+    {
     }
 
     /// <summary>The characterization view of an assay, holding the extra tabs a host adds.</summary>

@@ -5,6 +5,7 @@ using BelneLia.TorroRex;
 using BelneLia.TorroRex.HysysHostWrapper;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
+using BelneLia.TorroRex.UI.Infrastructure.DataType;
 using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
@@ -197,6 +198,40 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(HYSYSFluidPackageChangeType.UpdateName, change.ChangeType);
             Assert.Equal("FP1", change.OldName);
             Assert.Equal("FP2", change.NewName);
+        }
+
+        // H4: characterizing by cut properties runs the assay node's command: an assay taking its input as given gets its
+        // input cuts as micro-cuts.
+        [Fact]
+        public void CharacterizeByCutPropertiesCharacterizesTheAssay()
+        {
+            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            assay.OverWriteType = (int)ValvariaOverwriteOptions.AdHoc;
+
+            Helper().CharacterizeAssay(id, "matchcut");
+
+            Assert.Equal(new[] { "Naphtha", "Residue" }, assay.MicroCuts.Cuts.Cuts.Select(c => c.Name));
+        }
+
+        // H5: an assay from the file the user picks in the simulation environment comes back by id, holds the file's cuts,
+        // has the stream's fluid package and is in the tree; the assay library is the maker's and gives none here.
+        [Fact]
+        public void AssayFromFileInSimulationComesBackById()
+        {
+            IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
+            _host.ImportFile = "Assay.csv";
+
+            Guid id = Helper().CreateAssayFromFileInSimEnv(new VALVARIANewAssaysOptions { AssociatedFluidPackageName = "FP1" });
+
+            IAfamAssay assay = Assert.Single(_case.Assays);
+            Assert.Equal(assay.uuid, id);
+            Assert.Equal("Sample1", assay.Name);
+            Assert.Same(fp, assay.RefsysFluidPkg);
+            Assert.Equal(4, assay.namedRawDataCuts["Input"].Cuts.Length);
+            Assert.Same(assay, _host.Document.GetAssayViewModelByUUID(id).GetDataObject());
+            Assert.Equal(Guid.Empty, Helper().CreateAssayFromLibraryInSimEnv());
+            Assert.Single(_case.Assays);
         }
 
         // H5: a clone gets a free name; the assay is switched to another fluid package, then removed.

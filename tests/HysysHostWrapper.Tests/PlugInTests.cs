@@ -65,6 +65,19 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(id, ((IAfamAssay)tab.GetDataObject()).uuid);
         }
 
+        // H2: a back-blending assay gets the shell's back-blending node, named after the assay and holding it.
+        [Fact]
+        public void BackBlendingAssayGetsItsNode()
+        {
+            IAfamAssay assay = _host.Case.CreateAssay("Blend1");
+
+            IValvariaViewModel node = _host.Container.Resolve<IHysysHostAgent>().CreateBackBlendingAssayViewModel(assay);
+
+            Assert.IsType<HysysBackBlendingAssayViewModel>(node);
+            Assert.Equal("Blend1", node.Name);
+            Assert.Same(assay, node.GetDataObject());
+        }
+
         // H9: the node context menu gets the Make-FCC-Ready entry; commands are found by name.
         [Fact]
         public void NodeContextMenuGetsMakeFCCReady()

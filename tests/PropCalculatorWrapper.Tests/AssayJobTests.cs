@@ -148,6 +148,67 @@ namespace PropCalculatorWrapper.Tests
                 assay.CutProperty(density, 70, 350).ValueSI, 0.5);
         }
 
+        // E1, overwrite, then the RefSYS table the HYSYS host asks for: the engine works out the molar yields of the
+        // micro-cuts from their mass yields and molecular weights.
+        [Fact]
+        public void CharacterizeOverWriteGivesMolarYieldsForTheRefsysTable()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = afamCase.CreateAssay("Overwrite");
+            assay.OverWriteType = 1;
+            IAfamPropertiesForCutsTable input = assay.CreateRawDataTable("Input");
+            IAfamPropertyInstance yield = input.Properties.CreatePropertyInstance("CutYieldByWt");
+            IAfamPropertyInstance density = input.Properties.CreatePropertyInstance("StdLiquidDensity");
+            IAfamPropertyInstance mw = input.Properties.CreatePropertyInstance("MolecularWeight");
+            double[] bounds = { 36, 70, 180, 350, 550, 800 }, weights = { 80, 120, 200, 350, 600 };
+            for (int i = 0; i < CutNames.Length; i++)
+            {
+                IAfamCutDescription cut = AddCut(input, bounds[i], bounds[i + 1]);
+                cut.Name = CutNames[i];
+                input.CreateAt(cut, yield).ValueSI = EngineHost.CutYields[i];
+                input.CreateAt(cut, density).ValueSI = EngineHost.CutDensities[i];
+                input.CreateAt(cut, mw).ValueSI = weights[i];
+            }
+            Assert.True(assay.Characterize());
+            IAfamAssayRefsys fluidPackage = afamCase.CreateFluidPackage("FP-1");
+            fluidPackage.AddComponent("NBP_200", AFAMPreDefineValue.IBP, 200, "NBP_200*", true);
+            fluidPackage.AddComponent("NBP_800", 200, AFAMPreDefineValue.FBP, "NBP_800*", true);
+            assay.RefsysFluidPkg = fluidPackage;
+
+            assay.ReCutRefSYSPropertyTable();
+
+            double moles = CutNames.Select((c, i) => EngineHost.CutYields[i] / weights[i]).Sum();
+            Assert.Equal(CutNames.Select((c, i) => Math.Round(EngineHost.CutYields[i] / weights[i] / moles * 100, 6)),
+                CutNames.Select(c => Math.Round(Value(assay.MicroCuts, c, "CutYieldByMol"), 6)));
+        }
+
+        // E1, overwrite of input without molecular weights and centroid temperatures: the engine estimates them into the
+        // merged input; the characterized table takes them (centroid at the middle of each cut, weights rising with it).
+        [Fact]
+        public void CharacterizeOverWriteEstimatesMissingWeightsAndCentroids()
+        {
+            IAfamAssay assay = EngineHost.StartCase().CreateAssay("Overwrite");
+            assay.OverWriteType = 1;
+            IAfamPropertiesForCutsTable input = assay.CreateRawDataTable("Input");
+            IAfamPropertyInstance yield = input.Properties.CreatePropertyInstance("CutYieldByWt");
+            IAfamPropertyInstance density = input.Properties.CreatePropertyInstance("StdLiquidDensity");
+            double[] bounds = { 36, 70, 180, 350, 550, 800 };
+            for (int i = 0; i < CutNames.Length; i++)
+            {
+                IAfamCutDescription cut = AddCut(input, bounds[i], bounds[i + 1]);
+                cut.Name = CutNames[i];
+                input.CreateAt(cut, yield).ValueSI = EngineHost.CutYields[i];
+                input.CreateAt(cut, density).ValueSI = EngineHost.CutDensities[i];
+            }
+
+            Assert.True(assay.Characterize());
+
+            Assert.Equal(CutNames, assay.MicroCuts.Cuts.Cuts.Select(c => c.Name).ToArray());
+            Assert.Equal(CutNames.Select((c, i) => (bounds[i] + bounds[i + 1]) / 2), CutNames.Select(c => Value(assay.Characterization, c, "CentroidBoilTemp")));
+            AssertRising(CutNames.Select(c => Value(assay.Characterization, c, "MolecularWeight")).ToList());
+            Assert.Equal(EngineHost.CutDensities, CutNames.Select(c => Value(assay.Characterization, c, "StdLiquidDensity")).ToArray());
+        }
+
         // E2: bad input gives the engine's validation messages in the assay's errors: a yield above 100 % and cuts out of
         // boiling order warn and characterize; a cut whose lower temperature is above its upper one is an error that stops it.
         [Theory]

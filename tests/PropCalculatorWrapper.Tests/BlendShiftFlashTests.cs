@@ -290,6 +290,23 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
+        // E6: a whole-crude PNA alone, with the default PONA option: the characterized whole crude matches it.
+        [Fact]
+        public void BulkPnaIsMatchedByTheWholeCrude()
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            IAfamPropertiesForCutsTable table = assay.namedRawDataCuts["Cuts"];
+            IAfamCutDescription crude = table.Cuts.Cuts.First(c => c.LowerTemperature.ValueSI == AFAMPreDefineValue.IBP && c.UpperTemperature.ValueSI == AFAMPreDefineValue.FBP);
+            string[] names = { "ParaffinsByWt", "NaphthenesByWt", "AromByWt" };
+            double[] pna = { 40, 32, 28 };
+            for (int i = 0; i < names.Length; i++)
+                table.CreateAt(crude, table.Properties.CreatePropertyInstance(names[i])).ValueSI = pna[i];
+
+            Assert.True(assay.Characterize());
+
+            Assert.Equal(pna, names.Select(n => Math.Round(Whole(assay, n), 1)));
+        }
+
         // E6: the micro-cut densities are fitted to the cut densities by least squares (DoShiftMatchInput over the AMOS
         // solver) and the bulk density is then matched (ShiftBulkDensity): each cut recuts to its measured density and
         // the whole crude to its bulk, here set apart from the cuts' own mean.
@@ -369,6 +386,33 @@ namespace PropCalculatorWrapper.Tests
                 Assert.Equal(EngineHost.TbpTemperatures, assay.DistillationData.ValuesForCut(assay.DistillationData.Cuts.Cuts.First()).Select(v => v.Value.ValueSI));
             else
                 Assert.True(Math.Abs(Whole(assay, "StdLiquidDensity") - FlashDensity) < Math.Abs(densityBefore - FlashDensity));
+        }
+
+        // E7 rule: with a TBP the flash's bulk values become the whole crude's input and the assay characterized again
+        // matches them.
+        [Fact]
+        public void FlashBulkValuesStayInTheInputOfTheNewCharacterization()
+        {
+            const double FlashSulfur = EngineHost.CrudeSulfur * 1.5;
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            Assert.True(assay.Characterize());
+            IAfamPropertiesForCutsTable bulk = assay.FlashAssay.BulkTable;
+            bulk.CreateAt(EngineHost.WholeCrude(bulk), bulk.Properties.CreatePropertyInstance("SulfurByWt")).ValueSI = FlashSulfur;
+            IAfamPropertiesForCutsTable tbp = assay.FlashAssay.DistillationTable;
+            IAfamCutDescription crude = EngineHost.WholeCrude(tbp);
+            for (int i = 0; i < EngineHost.TbpPercents.Length; i++)
+            {
+                IAfamPropertyInstance point = tbp.Properties.CreatePropertyInstance("Distillation Mass @ X Pct");
+                point.Parameter.ValueSI = EngineHost.TbpPercents[i];
+                point.Method = "TBP";
+                tbp.CreateAt(crude, point).ValueSI = EngineHost.TbpTemperatures[i];
+            }
+
+            EngineOf(afamCase).FlashAssay(assay);
+
+            Assert.Equal(FlashSulfur, assay.BulkProperty(assay.CreatePropertyInstance("SulfurByWt")).ValueSI, 6);
+            Assert.Equal(FlashSulfur, Whole(assay, "SulfurByWt"), 2);
         }
 
         // E7 rule: without flash data the assay is left as it is.

@@ -150,5 +150,146 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(100.0, calibrated.Yields.Sum(), 3);                 // the results are still reported
             Assert.True(calibrated.Yields[0] < 70.0);
         }
+
+        // a tower's products as measured (mass flow, density, TBP at 10, 50 and 90 %), named by PIMS cut code, with no
+        // light ends measured (their flow column empty); as the GUI sets them, each product's initial guess (SI 10 at top
+        // and bottom, no ECP offset) and a weight on its yield. The crude tower T-200 makes naphtha, diesel and residue;
+        // the vacuum tower T-300, fed by the residue, gas oil and vacuum residue.
+        private static readonly string[] Products = { "NAP", "DSL", "RES" }, VacuumProducts = { "VGO", "VR" };
+        private static readonly double[] Flows = { 25, 35, 40 }, VacuumFlows = { 22, 18 };
+        private static readonly double[][] Tbp = { new double[] { 60, 110, 170 }, new double[] { 200, 270, 340 }, new double[] { 380, 520, 760 } };
+        private static readonly double[][] VacuumTbp = { new double[] { 400, 450, 530 }, new double[] { 560, 660, 780 } };
+
+        // the towers' tables have one set of columns (the engine reads the crude tower's columns in the other towers' tables)
+        private static AfamCutCrudesSCDCalibTower Tower(AfamCase afamCase, string feedStream, string[] products, double[] flows, double[][] tbpValues,
+            double[] lower, double[] upper, double[] densities, IAfamCutCrudesSCDCalibTower columnsOf = null)
+        {
+            AfamAssay holder = (AfamAssay)afamCase.CreateAssay("Tower data");
+            IAfamPropertiesForCutsTable heavy = holder.CreatePropertiesForCutsTable("Heavy"), light = holder.CreatePropertiesForCutsTable("Light");
+            if (columnsOf == null)
+            {
+                heavy.Properties.CreatePropertyInstance("MassFlow");
+                light.Properties.CreatePropertyInstance("MassFlow");
+                heavy.Properties.CreatePropertyInstance("StdLiquidDensity");
+                foreach (double p in new[] { 10.0, 50.0, 90.0 })
+                {
+                    IAfamPropertyInstance instance = heavy.Properties.CreatePropertyInstance("Distillation Mass @ X Pct");
+                    instance.Parameter.ValueSI = p;
+                    instance.Method = "TBP";
+                }
+            }
+            else
+            {
+                heavy.Properties.Merge(columnsOf.TowerInput.HeavyStreamInput.Properties);
+                light.Properties.Merge(columnsOf.TowerInput.LightStreamInput.Properties);
+            }
+            IAfamPropertyInstance flow = heavy.Properties.PropertyInstancesForProperty("MassFlow").First();
+            IAfamPropertyInstance density = heavy.Properties.PropertyInstancesForProperty("StdLiquidDensity").First();
+            IAfamPropertyInstance[] tbp = heavy.Properties.PropertyInstancesForProperty("Distillation Mass @ X Pct").OrderBy(i => i.Parameter.ValueSI).ToArray();
+            AfamCutCrudesSCDCalibTower tower = new AfamCutCrudesSCDCalibTower(feedStream == null, feedStream, heavy, light);
+            for (int k = 0; k < products.Length; k++)
+            {
+                IAfamCutDescription stream = heavy.Cuts.CreateCut();
+                stream.Name = products[k];
+                stream.LowerTemperature.ValueSI = lower[k];
+                stream.UpperTemperature.ValueSI = upper[k];
+                heavy.CreateAt(stream, flow).ValueSI = flows[k];
+                heavy.CreateAt(stream, density).ValueSI = densities[k];
+                for (int j = 0; j < tbp.Length; j++)
+                    heavy.CreateAt(stream, tbp[j]).ValueSI = tbpValues[k][j];
+                tower.TowerConfiguration.PIMSCutCodes.Add(products[k]);
+                tower.TowerConfiguration.CutIsPureComponent.Add(products[k], false);
+                tower.TowerCalibConfiguration.InitialGuess.Add(products[k], new double[] { 0, 0, 0, 10, 10, 10, 10, 10, 10, 0, 0, 0 });
+                tower.TowerCalibConfiguration.WeightFactors.Add(products[k] + ":Yield", 1.0);
+            }
+            return tower;
+        }
+
+        private static AfamCutCrudesSCDCalibTower CrudeTower(AfamCase afamCase)
+        {
+            return Tower(afamCase, null, Products, Flows, Tbp, new double[] { 20, 180, 350 }, new double[] { 180, 350, 800 }, new double[] { 740, 850, 980 });
+        }
+
+        // E13: initial cut points by spline of the back-blended feed's TBP at the products' cumulative yields (method 0),
+        // with 30 C room each side: each lies between the mid-points (T50) of the two products it parts, so they rise with
+        // the product order; the last one, at 99.5 % of the feed, beyond the heaviest product's T90 (96 % of the feed).
+        [Fact]
+        public void InitialGuessesPartTheProductsInOrder()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamCutCrudesSCDCalibTower tower = CrudeTower(afamCase);
+
+            Assert.True(EngineHost.EngineOf(afamCase).GenerateSCDCalibInitialGuess(afamCase, tower, 0));
+
+            Dictionary<string, double[]> guess = tower.TowerCalibConfiguration.InitialGuess;
+            for (int k = 0; k < Products.Length; k++)
+            {
+                double ecp = guess[Products[k]][0];
+                Assert.InRange(ecp, k + 1 < Products.Length ? Tbp[k][1] : Tbp[k][2], k + 1 < Products.Length ? Tbp[k + 1][1] : double.MaxValue);
+                Assert.Equal(ecp - 30, guess[Products[k]][1], 6);
+                Assert.Equal(ecp + 30, guess[Products[k]][2], 6);
+            }
+            Assert.Null(afamCase.FindAssay("SCDCalibBBtemp"));
+        }
+
+        // the widest micro-cut (yield by mass) of the tower's feed: its streams back-blended as the engine blends them
+        private static double WidestFeedMicroCut(AfamCase afamCase, IAfamCutCrudesSCDCalibTower tower)
+        {
+            IAfamAssay feed = afamCase.CreateAssay("Feed");
+            feed.IsBackBlend = true;
+            IAfamPropertiesForCutsTable heavy = feed.BackBlend.HeavyStreamRaw;
+            heavy.MergeAndOverwrite(tower.TowerInput.HeavyStreamInput);
+            IAfamPropertyInstance yield = heavy.Properties.CreatePropertyInstance("CutYieldByWt");
+            IAfamPropertyInstance flow = heavy.Properties.PropertyInstancesForProperty("MassFlow").First();
+            double total = heavy.Cuts.Cuts.Sum(stream => heavy[stream, flow].ValueSI);
+            foreach (IAfamCutDescription stream in heavy.Cuts.Cuts)
+                heavy.CreateAt(stream, yield).ValueSI = 100 * heavy[stream, flow].ValueSI / total;
+            feed.BackBlend.LightStreamRaw.Properties.CreatePropertyInstance("CutYieldByWt");
+            Assert.True(feed.Characterize());
+            return MicroCutValues(feed, "CutYieldByWt").Max();
+        }
+
+        // E13: the case-level calibration of the vacuum tower, then of the crude tower, from their initial guesses: the
+        // vacuum tower's feed is its products together (the sum of their flows, its 50 % point between theirs); each
+        // tower reports its tuned cut points, rising with the product order, and by yield weight the measured yield (as a
+        // percent of the tower's feed) and a calculated one within a micro-cut of it.
+        [Fact]
+        public void CaseCalibrationReportsEachTower()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            AfamCutCrudes cutCrudes = new AfamCutCrudes();
+            IAfamCutCrudesSCDCalibTower crudeTower = CrudeTower(afamCase);
+            cutCrudes.SCDCalib.Towers.Add("T-200", crudeTower);
+            cutCrudes.SCDCalib.Towers.Add("T-300", Tower(afamCase, "RES", VacuumProducts, VacuumFlows, VacuumTbp,
+                new double[] { 350, 550 }, new double[] { 550, 800 }, new double[] { 940, 1020 }, crudeTower));
+            Engine engine = EngineHost.EngineOf(afamCase);
+            foreach (IAfamCutCrudesSCDCalibTower tower in cutCrudes.SCDCalib.Towers.Values)
+                Assert.True(engine.GenerateSCDCalibInitialGuess(afamCase, tower, 0));
+
+            Assert.Equal(0, engine.RunSCDCalibration(afamCase, cutCrudes, ModelPath(), "PIMSMODEL"));
+
+            IAfamCutCrudesSCDCalibTower vacuumTower = cutCrudes.SCDCalib.Towers["T-300"];
+            Assert.Equal(VacuumFlows.Sum(), vacuumTower.FeedStreamFlow, 6);
+            Assert.InRange(vacuumTower.FeedStreamDist[50], VacuumTbp[0][1], VacuumTbp[1][1]);
+
+            foreach (IAfamCutCrudesSCDCalibTower tower in cutCrudes.SCDCalib.Towers.Values)
+            {
+                string[] products = tower.IsFirstTower ? Products : VacuumProducts;
+                double[] flows = tower.IsFirstTower ? Flows : VacuumFlows;
+                double widest = WidestFeedMicroCut(afamCase, tower);
+                IAfamCutCrudesSCDCalibResults results = tower.TowerCalibResults;
+                Assert.Equal(products, results.PIMSCutCodes);
+                for (int k = 0; k < products.Length; k++)
+                {
+                    if (k > 0)
+                        Assert.True(results.TunedParam[products[k - 1]][0] < results.TunedParam[products[k]][0]);
+                    double[] row = results.TableResults[products[k] + ":Yield"];
+                    double measured = 100 * flows[k] / flows.Sum();
+                    Assert.Equal(measured, row[0], 6);
+                    Assert.InRange(row[2], measured - widest, measured + widest);
+                }
+            }
+            Assert.Null(afamCase.FindAssay("SCDCalibBBtemp"));
+        }
     }
 }

@@ -269,11 +269,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 return;
 
             assay.MicroCuts[0, iPara].ValueSI = 100.0;
-            assay.MicroCuts[0, iOlefin_wt].ValueSI = 100.0;
+            assay.MicroCuts[0, iOlefin_wt].ValueSI = 0.0;
             assay.MicroCuts[0, iOlefin].ValueSI = 0.0;
             assay.MicroCuts[0, iNaphth_wt].ValueSI = 0.0;
             assay.MicroCuts[0, iNaphth].ValueSI = 0.0;
-            assay.MicroCuts[0, iPara_wt].ValueSI = 0.0;
+            assay.MicroCuts[0, iPara_wt].ValueSI = 100.0;
 
             AdjustPNAMicroCut(assay, false,fTlow, fThigh, PNAMCval);
             AdjustPNAMicroCut(assay, true,fTlow, fThigh, PNAMCval);
