@@ -32,15 +32,6 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
             _executeMethod(parameter);
         }
 
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
-
         bool ICommand.CanExecute(object parameter)
         {
             return CanExecute((T)parameter);

@@ -33,42 +33,28 @@ namespace Microsoft.Practices.Composite.Events
     {
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public class CompositePresentationEvent<TPayload> : EventBase
     {
-        private readonly List<KeyValuePair<SubscriptionToken, Action<TPayload>>> _subscribers = new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>();
+        private readonly List<Action<TPayload>> _subscribers = new List<Action<TPayload>>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
-        {
-            SubscriptionToken token = new SubscriptionToken();
-            lock (_subscribers)
-            {
-                _subscribers.Add(new KeyValuePair<SubscriptionToken, Action<TPayload>>(token, action));
-            }
-            return token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
+        public void Subscribe(Action<TPayload> action)
         {
             lock (_subscribers)
             {
-                _subscribers.RemoveAll(s => s.Key == token);
+                _subscribers.Add(action);
             }
         }
 
         public virtual void Publish(TPayload payload)
         {
-            List<KeyValuePair<SubscriptionToken, Action<TPayload>>> subscribers;
+            List<Action<TPayload>> subscribers;
             lock (_subscribers)
             {
-                subscribers = new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>(_subscribers);
+                subscribers = new List<Action<TPayload>>(_subscribers);
             }
-            foreach (var subscriber in subscribers)
+            foreach (Action<TPayload> subscriber in subscribers)
             {
-                subscriber.Value(payload);
+                subscriber(payload);
             }
         }
     }

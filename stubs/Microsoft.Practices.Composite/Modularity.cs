@@ -16,7 +16,6 @@ namespace Microsoft.Practices.Composite.Modularity
     public sealed class ModuleAttribute : Attribute
     {
         public string ModuleName { get; set; }
-        public bool OnDemand { get; set; }
     }
 
     public enum InitializationMode
@@ -79,10 +78,7 @@ namespace Microsoft.Practices.Composite.Modularity
         {
             ModuleAttribute attribute = (ModuleAttribute)Attribute.GetCustomAttribute(moduleType, typeof(ModuleAttribute));
             string name = attribute != null && attribute.ModuleName != null ? attribute.ModuleName : moduleType.Name;
-            AddModule(new ModuleInfo(name, moduleType.AssemblyQualifiedName)
-            {
-                InitializationMode = attribute != null && attribute.OnDemand ? InitializationMode.OnDemand : InitializationMode.WhenAvailable
-            });
+            AddModule(new ModuleInfo(name, moduleType.AssemblyQualifiedName));
             return this;
         }
     }
