@@ -94,22 +94,39 @@ namespace BelneLia.TorroRex.Infrastructure
 
     public class AfamAssayBackBlend : IAfamAssayBackBlend
     {
+        private Dictionary<string, Dictionary<string, double[]>> _streamDistillationCurves;
+
         public AfamAssayBackBlend(AfamAssay assay)
         {
             HeavyStreamRaw = assay.CreatePropertiesForCutsTable("HeavyStreamRaw");
             LightStreamRaw = assay.CreatePropertiesForCutsTable("LightStreamRaw");
             HeavyStreamTable = assay.CreatePropertiesForCutsTable("HeavyStreamTable");
             LightStreamTable = assay.CreatePropertiesForCutsTable("LightStreamTable");
-            StreamDistillationCurves = new Dictionary<string, Dictionary<string, double[]>>();
             DistillationPlotByWt = new Dictionary<string, Dictionary<double, IAfamPropertyValue>>();
             DistillationPlotByVol = new Dictionary<string, Dictionary<double, IAfamPropertyValue>>();
+            StreamDistillationCurves = new Dictionary<string, Dictionary<string, double[]>>();
         }
 
         public IAfamPropertiesForCutsTable HeavyStreamRaw { get; private set; }
         public IAfamPropertiesForCutsTable LightStreamRaw { get; private set; }
         public IAfamPropertiesForCutsTable HeavyStreamTable { get; private set; }
         public IAfamPropertiesForCutsTable LightStreamTable { get; private set; }
-        public Dictionary<string, Dictionary<string, double[]>> StreamDistillationCurves { get; set; }
+
+        /// <summary>
+        /// The streams' curves over the micro-cuts. The engine gives new ones at each back-blend: the distillation
+        /// plots drawn from the former ones go with them.
+        /// </summary>
+        public Dictionary<string, Dictionary<string, double[]>> StreamDistillationCurves
+        {
+            get { return _streamDistillationCurves; }
+            set
+            {
+                _streamDistillationCurves = value;
+                DistillationPlotByWt.Clear();
+                DistillationPlotByVol.Clear();
+            }
+        }
+
         public Dictionary<string, Dictionary<double, IAfamPropertyValue>> DistillationPlotByWt { get; private set; }
         public Dictionary<string, Dictionary<double, IAfamPropertyValue>> DistillationPlotByVol { get; private set; }
     }

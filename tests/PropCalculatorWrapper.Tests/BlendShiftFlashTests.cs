@@ -142,9 +142,12 @@ namespace PropCalculatorWrapper.Tests
             Assert.DoesNotContain(MicroCutValues(blend, "CutYieldByWt"), y => y > 0);
         }
 
+        /// <summary>The heavy streams' yields by mass; with the light stream's 2 % they make the whole.</summary>
+        private static readonly double[] StreamYields = { 18, 14, 28, 38 };
+
         /// <summary>
-        /// A back-blend assay: three heavy streams (naphtha, diesel, residue) with yields by mass, densities and TBP
-        /// points, and a light stream (LPG) of propane and n-butane; the yields by mass sum to 100.
+        /// A back-blend assay: four heavy streams (light naphtha, kerosene, gas oil, residue) with yields by mass,
+        /// densities, sulfur and TBP points by mass, and a light stream (gas) of ethane, propane and isobutane.
         /// </summary>
         private static IAfamAssay BackBlendAssay(AfamCase afamCase, int tbpPoints = 3)
         {
@@ -153,7 +156,8 @@ namespace PropCalculatorWrapper.Tests
             IAfamPropertiesForCutsTable heavy = assay.BackBlend.HeavyStreamRaw;
             IAfamPropertyInstance yield = heavy.Properties.CreatePropertyInstance("CutYieldByWt");
             IAfamPropertyInstance density = heavy.Properties.CreatePropertyInstance("StdLiquidDensity");
-            double[] percents = { 10, 50, 90 };
+            IAfamPropertyInstance sulfur = heavy.Properties.CreatePropertyInstance("SulfurByWt");
+            double[] percents = { 5, 50, 95 };
             IAfamPropertyInstance[] tbp = percents.Take(tbpPoints).Select(p =>
             {
                 IAfamPropertyInstance instance = heavy.Properties.CreatePropertyInstance("Distillation Mass @ X Pct");
@@ -161,51 +165,68 @@ namespace PropCalculatorWrapper.Tests
                 instance.Method = "TBP";
                 return instance;
             }).ToArray();
-            string[] names = { "Naphtha", "Diesel", "Residue" };
-            double[] lower = { 20, 180, 350 }, upper = { 180, 350, 800 }, yields = { 24, 34, 39 }, densities = { 740, 850, 980 };
-            double[][] temperatures = { new double[] { 60, 110, 170 }, new double[] { 200, 270, 340 }, new double[] { 380, 520, 760 } };
+            string[] names = { "LtNaphtha", "Kero", "Gasoil", "Resid" };
+            double[] lower = { 30, 160, 250, 370 }, upper = { 160, 250, 370, 850 }, densities = { 715, 800, 860, 965 }, sulfurs = { 0.01, 0.15, 0.8, 2.5 };
+            double[][] temperatures = { new double[] { 45, 100, 155 }, new double[] { 170, 205, 245 }, new double[] { 260, 310, 365 }, new double[] { 390, 520, 780 } };
             for (int k = 0; k < names.Length; k++)
             {
                 IAfamCutDescription stream = heavy.Cuts.CreateCut();
                 stream.Name = names[k];
                 stream.LowerTemperature.ValueSI = lower[k];
                 stream.UpperTemperature.ValueSI = upper[k];
-                heavy.CreateAt(stream, yield).ValueSI = yields[k];
+                heavy.CreateAt(stream, yield).ValueSI = StreamYields[k];
                 heavy.CreateAt(stream, density).ValueSI = densities[k];
+                heavy.CreateAt(stream, sulfur).ValueSI = sulfurs[k];
                 for (int j = 0; j < tbp.Length; j++)
                     heavy.CreateAt(stream, tbp[j]).ValueSI = temperatures[k][j];
             }
 
             IAfamPropertiesForCutsTable light = assay.BackBlend.LightStreamRaw;
-            IAfamCutDescription lpg = light.Cuts.CreateCut();
-            lpg.Name = "LPG";
-            lpg.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
-            lpg.UpperTemperature.ValueSI = 20;
-            light.CreateAt(lpg, light.Properties.CreatePropertyInstance("CutYieldByWt")).ValueSI = 3;
-            foreach (var component in new[] { ("PROPANE", 30.0), ("N-BUTANE", 70.0) })
+            IAfamCutDescription gas = light.Cuts.CreateCut();
+            gas.Name = "Gas";
+            gas.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+            gas.UpperTemperature.ValueSI = 30;
+            light.CreateAt(gas, light.Properties.CreatePropertyInstance("CutYieldByWt")).ValueSI = 2;
+            foreach (var component in new[] { ("ETHANE", 10.0), ("PROPANE", 40.0), ("ISOBUTANE", 50.0) })
             {
                 IAfamPropertyInstance composition = light.Properties.CreatePropertyInstance("MassComposition");
                 composition.Parameter.StringValue = component.Item1;
-                light.CreateAt(lpg, composition).ValueSI = component.Item2;
+                light.CreateAt(gas, composition).ValueSI = component.Item2;
             }
             return assay;
         }
 
         // E5: the back-blend of the streams (Characterize -> SolveBlend -> CalculateBlendData, BackblendPure,
         // CharacterizeBBAssay): micro-cut yields make the whole, the light stream's yield is in the light-end
-        // micro-cut, the naphtha range holds about the naphtha's yield and the density lies within the streams'.
+        // micro-cut, the light naphtha's range holds about its yield, the density lies within the streams', the whole
+        // crude's sulfur is about the streams' mass average (1.2 %; a little above it, the back-blend reads the
+        // micro-cuts off a curve through the streams' values without matching them) and the stream table holds each
+        // stream's own yield. Characterized again, or blended again by the engine, the assay comes out the same.
         [Fact]
         public void BackBlendOfHeavyAndLightStreamsKeepsTheirYields()
         {
-            IAfamAssay assay = BackBlendAssay(EngineHost.StartCase());
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = BackBlendAssay(afamCase);
+            Func<bool>[] characterizations = { assay.Characterize, assay.Characterize, () => EngineOf(afamCase).SolveBlend(assay) };
+            double[] first = null;
 
-            Assert.True(assay.Characterize(), string.Join("\n", assay.Errors));
+            foreach (Func<bool> characterize in characterizations)
+            {
+                Assert.True(characterize(), string.Join("\n", assay.Errors));
 
-            double[] yields = MicroCutValues(assay, "CutYieldByWt");
-            Assert.Equal(100, yields.Sum(), 3);
-            Assert.Equal(3, yields[0], 3);
-            Assert.InRange(assay.CutProperty(assay.CreatePropertyInstance("CutYieldByWt"), 20, 180).ValueSI, 20, 28);
-            Assert.InRange(Whole(assay, "StdLiquidDensity"), 740, 980);
+                double[] yields = MicroCutValues(assay, "CutYieldByWt");
+                first = first ?? yields;
+                Assert.Equal(first, yields);
+                Assert.Equal(100, yields.Sum(), 3);
+                Assert.Equal(2, yields[0], 3);
+                Assert.InRange(assay.CutProperty(assay.CreatePropertyInstance("CutYieldByWt"), 30, 160).ValueSI, 17, 19);
+                Assert.InRange(Whole(assay, "StdLiquidDensity"), 715, 965);
+                Assert.InRange(Whole(assay, "SulfurByWt"), 1.0, 1.5);
+                IAfamPropertiesForCutsTable streams = assay.BackBlend.HeavyStreamTable;
+                IAfamPropertyInstance streamYield = streams.Properties.PropertyInstancesForProperty("CutYieldByWt").First();
+                for (int k = 0; k < StreamYields.Length; k++)
+                    Assert.InRange(streams[streams.Cuts[k], streamYield].ValueSI, StreamYields[k] - 1, StreamYields[k] + 1);
+            }
         }
 
         // E5 error paths, found by the input validation before the blend: a heavy stream needs three TBP points, and

@@ -84,9 +84,13 @@ int afam_spline(int n, const double *x, const double *y, int m, const double *xv
     return 1;
 }
 
-/* Cubic spline of log y against x where every y is positive (values stay positive beyond the ends), else in linear scale. */
+/*
+ * Cubic spline of log y against x where every y is positive (values stay positive beyond the ends), else in linear scale.
+ * A flat start (the first x repeated, as a cumulative curve before it rises) is read from its last point, where it rises.
+ */
 int Blend_spline(int ndata, double *x, double *y, int npnts, double *xval, double *yval)
 {
+    while (ndata > 1 && x[1] == x[0]) { x++; y++; ndata--; }
     int logs = ndata > 0;
     for (int i = 0; i < ndata; i++) if (y[i] <= 0) logs = 0;
     if (!logs) return afam_spline(ndata, x, y, npnts, xval, yval);
