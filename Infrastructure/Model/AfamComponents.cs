@@ -18,7 +18,6 @@ namespace BelneLia.TorroRex.Infrastructure
             _propertyList = propertyList;
             Name = name;
             DisplayName = name;
-            HysysDisplayName = name;
             CASNumber = casNumber;
             Formula = formula;
             Group = group;
@@ -103,9 +102,10 @@ namespace BelneLia.TorroRex.Infrastructure
             string[] header;
             foreach (string[] row in AfamDataFile.Read(fileName, out header))
             {
-                AfamComponent component = (AfamComponent)AddComponent(row[0], row[3], row[4], row[1]);
+                AfamComponent component = (AfamComponent)AddComponent(row[0], row[4], row[5], row[1]);
                 component.HysysID = int.Parse(row[2]);
-                for (int i = 5; i < 14; i++)
+                component.HysysDisplayName = row[3];
+                for (int i = 6; i < 15; i++)
                 {
                     if (row[i].Length > 0)
                     {
@@ -113,7 +113,7 @@ namespace BelneLia.TorroRex.Infrastructure
                     }
                 }
                 // a hydrocarbon is wholly paraffinic, naphthenic or aromatic by its formula; an olefin is none of these
-                Match formula = Regex.Match(row[4], @"^C(\d*)H(\d+)$");
+                Match formula = Regex.Match(row[5], @"^C(\d*)H(\d+)$");
                 if (formula.Success)
                 {
                     int carbons = formula.Groups[1].Length > 0 ? int.Parse(formula.Groups[1].Value) : 1;
@@ -127,9 +127,9 @@ namespace BelneLia.TorroRex.Infrastructure
                         component.Constants[name + "ByWt"] = name == family ? 100.0 : 0.0;
                     }
                 }
-                if (row[14].Length > 0)
+                if (row[15].Length > 0)
                 {
-                    component.ViscosityCoefficients = row.Skip(14).Take(7).Select(t => AfamDataFile.Number(t)).ToArray();
+                    component.ViscosityCoefficients = row.Skip(15).Take(7).Select(t => AfamDataFile.Number(t)).ToArray();
                 }
             }
         }

@@ -1,27 +1,30 @@
 // The shell's part, as the assay manager's shell does it at start: creates the Unity container and the event
 // aggregator, the case manager with a current case and the document, registers the engine (PropCalculatorWrapper)
-// as IAfamCalculateAssay and what the modules ask of the shell, and loads the DataTest, PIMS support and HYSYS
-// plug-in modules through the module manager.
+// as IAfamCalculateAssay and what the modules ask of the shell (its view models, the property manager, the import of an
+// assay file), and loads the DataTest, PIMS support and HYSYS plug-in modules through the module manager (Start).
 // Without arguments, as a user of the test data would, builds the sample assay (IAfamTestData.Assay), then an assay with
 // its own cuts (SampleCrude), characterizes them and prints their micro-cuts and characterized tables in the case's current units.
 // With a fluid-package XML file and an assay CSV file, runs as in HYSYS: the plug-in manager starts the HYSYS plug-in
-// (HysysHostAgent.Initialize), then, as the HYSYS adaptor does, creates the fluid package and the assay from the files,
-// switches the assay to auto-characterization and prints the property table the plug-in sends back (GetCharacterizeData).
+// (HysysHostAgent.Initialize), then, as the HYSYS adaptor does, creates the fluid package (named after its file) and the
+// assay from the files, switches the assay to auto-characterization and prints the property table the plug-in sends back
+// (GetCharacterizeData). With an assay XML file and a third file, the property table HYSYS saved with its case, the assay
+// is restored from both (RestoreHYSYSAssay) instead.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using BelneLia.TorroRex;
 using BelneLia.TorroRex.AfamPIMSSupport;
 using BelneLia.TorroRex.HysysHostWrapper;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.PropCalculatorWrapper;
 using BelneLia.TorroRex.UI.Infrastructure;
+using BelneLia.TorroRex.UI.Infrastructure.DataType;
 using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
+using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
 using Unity.Lifetime;
 
@@ -30,6 +33,18 @@ namespace AfamHost
     public static class Program
     {
         public static int Main(string[] args)
+        {
+            IUnityContainer container = Start();
+            Console.WriteLine("Modules: " + string.Join(", ", container.Resolve<IModuleCatalog>().Modules.Select(m => m.ModuleName)));
+
+            return args.Length == 2 || args.Length == 3 ? RunInHysys(container, args[0], args[1], args.Length == 3 ? args[2] : null) : RunSample(container);
+        }
+
+        /// <summary>
+        /// The shell's start: the container with the shell's parts, the case manager's catalogues, the document over a
+        /// current case, the engine, the shell's view models and its import of an assay file, then the modules loaded.
+        /// </summary>
+        public static IUnityContainer Start()
         {
             IUnityContainer container = new UnityContainer();
             IEventAggregator eventAggregator = new EventAggregator();
@@ -50,6 +65,8 @@ namespace AfamHost
             container.RegisterInstance<IValvariaDocument>(document);
             container.RegisterType<IValvariaViewModel, VALVARIAAssayViewModel>("VALVARIAAssayViewModel");
             container.RegisterType<IValvariaViewModel, HysysBackBlendingAssayViewModel>("HysysBackBlendingAssayViewModel");
+            container.RegisterType<IValvariaViewModel, VALVARIAPropertyManagerViewModel>("VALVARIAPropertyManagerViewModel", new ContainerControlledLifetimeManager());
+            document.ResetCommand("ImportAssayFromExcel", new DelegateCommand<List<object>>(parameters => ImportAssay(container, parameters)));
             container.RegisterType<IAfamCalculateAssay, PropCalculatorWrapper>(new ContainerControlledLifetimeManager());
 
             ModuleCatalog catalog = new ModuleCatalog()
@@ -60,16 +77,36 @@ namespace AfamHost
             container.RegisterInstance<IModuleCatalog>(catalog);
             container.RegisterInstance<IModuleManager>(moduleManager);
             moduleManager.Run();
-            Console.WriteLine("Modules: " + string.Join(", ", catalog.Modules.Select(m => m.ModuleName)));
+            return container;
+        }
 
-            return args.Length == 2 ? RunInHysys(container, args[0], args[1]) : RunSample(container);
+        /// <summary>
+        /// The shell's import of an assay file: its file dialog asks for the file's path on the console (an empty line cancels);
+        /// the file is read as HYSYS's CSV into the current case with the options' fluid package (the shell cannot reach the
+        /// plug-in's reader, so the host gives it), the case tree is brought up to date and the new assay's id goes back
+        /// after the options.
+        /// </summary>
+        private static void ImportAssay(IUnityContainer container, List<object> parameters)
+        {
+            Console.Write("Assay file to import: ");
+            string file = Console.ReadLine();
+            if (string.IsNullOrEmpty(file))
+            {
+                return;
+            }
+            var options = (VALVARIANewAssaysOptions)parameters[0];
+            Guid id = HYSYSUtility.CreateAssayFromCSVFile(options.AssociatedFluidPackageName, File.ReadAllText(file), container, container.Resolve<IEventAggregator>());
+            container.Resolve<IValvariaDocument>().GetCurrentCaseModel().UpdateChildren();
+            parameters.Add(id);
         }
 
         /// <summary>
         /// The HYSYS plug-in started by the plug-in manager, then called as the HYSYS adaptor calls it; HYSYS's side of the
-        /// events is answered here. Exit code 0 when the plug-in sends a property table back, 1 when it sends none.
+        /// events is answered here. With a result file (the property table HYSYS saved with its case), the assay file is the
+        /// assay's XML and the assay is restored as HYSYS does when it opens the case. Exit code 0 when the plug-in sends a
+        /// property table back, 1 when it sends none or creates no fluid package.
         /// </summary>
-        private static int RunInHysys(IUnityContainer container, string fluidPackageFile, string assayFile)
+        private static int RunInHysys(IUnityContainer container, string fluidPackageFile, string assayFile, string resultFile)
         {
             IEventAggregator eventAggregator = container.Resolve<IEventAggregator>();
             IAfamCase afamCase = container.Resolve<IValvariaDocument>().GetCurrentCase();
@@ -82,14 +119,21 @@ namespace AfamHost
             IHysysHostAgent agent = container.Resolve<IHysysHostAgent>();
             Console.WriteLine("HYSYS plug-in started: " + agent.Initialize(null) + ", run mode " + container.Resolve<IValvariaOptions>().RunMode);
 
+            // HYSYS names its fluid package; here it is named after its file
             IHysysPropertyTableHelper helper = new HysysPropertyTableHelper(container, eventAggregator);
-            string fluidPackageXml = File.ReadAllText(fluidPackageFile);
-            string fluidPackageName = (string)XDocument.Parse(fluidPackageXml).Root.Element("FluidTransfer").Attribute("Name");
-            IAfamAssayRefsys fluidPackage = afamCase.FindFluidPackage(helper.CreateFluidPackage(fluidPackageName, fluidPackageXml));
+            string fluidPackageName = Path.GetFileNameWithoutExtension(fluidPackageFile);
+            Guid fluidPackageId = helper.CreateFluidPackage(fluidPackageName, File.ReadAllText(fluidPackageFile));
+            if (fluidPackageId == Guid.Empty)
+            {
+                Console.WriteLine("No fluid package was created from " + fluidPackageFile);
+                return 1;
+            }
+            IAfamAssayRefsys fluidPackage = afamCase.FindFluidPackage(fluidPackageId);
             Console.WriteLine("Fluid package: " + fluidPackage.FluidPackageName + ", valid " + fluidPackage.IsValid + ", components "
                 + string.Join(", ", fluidPackage.Complist.Select(c => c.RefsysName + (c.IsHypo ? "" : " = " + c.AfamName))));
 
-            Guid assayId = helper.CreateAssayFromCSVFile(fluidPackageName, File.ReadAllText(assayFile));
+            Guid assayId = resultFile == null ? helper.CreateAssayFromCSVFile(fluidPackageName, File.ReadAllText(assayFile))
+                : helper.RestoreHYSYSAssay(fluidPackageName, File.ReadAllText(assayFile), File.ReadAllText(resultFile));
             IAfamAssay assay = afamCase.Assays.First(a => a.uuid == assayId);
             Console.WriteLine("Assay: " + assay.Name + ", fluid package " + assay.FluidPackageName);
             helper.SetAutocharacterizationForAssays(new List<Guid> { assayId }, true);

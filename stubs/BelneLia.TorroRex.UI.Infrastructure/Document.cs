@@ -50,7 +50,7 @@ namespace BelneLia.TorroRex.UI.Infrastructure
     public class ValvariaDocument : IValvariaDocument
     {
         private readonly IAfamCase _case;
-        private readonly AFAMBasicViewModel _caseModel = new AFAMBasicViewModel { Name = "Case" };
+        private readonly VALVARIACaseViewModel _caseModel = new VALVARIACaseViewModel { Name = "Case" };
         private readonly Dictionary<string, ICommand> _commands = new Dictionary<string, ICommand>();
 
         public ValvariaDocument(IAfamCase afamCase)

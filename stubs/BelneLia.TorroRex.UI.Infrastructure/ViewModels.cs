@@ -1,7 +1,8 @@
 // Stand-in for the shell's UI infrastructure (BelneLia.TorroRex.UI.Infrastructure), view models: the view-model
 // contract of the assay tree, a plain base view model keeping its data object, children and commands, and the
-// view models, screen subjects and screens that 001 registers or opens; a plain assay node with its characterization view
-// and its characterize commands, and a plain back-blending assay node.
+// view models, screen subjects and screens that 001 registers or opens; a plain case node that keeps a node for each assay
+// of the case, a plain assay node with its characterization view and its characterize commands, a plain back-blending
+// assay node, and a property manager that opens its screen on the property to edit.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,6 +11,7 @@ using System.Text;
 using System.Windows.Input;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.Localization;
+using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
@@ -114,6 +116,43 @@ namespace BelneLia.TorroRex.UI.Infrastructure
 
     public class VALVARIAPropertyTableViewModel : AFAMBasicViewModel
     {
+    }
+
+    /// <summary>
+    /// The case's node in the case tree (its data object the case); its first child, "Assays", holds the assay nodes.
+    /// </summary>
+    public class VALVARIACaseViewModel : AFAMBasicViewModel
+    {
+        /// <summary>Brings the assay nodes in line with the case's assays: a new assay gets its node, a removed one loses it.</summary>
+        public override void UpdateChildren()
+        {
+            IAfamCase afamCase = (IAfamCase)GetDataObject();
+            IValvariaViewModel assays = Children[0];
+            foreach (IValvariaViewModel node in assays.Children.Where(n => n.GetDataObject() is IAfamAssay assay && !afamCase.Assays.Contains(assay)).ToList())
+            {
+                assays.Children.Remove(node);
+            }
+            foreach (IAfamAssay assay in afamCase.Assays.Where(a => !assays.Children.Any(n => n.GetDataObject() == a)))
+            {
+                VALVARIAAssayViewModel node = new VALVARIAAssayViewModel { Name = assay.Name, Parent = assays };
+                node.SetDataObject(assay);
+                assays.Children.Add(node);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The shell's property manager: editing a user property (HYSYS asks for it) opens the property manager's screen on it.
+    /// </summary>
+    public class VALVARIAPropertyManagerViewModel : AFAMBasicViewModel
+    {
+        public const string ScreenFactoryKey = "VALVARIAPropertyManagerScreen";
+
+        public VALVARIAPropertyManagerViewModel(IEventAggregator eventAggregator)
+        {
+            ResetCommand("EditUserPropertyInHysys", new DelegateCommand<object>(property =>
+                eventAggregator.GetEvent<ShowScreenEvent>().Publish(new ShowScreenEventArgs { ScreenFactoryKey = ScreenFactoryKey, ScreenSubject = property })));
+        }
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BelneLia.TorroRex;
 using BelneLia.TorroRex.HysysHostWrapper;
@@ -8,7 +9,6 @@ using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure.DataType;
 using BelneLia.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
 using Xunit;
 
@@ -23,7 +23,7 @@ namespace HysysHostWrapper.Tests
         private readonly HysysHost _host = new HysysHost();
         private readonly AfamCase _case;
         private readonly EventAggregator _eventAggregator;
-        private readonly UnityContainer _container;
+        private readonly IUnityContainer _container;
 
         public AssayJobTests()
         {
@@ -148,12 +148,17 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { "10% ", "50% " }, link.GetAssayDistillationTablePropertyInstances(id, true));
         }
 
-        // H4: an assay restored from HYSYS keeps the property table HYSYS had as the data to characterize over.
+        // H4: an assay restored from HYSYS keeps the property table HYSYS had as the data to characterize over, its pure
+        // components' compositions as the component data beside it, characterizes on them and sends the table back;
+        // H8: the object link finds a component by the name HYSYS gives it.
         [Fact]
         public void RestoredAssayKeepsTheHysysPropertyTable()
         {
-            IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
-            string table = "Name: Sample2\nProperty Table,\nCut,IBP (C),FBP (C),StdLiquidDensity (kg/m3),SulfurByWt (%)\nNBP[0]150*,140,160,745.5,0.1\nNBP[0]450*,400,FBP,930,2.5\n";
+            Helper().CreateFluidPackage("FP1", ReadData("FluidPackage.xml"));
+            IAfamAssayRefsys fp = Assert.Single(_case.FluidPackages);
+            string table = "Name: Sample2\nProperty Table,\nCut,IBP (C),FBP (C),CutYieldByVol (%),CutYieldByWt (%),CutYieldByMol (%),CentroidBoilTemp (C)," +
+                "MolecularWeight,StdLiquidDensity (kg/m3),SulfurByWt (%),MassComposition[ISOBUTANE] (%)\nNBP[0]150*,140,160,30,27,45,150,120,745.5,0.1,2\n" +
+                "NBP[0]180*,170,190,30,29,33,180,150,800,0.2,\nNBP[0]450*,400,FBP,40,44,22,550,500,930,2.5,\n";
 
             Guid id = Helper().RestoreHYSYSAssay("FP1", ReadData("Assay.xml"), table);
 
@@ -162,10 +167,24 @@ namespace HysysHostWrapper.Tests
             Assert.Same(fp, assay.RefsysFluidPkg);
             Assert.Equal((int)ValvariaOverwriteOptions.RefSYS, assay.OverWriteType);
             IAfamPropertiesForCutsTable csv = assay.namedRawDataCuts["InputByCSV"];
-            Assert.Equal(new[] { "NBP[0]150*", "NBP[0]450*" }, csv.Cuts.Cuts.Select(c => c.Name));
+            Assert.Equal(new[] { "NBP[0]150*", "NBP[0]180*", "NBP[0]450*" }, csv.Cuts.Cuts.Select(c => c.Name));
             IAfamPropertyInstance density = Assert.Single(csv.Properties.PropertyInstancesForProperty("StdLiquidDensity"));
-            Assert.Equal(930, csv[csv.Cuts[1], density].ValueSI, 6);
+            Assert.Equal(930, csv[csv.Cuts[2], density].ValueSI, 6);
+            Assert.Empty(csv.Properties.PropertyInstancesForProperty("MassComposition"));
+            IAfamPropertiesForCutsTable components = assay.namedRawDataCuts["InputGCByCSV"];
+            IAfamPropertyInstance isobutane = Assert.Single(components.Properties.PropertyInstancesForProperty("MassComposition"));
+            Assert.Equal("ISOBUTANE", isobutane.Parameter.StringValue);
+            Assert.Equal(2, components[csv.Cuts[0], isobutane].ValueSI, 6);
             Assert.Equal(2, assay.namedRawDataCuts["Input"].Cuts.Length);
+            Assert.Equal(ValvariaAssayStatus.Characterized, assay.Description.Status);
+
+            Helper().SetAutocharacterizationForAssays(new List<Guid> { id }, true);
+            string data = Helper().GetCharacterizeData(id);
+
+            Assert.Contains("NBP[0]450*,400,FBP,500,930,", data);
+            var link = _host.ObjectLink();
+            Assert.Equal(new[] { "i-Butane" }, link.GetAssayPureComponentTablePropertyInstances(id, true));
+            Assert.Equal(2, link.GetAssayPureComponentCutPropertyValue(id, true, 140, 160, "i-Butane", 0), 6);
         }
 
         // H4: an assay without a fluid package gives no characterized data; HYSYS is told why.
@@ -214,15 +233,24 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { "Naphtha", "Residue" }, assay.MicroCuts.Cuts.Cuts.Select(c => c.Name));
         }
 
-        // H5: an assay from the file the user picks in the simulation environment comes back by id, holds the file's cuts,
-        // has the stream's fluid package and is in the tree; the assay library is the maker's and gives none here.
+        // H5: an assay from the file the user picks in the simulation environment (the shell's import dialog asks for its path)
+        // comes back by id, holds the file's cuts, has the stream's fluid package and is in the tree; the assay library is
+        // the maker's and gives none here.
         [Fact]
         public void AssayFromFileInSimulationComesBackById()
         {
             IAfamAssayRefsys fp = _case.CreateFluidPackage("FP1");
-            _host.ImportFile = "Assay.csv";
-
-            Guid id = Helper().CreateAssayFromFileInSimEnv(new VALVARIANewAssaysOptions { AssociatedFluidPackageName = "FP1" });
+            TextReader standardInput = Console.In;
+            Console.SetIn(new StringReader(HysysHost.DataFile("Assay.csv")));
+            Guid id;
+            try
+            {
+                id = Helper().CreateAssayFromFileInSimEnv(new VALVARIANewAssaysOptions { AssociatedFluidPackageName = "FP1" });
+            }
+            finally
+            {
+                Console.SetIn(standardInput);
+            }
 
             IAfamAssay assay = Assert.Single(_case.Assays);
             Assert.Equal(assay.uuid, id);
@@ -234,26 +262,35 @@ namespace HysysHostWrapper.Tests
             Assert.Single(_case.Assays);
         }
 
-        // H5: a clone gets a free name; the assay is switched to another fluid package, then removed.
+        // H5: a clone gets a free name and its node in the case tree with the property-table tab; characterized, its
+        // property table goes to HYSYS. The assay is switched to another fluid package, then removed.
         [Fact]
         public void SimulationAssaysAreClonedSwitchedAndRemoved()
         {
+            Helper().CreateFluidPackage("FP1", ReadData("FluidPackage.xml"));
             IAfamAssayRefsys fp2 = _case.CreateFluidPackage("FP2");
-            Guid id = Helper().CreateAssayFromXml("FP1", ReadData("Assay.xml"));
+            Guid id = Helper().CreateAssayFromCSVFile("FP1", ReadData("Assay.csv"));
             var deleted = new List<Guid>();
             _eventAggregator.GetEvent<VALVARIAAssayDeletedEvent>().Subscribe(e => deleted.AddRange(e.AssaysID));
 
-            Guid clone = Helper().CloneAssayInSimEnv(id, "Sample2");
+            Guid clone = Helper().CloneAssayInSimEnv(id, "Sample1");
+            Helper().CharacterizeAssay(clone, "matchcut");
+            Helper().SetAutocharacterizationForAssays(new List<Guid> { clone }, true);
+            string data = Helper().GetCharacterizeData(clone);
             Helper().SwitchAssayFluidPackageInSimEnv(clone, fp2.uuid);
             bool removed = Helper().RemoveAssayInSimEnv(id);
 
             IAfamAssay copy = Assert.Single(_case.Assays);
             Assert.Equal(clone, copy.uuid);
-            Assert.Equal("Sample2 - 1", copy.Name);
+            Assert.Equal("Sample1 - 1", copy.Name);
+            var characterization = (ValvariaCharacterizationViewModel)_host.Document.GetAssayViewModelByUUID(clone).GetChildByType("ValvariaCharacterizationViewModel");
+            Assert.Same(copy, ((IValvariaViewModel)Assert.Single(characterization.AdditionalContents)).GetDataObject());
+            Assert.StartsWith("Name: Sample1 - 1", data);
+            Assert.Contains("NBP[0]450*,400,FBP,", data);
             Assert.Same(fp2, copy.RefsysFluidPkg);
             Assert.True(removed);
             Assert.Equal(new[] { id }, deleted);
-            Assert.Equal(2, copy.namedRawDataCuts["Input"].Cuts.Length);
+            Assert.Equal(4, copy.namedRawDataCuts["Input"].Cuts.Length);
         }
 
         // H5: auto-characterization is switched for the assays that differ, and only those are announced.
@@ -289,14 +326,11 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(id, (((AFAMAssayWatcherViewModel)subject.ViewModel).Assay).uuid);
         }
 
-        // H7: a user property is edited by the shell's property manager; adding and removing one is announced.
+        // H7: a user property is edited in the shell's property manager, which opens its screen on it; adding and removing
+        // one is announced.
         [Fact]
         public void UserPropertiesGoToThePropertyManagerAndAreAnnounced()
         {
-            var edited = new List<object>();
-            var propertyManager = new AFAMBasicViewModel();
-            propertyManager.ResetCommand("EditUserPropertyInHysys", new DelegateCommand<object>(p => edited.Add(p)));
-            _container.RegisterInstance<IValvariaViewModel>("VALVARIAPropertyManagerViewModel", propertyManager);
             var customizations = new List<VALVARIAPropertyCustomizationEventArgs>();
             _eventAggregator.GetEvent<VALVARIAPropertyCustomizationEvent>().Subscribe(e => customizations.Add(e));
             IAfamProperty sulfur = _container.Resolve<IAfamPropertyList>().Find("SulfurByWt");
@@ -307,7 +341,7 @@ namespace HysysHostWrapper.Tests
             Helper().PublishEventForAddingProperty(added);
             Helper().PublishEventForRemovingProperty(removed);
 
-            Assert.Same(sulfur, Assert.Single(edited));
+            Assert.Same(sulfur, _host.Shell.ActiveWindow.ActiveScreen.ScreenSubject);
             Assert.Equal(new[] { added, removed }, customizations.Select(c => c.PropertyId));
             Assert.Equal(VALVARIAPropertyCustomerizationType.CustomerAddingProperty, customizations[0].CustomizationType);
             Assert.Equal(VALVARIAPropertyCustomerizationType.CustomerRemovingProperty, customizations[1].CustomizationType);

@@ -16,11 +16,14 @@ namespace BelneLia.TorroRex.HysysHostWrapper
     /// kept in the distillation table. "Input" and "Property Table": header "Cut,IBP (C),FBP (C),Property[parameter] (unit),...",
     /// one row a cut, kept in the input table ("Input") and in the table of data read from the RefSYS CSV ("InputByCSV"),
     /// which the engine characterizes over when the assay's overwrite type is RefSYS. Boiling points may be IBP, C5 or FBP.
+    /// In "Property Table" the pure components' compositions (MassComposition[METHANE], a component as parameter) are kept in
+    /// the component table read from the RefSYS CSV ("InputGCByCSV", empty when the CSV has none), which the engine reads beside it.
     /// </summary>
     public static class HYSYSUtility
     {
         public const string InputSection = "Input";
         public const string RefsysCSVTable = "InputByCSV";
+        public const string RefsysGCCSVTable = "InputGCByCSV";
 
         /// <summary>
         /// Recut the assay's RefSYS property table to the components of its fluid package.
@@ -74,6 +77,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 }
             }
             var unitTable = container.Resolve<IValvariaUnitTable>();
+            var propertyList = container.Resolve<IValvariaPropertyList>();
             var CultureENUS = new CultureInfo("en-US");
             string section = null;
             string[] header = null;
@@ -132,6 +136,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     continue;
                 }
                 IValvariaCutDescription cut = FindOrCreateCut(unitTable, table, fields[0], BoilingPointInCelsius(unitTable, fields[1], first, ibpUnit), BoilingPointInCelsius(unitTable, fields[2], second, fbpUnit));
+                IValvariaPropertiesForCutsTable componentTable = string.Equals(section, HYSYSPropertyTableData.PropertyTableSection) ? assay.namedRawDataCuts[RefsysGCCSVTable] : null;
                 for (int i = 3; i < header.Length && i < fields.Length; i++)
                 {
                     double value;
@@ -141,8 +146,19 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     }
                     string unitName;
                     ParseColumnHeader(header[i], out name, out parameter, out unitName);
+                    IValvariaProperty property = propertyList.Find(name);
+                    if (null != componentTable && null != property && string.Equals(property.ParameterName, "Component"))
+                    {
+                        SetCutValue(unitTable, componentTable, cut, name, parameter, value, unitName);
+                        continue;
+                    }
                     SetCutValue(unitTable, table, cut, name, parameter, value, unitName);
                 }
+            }
+            // the component table has the cuts of the property table (the same cuts) when the CSV gives compositions
+            if (null != assay.namedRawDataCuts && assay.namedRawDataCuts.ContainsKey(RefsysGCCSVTable) && assay.namedRawDataCuts[RefsysGCCSVTable].Properties.PropertyInstances.Any())
+            {
+                assay.namedRawDataCuts[RefsysGCCSVTable].Cuts.Merge(assay.namedRawDataCuts[RefsysCSVTable].Cuts);
             }
             return assay.uuid;
         }
@@ -154,7 +170,8 @@ namespace BelneLia.TorroRex.HysysHostWrapper
         }
 
         /// <summary>
-        /// "Input" is the assay's input table, "Property Table" (the table sent to HYSYS) its table read from the RefSYS CSV.
+        /// "Input" is the assay's input table, "Property Table" (the table sent to HYSYS) its table read from the RefSYS CSV,
+        /// created with the component table read beside it.
         /// </summary>
         internal static IValvariaPropertiesForCutsTable GetCutTable(IValvariaAssay assay, string section)
         {
@@ -174,6 +191,10 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             if (null != assay.namedRawDataCuts && assay.namedRawDataCuts.ContainsKey(tableName))
             {
                 return assay.namedRawDataCuts[tableName];
+            }
+            if (string.Equals(tableName, RefsysCSVTable))
+            {
+                assay.CreateRawDataTable(RefsysGCCSVTable);
             }
             return assay.CreateRawDataTable(tableName);
         }

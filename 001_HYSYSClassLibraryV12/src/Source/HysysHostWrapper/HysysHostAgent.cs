@@ -177,6 +177,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             naviTree.ResetCommand("AfterPopupScreenCommand", hysysHostCommand.GetCommand("AfterPopupScreenCommand"));
 
             BelneLia.TorroRex.UI.Infrastructure.VALVARIACreateAssayService.SetCreateAssayService(new BelneLia.TorroRex.UI.Infrastructure.HysysCreateAssayService());
+            EventAggregator.GetEvent<VALVARIAAssayChangeEvent>().Subscribe(OnAssayChange);
 
             return true;
         }
