@@ -116,6 +116,7 @@ namespace SCDVisualization
                 _scdView.UpdateViewStatus("Cannot add " + tnObject.Text);
                 return null;
             }
+            RefreshSimulation(scdObject);
             TreeNode node = scdObject.CreateTreeNode();
             if (tnParent != null)
             {
@@ -132,6 +133,11 @@ namespace SCDVisualization
             if (retVal == 0)
             {
                 tnObject = ReplaceNode(tnObject, scdObject.CreateTreeNode());
+                RefreshSimulation(scdObject);
+            }
+            else
+            {
+                _scdView.UpdateViewStatus("Cannot edit " + tnObject.Text);
             }
             return retVal;
         }
@@ -207,6 +213,24 @@ namespace SCDVisualization
                 nodes.Insert(index, newNode);
             }
             return newNode;
+        }
+
+        /// <summary>
+        /// After a feed or a product cut changed in the model, the columns solved so far take the model's feed rates
+        /// and cut points again (the model's ResetValues, which solves them), so that a Solve uses them.
+        /// </summary>
+        private void RefreshSimulation(CSCDBase scdObject)
+        {
+            if (scdObject is CFeed || scdObject is CProductCut)
+            {
+                foreach (CSimulationComponent component in _scdModel.ScdSimulationComponents)
+                {
+                    if (component.HasFirstPass)
+                    {
+                        _scdModel.ResetValues(component.CrudeColumn.Name);
+                    }
+                }
+            }
         }
 
         private void Report(int retVal, string message)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SCDVisualization.SCDModel;
@@ -83,6 +84,9 @@ namespace SCDVisualization
             treeMenu.Items.AddRange(new ToolStripItem[] { addItem, editItem, excludeItem, removeItem });
             excludeItem.CheckOnClick = true;
             excludeItem.Click += new EventHandler(OnExclude);
+            addItem.Click += new EventHandler(OnAdd);
+            editItem.Click += new EventHandler(OnEdit);
+            removeItem.Click += delegate { if (configTree.SelectedNode != null) _scdControl.Remove(configTree.SelectedNode.Tag as CSCDBase); };
             configTree.ContextMenuStrip = treeMenu;
             configTree.Dock = DockStyle.Fill;
             configTree.NodeMouseClick += delegate(object s, TreeNodeMouseClickEventArgs e)
@@ -127,6 +131,8 @@ namespace SCDVisualization
 
             SplitContainer split = new SplitContainer();
             split.Dock = DockStyle.Fill;
+            split.Size = ClientSize;                 // the tree's width is kept against the window's size, not the default one
+            split.FixedPanel = FixedPanel.Panel1;
             split.SplitterDistance = 280;
             split.Panel1.Controls.Add(configTree);
             split.Panel2.Controls.Add(tabs);
@@ -387,6 +393,126 @@ namespace SCDVisualization
             {
                 _scdControl.SetConfigState(excludeItem.Checked ? CSCDComponentConfigState.COMP_CONFIGSTATE_EXCLUDED
                                                                : CSCDComponentConfigState.COMP_CONFIGSTATE_INCLUDED, ref node);
+            }
+        }
+
+        /// <summary>
+        /// Add on a category (or on a blender, or its feed list, for a blender feed; on a slate's micro-cut list for a
+        /// micro-cut): a new object of the category's type, its fields edited, then added through the control.
+        /// </summary>
+        private void OnAdd(object sender, EventArgs e)
+        {
+            TreeNode node = configTree.SelectedNode;
+            TreeNode parent = node;
+            CSCDBase scdObject = (node == null) ? null : NewObject(node, ref parent);
+            if (scdObject == null)
+            {
+                UpdateViewStatus("Select a category to add to");
+                return;
+            }
+            if (EditFields(scdObject, "Add"))
+            {
+                _scdControl.Add(scdObject.CreateTreeNode(), parent);
+            }
+        }
+
+        /// <summary>
+        /// Edit: the selected object's fields, applied through the control; cancelled or refused, the object gets
+        /// back the values the model has.
+        /// </summary>
+        private void OnEdit(object sender, EventArgs e)
+        {
+            TreeNode node = configTree.SelectedNode;
+            CSCDBase scdObject = (node == null) ? null : node.Tag as CSCDBase;
+            if (scdObject == null)
+            {
+                return;
+            }
+            PropertyDescriptorCollection fields = TypeDescriptor.GetProperties(scdObject);
+            object[] values = new object[fields.Count];
+            for (int i = 0; i < fields.Count; i++)
+            {
+                values[i] = fields[i].GetValue(scdObject);
+            }
+            TreeNode parent = node.Parent;
+            while (parent != null && !(parent.Tag is CSCDBase))
+            {
+                parent = parent.Parent;
+            }
+            if (!EditFields(scdObject, "Edit " + scdObject.Name) || _scdControl.Edit(ref node, parent) != 0)
+            {
+                for (int i = 0; i < fields.Count; i++)
+                {
+                    if (!fields[i].IsReadOnly)
+                    {
+                        fields[i].SetValue(scdObject, values[i]);
+                    }
+                }
+                return;
+            }
+            configTree.SelectedNode = node;
+        }
+
+        /// <summary>
+        /// A new object for the category node; parent becomes the node the model adds it under.
+        /// </summary>
+        private CSCDBase NewObject(TreeNode node, ref TreeNode parent)
+        {
+            CSCDComponent component = _scdModel.ScdComponent;
+            object[] categories = { component.Properties, component.MicroCutSlates, component.Assays, component.Feeds,
+                component.Blenders, component.CrudeColumns, component.Splitters };
+            Type[] types = { typeof(CProperty), typeof(CMCSlate), typeof(CAssay), typeof(CChargeFeed),
+                typeof(CBlender), typeof(CCrudeColumn), typeof(CSplitter) };
+            int index = Array.IndexOf(categories, node.Tag);
+            if (index >= 0)
+            {
+                return (CSCDBase)Activator.CreateInstance(types[index]);
+            }
+            if (node.Tag is CBlender || (node.Parent != null && node.Parent.Tag is CBlender && node.Tag is ArrayList))
+            {
+                parent = (node.Tag is CBlender) ? node : node.Parent;
+                return new CFeed();
+            }
+            CMCSlate slate = (node.Parent == null) ? null : node.Parent.Tag as CMCSlate;
+            if (slate != null && node.Tag == slate.MicroCuts)
+            {
+                CMicroCut microCut = new CMicroCut();
+                microCut.SlateName = slate.Name;
+                return microCut;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The object's fields in a property grid; true when the user says OK.
+        /// </summary>
+        private bool EditFields(CSCDBase scdObject, string title)
+        {
+            using (Form dialog = new Form())
+            {
+                PropertyGrid grid = new PropertyGrid();
+                grid.Dock = DockStyle.Fill;
+                grid.SelectedObject = scdObject;
+                Button ok = new Button();
+                ok.Text = "OK";
+                ok.DialogResult = DialogResult.OK;
+                Button cancel = new Button();
+                cancel.Text = "Cancel";
+                cancel.DialogResult = DialogResult.Cancel;
+                FlowLayoutPanel buttons = new FlowLayoutPanel();
+                buttons.Dock = DockStyle.Bottom;
+                buttons.FlowDirection = FlowDirection.RightToLeft;
+                buttons.Height = 35;
+                buttons.Controls.Add(cancel);
+                buttons.Controls.Add(ok);
+                dialog.Text = title;
+                dialog.Size = new Size(400, 450);
+                dialog.StartPosition = FormStartPosition.CenterParent;
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                dialog.Controls.Add(grid);
+                dialog.Controls.Add(buttons);
+                return dialog.ShowDialog(this) == DialogResult.OK;
             }
         }
 

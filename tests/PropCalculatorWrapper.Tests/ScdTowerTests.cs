@@ -34,6 +34,7 @@ namespace PropCalculatorWrapper.Tests
         private class TowerRun
         {
             public double[] Flows = new double[3], Ecps = new double[3];
+            public Dictionary<string, double[]> DistTemp;
             public bool Result;
         }
 
@@ -55,6 +56,7 @@ namespace PropCalculatorWrapper.Tests
                 new[] { 150.0, 350.0, 600.0 }, new double[3], new[] { 10.0, 20.0, 20.0 }, new[] { 10.0, 20.0, 20.0 },
                 new double[0], run.Ecps, run.Flows, yields, composition, 1, false, new bool[3],
                 ref distTemp, ref distYield, ref distNum);
+            run.DistTemp = distTemp;
             return run;
         }
 
@@ -73,6 +75,10 @@ namespace PropCalculatorWrapper.Tests
                 Assert.InRange(run.Flows[i], 100 * yields[i] - widest, 100 * yields[i] + widest);
             }
             Assert.True(run.Ecps[0] < run.Ecps[1]);
+
+            // the residue's TBP curve starts at its own material, where DIST's cut point (10 C micro-cuts there) parts them
+            double[] resid = run.DistTemp.Single(d => d.Key.EndsWith("RESID")).Value;
+            Assert.InRange(resid[0], run.Ecps[1] - 10, run.Ecps[1] + 10);
         }
 
         [Fact]

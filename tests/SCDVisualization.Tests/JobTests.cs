@@ -87,14 +87,16 @@ namespace SCDVisualization.Tests
                 s.Model.OpenFile(file);
                 CSCDComponent c = s.Model.ScdComponent;
                 s.Model.Add(new CChargeFeed { Name = "FEEDX", CrudeType = "LIGHTCRUDE", EstFeedFlow = 7 }, null);
-                CProductCut diesel = Case.Find<CProductCut>(((CCrudeColumn)c.CrudeColumns[0]).ProductCuts, "DIESEL");
-                diesel.EcpValue = 320;
-                s.Model.Edit(diesel, null);
                 s.Model.SetSCDObjectConfigState(Case.Find<CChargeFeed>(c.Feeds, "FEEDX"), "Feeds (3)\\FEEDX", CSCDComponentConfigState.COMP_CONFIGSTATE_EXCLUDED);
                 Case.Solved(s.Model);
 
                 Assert.Equal(0, s.Model.SaveAsFile(saved));
                 Assert.Equal("saved.scd", s.Model.ScdFile);
+                // edited after Save As, then Save: into the new file, the opened one stays as it was
+                CProductCut diesel = Case.Find<CProductCut>(((CCrudeColumn)c.CrudeColumns[0]).ProductCuts, "DIESEL");
+                diesel.EcpValue = 320;
+                s.Model.Edit(diesel, null);
+                Assert.Equal(0, s.Model.SaveFile());
                 Assert.Equal(0, s.Model.SavePrunedFile(pruned));
                 Assert.Equal(0, s.Model.SaveXLP(xlp));
                 Assert.Equal(0, s.Model.SaveMicrocutFile(new[] { Case.Column }));
@@ -116,6 +118,7 @@ namespace SCDVisualization.Tests
                 Assert.Null(Case.Find<CChargeFeed>(s.Model.ScdComponent.Feeds, "FEEDX"));
                 Assert.Equal(2, s.Model.ScdComponent.Feeds.Count);
             }
+            Assert.DoesNotContain("FEEDX", File.ReadAllText(file.Replace('\\', '/')));
             Assert.Contains("YIELD\tNAPHTHA\t", File.ReadAllText(xlp.Replace('\\', '/')));
             string[] microCuts = File.ReadAllLines(Case.Beside(file, "CDU1_MicroCut.csv").Replace('\\', '/'));
             Assert.Equal("MicroCut,CHARGE,NAPHTHA,DIESEL,RESID", microCuts[0]);
@@ -247,6 +250,12 @@ namespace SCDVisualization.Tests
             scd.SetPropertyCutSeparationFactors("P2", 500, 0, 10, 20);
             Assert.Equal(0, scd.ProcessConfiguration());
             Assert.Equal(0, scd.ReInitializeModelVariables());
+
+            string[] mcNames;
+            double[] midBP, fvt;
+            bool[] pure;
+            Assert.Equal(0, scd.GetMicroCutInfoInSlate("S", out mcNames, out midBP, out fvt, out pure));
+            Assert.Equal(new[] { true, false, false }, pure);
 
             double[] comp = new double[3];
             double[] flowC3 = new double[1], flowP1 = new double[1], flowP2 = new double[1];

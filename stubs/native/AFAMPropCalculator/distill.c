@@ -163,8 +163,13 @@ static int mixCurve(const double *vol, const double *nbp, int n, int isBPendPt, 
     double tot = 0, cum = 0;
     for (int i = 0; i < k; i++) if (vs[i] > 0) tot += vs[i];
     if (k == 0 || tot <= 0) { free(xs); free(vs); return 0; }
-    double w0 = k > 1 ? xs[1] - xs[0] : 10, w1 = k > 1 ? xs[k - 1] - xs[k - 2] : 10;
-    cy[m] = 0; ct[m++] = isBPendPt ? xs[0] - w0 : xs[0] - w0 / 2;
+    /* the curve runs from the first to the last component present (f, l), not over the empty ones around them */
+    int f = 0, l = k - 1;
+    while (vs[f] <= 0) f++;
+    while (vs[l] <= 0) l--;
+    double w0 = f > 0 ? xs[f] - xs[f - 1] : k > 1 ? xs[1] - xs[0] : 10;
+    double w1 = l < k - 1 ? xs[l + 1] - xs[l] : k > 1 ? xs[k - 1] - xs[k - 2] : 10;
+    cy[m] = 0; ct[m++] = isBPendPt ? xs[f] - w0 : xs[f] - w0 / 2;
     for (int i = 0; i < k; i++) {
         double v = vs[i] > 0 ? vs[i] / tot : 0;
         if (v <= 0) continue;
@@ -172,7 +177,7 @@ static int mixCurve(const double *vol, const double *nbp, int n, int isBPendPt, 
         cum += v;
         if (y > cy[m - 1]) { cy[m] = y; ct[m++] = xs[i]; }
     }
-    if (!isBPendPt && cy[m - 1] < 1) { cy[m] = 1; ct[m++] = xs[k - 1] + w1 / 2; }
+    if (!isBPendPt && cy[m - 1] < 1) { cy[m] = 1; ct[m++] = xs[l] + w1 / 2; }
     free(xs); free(vs);
     return m;
 }

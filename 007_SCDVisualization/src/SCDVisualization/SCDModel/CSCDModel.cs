@@ -383,6 +383,7 @@ namespace SCDVisualization.SCDModel
                     int position = newFileName.LastIndexOf("\\", newFileName.Length - 1);
                     this.ScdFile = newFileName.Substring(position + 1, newFileName.Length - (position + 1));
                     this.ScdDir = newFileName.Substring(0, position);
+                    this.FileName = newFileName;
                 }
             }
             return retVal;
@@ -405,6 +406,7 @@ namespace SCDVisualization.SCDModel
                     int position = newFileName.LastIndexOf("\\", newFileName.Length - 1);
                     this.ScdFile = newFileName.Substring(position + 1, newFileName.Length - (position + 1));
                     this.ScdDir = newFileName.Substring(0, position);
+                    this.FileName = newFileName;
                 }
             }
             return retVal;
