@@ -412,7 +412,18 @@ namespace SCDVisualization
             }
             if (EditFields(scdObject, "Add"))
             {
-                _scdControl.Add(scdObject.CreateTreeNode(), parent);
+                // the new node goes into its list (a blender's feeds, not beside them), whose label counts it
+                TreeNode added = _scdControl.Add(scdObject.CreateTreeNode(), parent);
+                TreeNode list = (node.Tag is CBlender) ? node.Nodes[0] : node;
+                if (added != null)
+                {
+                    if (added.Parent != list)
+                    {
+                        added.Remove();
+                        list.Nodes.Add(added);
+                    }
+                    list.Text = list.Text.Substring(0, list.Text.LastIndexOf('(')) + "(" + list.Nodes.Count + ")";
+                }
             }
         }
 

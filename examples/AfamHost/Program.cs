@@ -104,7 +104,7 @@ namespace AfamHost
         /// The HYSYS plug-in started by the plug-in manager, then called as the HYSYS adaptor calls it; HYSYS's side of the
         /// events is answered here. With a result file (the property table HYSYS saved with its case), the assay file is the
         /// assay's XML and the assay is restored as HYSYS does when it opens the case. Exit code 0 when the plug-in sends a
-        /// property table back, 1 when it sends none or creates no fluid package.
+        /// property table back, 1 when it sends none or creates no fluid package or assay.
         /// </summary>
         private static int RunInHysys(IUnityContainer container, string fluidPackageFile, string assayFile, string resultFile)
         {
@@ -134,6 +134,11 @@ namespace AfamHost
 
             Guid assayId = resultFile == null ? helper.CreateAssayFromCSVFile(fluidPackageName, File.ReadAllText(assayFile))
                 : helper.RestoreHYSYSAssay(fluidPackageName, File.ReadAllText(assayFile), File.ReadAllText(resultFile));
+            if (assayId == Guid.Empty)
+            {
+                Console.WriteLine("No assay was created from " + assayFile);
+                return 1;
+            }
             IAfamAssay assay = afamCase.Assays.First(a => a.uuid == assayId);
             Console.WriteLine("Assay: " + assay.Name + ", fluid package " + assay.FluidPackageName);
             helper.SetAutocharacterizationForAssays(new List<Guid> { assayId }, true);

@@ -116,6 +116,27 @@ namespace HysysHostWrapper.Tests
             Assert.Null(Helper().GetCharacterizeData(Guid.NewGuid()));
         }
 
+        // H4 from AfamHost's start: an assay file that gives no assay is reported and the run ends with exit code 1.
+        [Fact]
+        public void AfamHostReportsAnAssayFileThatGivesNoAssay()
+        {
+            string assayFile = Path.GetTempFileName();
+            File.WriteAllText(assayFile, "nonsense");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(1, AfamHost.Program.Main(new[] { HysysHost.DataFile("FluidPackage.xml"), assayFile }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                File.Delete(assayFile);
+            }
+            Assert.Contains("No assay was created from " + assayFile, output.ToString());
+        }
+
         // H6: HYSYS display units that no unit set holds make a new unit set, which the case then uses.
         [Fact]
         public void DisplayUnitSetIsCreatedWhenNoneMatches()
