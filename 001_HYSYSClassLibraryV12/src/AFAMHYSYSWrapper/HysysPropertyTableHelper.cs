@@ -662,7 +662,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             curCase.FluidPackages.Remove(fp);
             foreach (var refsys in curCase.FluidPackages)
             {
-                if (refsys.IsValid)
+                if (refsys.IsValid && string.IsNullOrEmpty(curCase.DefaultRefsysFP))
                 {
                     curCase.DefaultRefsysFP = refsys.FluidPackageName;
                     break;
@@ -749,6 +749,10 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             //remove removed compoennts from the existed fp object.
             removeComponentsInFluidPackage(fp, map);
             fp.FluidPackageName = map.HYSYSRequest.FluidTransfer.Name;
+            if (string.Equals(tempname, curCase.DefaultRefsysFP))
+            {
+                curCase.DefaultRefsysFP = fp.FluidPackageName;
+            }
             string tempmessage = string.Empty;
             int index = 0;
             foreach (var cp in map.HYSYSRequest.FluidTransfer.Components)
