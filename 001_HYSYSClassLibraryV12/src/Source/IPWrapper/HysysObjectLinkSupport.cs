@@ -726,6 +726,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 {
                     valvariaPropertyValue = cutPropTable.CreateAt(cutDesc, propertyInstance);
 
+                    IValvariaPropertyInstance originalInstance = propertyInstance;
                     switch (iBasis)
                     {
                         case 0: //Set mass fraction, need to clear Volume and Mole first
@@ -818,6 +819,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                             }
                             break;
                     }
+                    propertyInstance = originalInstance;
                 }
 
                 if (valvariaPropertyValue == null)
@@ -913,6 +915,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     instanceName = "Distillation Vol @ X Pct";
                     break;
                 case 2:
+                    instanceName = "Distillation Mole @ X Pct";
                     break;
                 default:
                     return false;
@@ -939,6 +942,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                 {
                     valvariaPropertyValue = cutPropTable.CreateAt(cutDesc, propertyInstance);
 
+                    IValvariaPropertyInstance originalInstance = propertyInstance;
                     switch (iBasis)
                     {
                         case 2: //Set mole fraction, do not clear outhers
@@ -975,6 +979,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                             }
                             break;
                     }
+                    propertyInstance = originalInstance;
                 }
 
                 if (valvariaPropertyValue == null)
