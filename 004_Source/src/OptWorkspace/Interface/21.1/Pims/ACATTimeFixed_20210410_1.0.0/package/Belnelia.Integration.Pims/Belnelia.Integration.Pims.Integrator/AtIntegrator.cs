@@ -575,7 +575,7 @@ namespace Belnelia.Integration.Pims.Integrator
             {
                 dbcmd = dbConnection.CreateCommand();
                 dbcmd.CommandText = StmtSelect;
-                reader = dbcmd.ExecuteReader();
+                reader = dbcmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch
             {
@@ -583,7 +583,8 @@ namespace Belnelia.Integration.Pims.Integrator
             }
             finally
             {
-                ConnectionCloseIf();
+                if (reader == null)
+                    ConnectionCloseIf();
             }
             return reader;
         }
