@@ -185,6 +185,7 @@ namespace Belnelia.Integration.Pims.Integrator
                     this.showMsg(MsgConnectionError + "\n\r\n\r", this.CaptionErrorGeneric);
                     return false;
                 }
+                return this.proxy.SubmitMessage(KpiMessage);
             }
             catch (Exception ex)
             {
