@@ -582,7 +582,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (Math.Abs(volumeFraction - sumLiquidViscCompnUsed[ind]) < 0.001)
                     sumLiquidVisc[ind] = FEMPTY;
                 else
-                    sumLiquidVisc[ind] = sumLiquidVisc[ind] / volumeFraction;
+                    sumLiquidVisc[ind] = sumLiquidVisc[ind] / (volumeFraction - sumLiquidViscCompnUsed[ind]);
 
 
                 ind++;
