@@ -120,7 +120,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 double[] myEndpts = GetAfamMicroCutFBPSI();
                 double[] myStartpts = GetAfamMicroCutIBPSI();
-                double[] cutpts = myYield;
+                double[] cutpts = myYield.ToArray();
                 for (int i = 0; i < cutpts.Count(); i++)
                 {
                     cutpts[i] = cutpts[i] / 100.0;
@@ -244,6 +244,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double[] PropMON = GetAfamMicroCutProps("MONClear", null);
             double[] AromByVol = GetAfamMicroCutProps("AromByVol", null);
             double[] OlefByVol = GetAfamMicroCutProps("OlefinsByVol", null);
+            if (PropRON == null || PropMON == null || AromByVol == null || OlefByVol == null)
+            {
+                B_RON = FEMPTY;
+                B_MON = FEMPTY;
+                return false;
+            }
             Healy_RONMON(VolumeFraction, cutinf.myVolcomposition.Count(), PropRON, PropMON, OlefByVol, AromByVol,
                 out double BlndRON, out double BlndMON);
             B_RON = BlndRON;
@@ -367,7 +373,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             pointVol = GetAfamMicroCutProps("CentroidBoilTemp", null);
             bool goodData = true;
             if (pointVol == null)
-                goodData = false;
+            {
+                *retTBP = FEMPTY;
+                return false;
+            }
             if (goodData)
             {
                 for (int i = 0; i < pointVol.Length; i++)
@@ -497,6 +506,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double[] PropRON = GetAfamMicroCutProps("RONClear", null);
             double[] VolumeFraction = cutinf.myVolcomposition;
             double TotalFrac = 0.0;
+            if (PropRON == null) return FEMPTY;
             for (int i = 0; i < PropRON.Count(); i++)
             {
                 if (PropRON[i] != FEMPTY)
