@@ -50,7 +50,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         myProp += Zl[i] * CtoHRatio[i] / Zlsum;
                     }
                     if(Xl + Zlsum > 0.0)
-                        Xu = Xu * Xl + myProp * Zlsum / (Xl + Zlsum);
+                        Xu = (Xu + myProp * Zlsum) / (Xl + Zlsum);
                 }
             }
 
@@ -79,7 +79,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private Double RecutAnilineGravityProduct(CutInfo cutinf)
         {
             Double Xu = AnilinPt(0, cutinf);
-            double api60F = ReCutStdLiquidDensity(cutinf) / NBS_RO60;
+            double api60F = ReCutStdLiquidDensity(cutinf);
+            if (api60F != FEMPTY)
+                api60F /= NBS_RO60;
 
             if (api60F != FEMPTY && Xu != FEMPTY)
             {
@@ -130,10 +132,16 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             if (EstimateValue)
             {
                 double bp = EvaluateProp(null, cutinf, "CentroidBoilTemp", null, FEMPTY);
-                double dens = EvaluateProp(null, cutinf, "StdLiquidDensity", null, FEMPTY) / NBS_RO60;
-                bp = (bp+273.15)*1.8;
-                Xu = -7.41 + 5.49 * Math.Log10(bp) - 0.712 * Math.Pow(bp, 0.315) - 0.133 * dens;
-                Xu = Math.Pow(10, Xu)/1.8 - 273.15;
+                double dens = EvaluateProp(null, cutinf, "StdLiquidDensity", null, FEMPTY);
+                if (bp != FEMPTY && dens != FEMPTY)
+                {
+                    dens /= NBS_RO60;
+                    bp = (bp+273.15)*1.8;
+                    Xu = -7.41 + 5.49 * Math.Log10(bp) - 0.712 * Math.Pow(bp, 0.315) - 0.133 * dens;
+                    Xu = Math.Pow(10, Xu)/1.8 - 273.15;
+                }
+                else
+                    Xu = FEMPTY;
             }
 
             return Xu;
@@ -384,9 +392,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (propInst.Parameter.VType == AfamValueType.vt_double)
                 {
                     var tempval = propInst.Parameter.ValueSI;
-                    TVals.Add(tempval);
                     if (!TVPropMap.ContainsKey(tempval))
+                    {
+                        TVals.Add(tempval);
                         TVPropMap.Add(tempval, propInst);
+                    }
                 }
             }
             TVals.Sort();
@@ -675,7 +685,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     {   // check range condition
                         if (!IsValidRange(property, cutinf))
                             Xu = 0;
-                        if (Xu == FEMPTY && IsWholeCrude(cutinf._myCut) && IsValidRange(property, cutinf))
+                        if (Xu == 0 && IsWholeCrude(cutinf._myCut) && IsValidRange(property, cutinf))
                         {
                             string country = _myAssay.Description.Country;
                             double minval = FEMPTY; // assays built inside dashboard are not supposed to have fresh water yield anyway
@@ -705,7 +715,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 double[] mycutyield = GetCutYield(yieldarray, cutinf);    // this doesn't take non-existent cuts into account
 
-                if (cutinf._myCut == null)
+                if (cutinf._myCut == null && mycutyield != null)
                 {
                     if (myProp.CompareTo("MassComposition") == 0 && cutinf.myMasscomposition != null)
                         for (int i = 0; i < mycutyield.Length; ++i)
@@ -880,7 +890,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             double Xu = 0;
             for (int i = 0; i < cutinf.myMolcomposition.Count(); ++i)
-                Xu += cutinf.myMolcomposition[i] * myblendArray[i];
+                if (myblendArray[i] != FEMPTY)
+                    Xu += cutinf.myMolcomposition[i] * myblendArray[i];
 
             if (Xu > 0.0) return Xu;
             return FEMPTY;
