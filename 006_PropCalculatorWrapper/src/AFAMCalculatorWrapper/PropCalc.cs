@@ -355,6 +355,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 int nOffset = 0;
                 if(!isFirst) nOffset = 1;
+                if (assay.BackBlend.HeavyStreamRaw.Cuts.Cuts.Count() + nOffset != nncuts)
+                {
+                    theCase.RemoveAssay(assay);
+                    res = 1;
+                    continue;
+                }
                 var backProps = assay.BackBlend.HeavyStreamRaw.Properties.PropertyInstancesForProperty(pureCut);
                 if (backProps.Any())
                 {
@@ -370,7 +376,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         frcutYield[i + nOffset] = val;
 
                         string configTag = cutTag + ":Yield";
-                        if (TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutAssayWt[i + nOffset] = TowerCalibConfig.WeightFactors[configTag];
+                        if (TowerCalibConfig != null && TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutAssayWt[i + nOffset] = TowerCalibConfig.WeightFactors[configTag];
                         else frcutAssayWt[i + nOffset] = 1.0;
                     }
                     if (!isFirst)
@@ -381,7 +387,6 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 }
 
 
-                if (assay.BackBlend.HeavyStreamRaw.Cuts.Cuts.Count() + nOffset != nncuts) continue;
                 for (int i = 0; i < assay.BackBlend.HeavyStreamRaw.Cuts.Cuts.Count(); i++)
                 {
                     Infrastructure.IAfamCutDescription cut = assay.BackBlend.HeavyStreamRaw.Cuts.Cuts.ElementAt(i);
@@ -448,7 +453,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                             if (indexherder >= 0)
                             {
-                                if (TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutresidueAssayTargetValues[i + nOffset][indexherder] = TowerCalibConfig.WeightFactors[configTag];
+                                if (TowerCalibConfig != null && TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutresidueAssayTargetValues[i + nOffset][indexherder] = TowerCalibConfig.WeightFactors[configTag];
                                 else frcutresidueAssayTargetValues[i + nOffset][indexherder] = 0.0;
 
                                 frcutresidueDistPoints[i + nOffset][indexherder] = FEMPTY;
