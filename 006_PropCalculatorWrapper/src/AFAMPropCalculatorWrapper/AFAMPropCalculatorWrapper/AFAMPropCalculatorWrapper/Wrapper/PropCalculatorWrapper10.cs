@@ -83,7 +83,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             var listNNW = from propInst in assay.MicroCuts.Properties.PropertyInstancesForProperty("NaphthenesByWt") select propInst;
             var listANW = from propInst in assay.MicroCuts.Properties.PropertyInstancesForProperty("AromByWt") select propInst;
 
-            String methodType = listPNV.First().Property.EstimationMethod;
+            String methodType = listPNV.Any() ? listPNV.First().Property.EstimationMethod : null;
 
             refrIdx.Parameter.ValueSI = (20.0);
             List<double> prop5 = new List<double>();
@@ -296,12 +296,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 }
             }
 
-            PNAMCval.Add(paraPropIndex, paraVolMC);
-            PNAMCval.Add(naphPropIndex, naphVolMC);
-            PNAMCval.Add(aromPropIndex, aromVolMC);
-            PNAMCval.Add(paraPropIndex2, paraWtMC);
-            PNAMCval.Add(naphPropIndex2, naphWtMC);
-            PNAMCval.Add(aromPropIndex2, aromWtMC);
+            PNAMCval[paraPropIndex] = paraVolMC;
+            PNAMCval[naphPropIndex] = naphVolMC;
+            PNAMCval[aromPropIndex] = aromVolMC;
+            PNAMCval[paraPropIndex2] = paraWtMC;
+            PNAMCval[naphPropIndex2] = naphWtMC;
+            PNAMCval[aromPropIndex2] = aromWtMC;
         }
 
         private bool GetMicrocutPnaInfo(IAfamAssay assay, out MicrocutPnaInfo pnaInfo)
