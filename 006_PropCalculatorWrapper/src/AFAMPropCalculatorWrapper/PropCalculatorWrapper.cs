@@ -337,6 +337,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             double YieldMolTotal_byCut = 0.0;
                             for (int j = 0; j < sizeOfInputComp; j++)
                             {
+                                if (CompPctWt[i][j] == PropCalculatorWrapper.FEMPTY)
+                                    continue;
                                 YieldWtTotal_byCut += CompPctWt[i][j] / CutYieldByWtList[i] * 100.0;
                                 YieldVolTotal_byCut += CompPctVt[i][j] / CutYieldByVolumeList[i] * 100.0;
                                 YieldMolTotal_byCut += CompPctMt[i][j] / CutYieldByMolList[i] * 100.0;
@@ -363,7 +365,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     compMWList.Add(addcomp_mw);
 
 
-                                    for (int j = 0; j < cutnum; j++) // for each cut
+                                    for (int j = 0; j < CompPctWt.Count; j++) // for each cut
                                     {
                                         double[] wt = CompPctWt[j]; // wt[sizeOfInputComp]
                                         double[] vol = CompPctVt[j];
@@ -747,13 +749,13 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                                     / 100.0) / (CutYieldByWtListSorted[j - 1] - yield_wt_byCut[j - 1]
                                                     - (microCutYieldWt[i - 1] - yield_wt_byCut[j])) * 100.0;
                                                 double vol2 = (CompPctVtSorted[j - 1][k] - distriVol[k][lastcut - 1] * yield_vol_byCut[j - 1] / 100.0
-                                                    - distriVol[k][i] * (microCutYieldVol[i] - yield_vol_byCut[j]) / 100.0)
+                                                    - distriVol[k][i - 1] * (microCutYieldVol[i - 1] - yield_vol_byCut[j]) / 100.0)
                                                     / (CutYieldByVolumeListSorted[j - 1] - yield_vol_byCut[j - 1]
-                                                    - (microCutYieldVol[i] - yield_vol_byCut[j])) * 100.0;
+                                                    - (microCutYieldVol[i - 1] - yield_vol_byCut[j])) * 100.0;
                                                 double mol2 = (CompPctMtSorted[j - 1][k] - distriMol[k][lastcut - 1] * yield_mol_byCut[j - 1] / 100.0
-                                                    - distriMol[k][i] * (microCutYieldMol[i] - yield_mol_byCut[j]) / 100.0)
+                                                    - distriMol[k][i - 1] * (microCutYieldMol[i - 1] - yield_mol_byCut[j]) / 100.0)
                                                     / (CutYieldByMolListSorted[j - 1] - yield_mol_byCut[j - 1]
-                                                    - (microCutYieldMol[i] - yield_mol_byCut[j])) * 100.0;
+                                                    - (microCutYieldMol[i - 1] - yield_mol_byCut[j])) * 100.0;
                                                 for (int count = 0; count < numMicrocuts; count++)
                                                 {
                                                     if (distriNeed[k][count] == j)
