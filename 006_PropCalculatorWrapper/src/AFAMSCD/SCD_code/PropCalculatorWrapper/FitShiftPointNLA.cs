@@ -125,9 +125,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         midMax = Math.Min(100.0, midMax);
 
       gradient = api.Property.Gradient;
-      if (gradient == AfamGradientType.AscendingProfile && !usepostop)
+      if (gradient == AfamGradientType.AscendingProfile && !usepostbot)
         gradient = AfamGradientType.ConstantType;
-      if (gradient == AfamGradientType.DescendingProfile && !usepostbot)
+      if (gradient == AfamGradientType.DescendingProfile && !usepostop)
         gradient = AfamGradientType.ConstantType;
 
       if (gradient == AfamGradientType.AscendingProfile)
