@@ -175,7 +175,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
       if (lblimit == FEMPTY)
         Xlb[1] = -maxshift;
       else
-        Xlb[1] = Math.Max(lblimit, -maxshift);
+        Xlb[1] = Math.Max(lblimit-midMin, -maxshift);
       if (ublimit == FEMPTY)
         Xub[1] = 2.0*maxshift;
       else
