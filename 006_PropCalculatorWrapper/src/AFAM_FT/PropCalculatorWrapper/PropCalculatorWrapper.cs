@@ -32,6 +32,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 newYield = GetAfamProps(assay.MicroCuts, "CutYieldByWt");
             else if (byVol)
                 newYield = GetAfamProps(assay.MicroCuts, "CutYieldByVol");
+            else
+                return false;
 
             int[] Idx1 = new int[Enumerable.Count<double>(inputFBP)];
             for (int C = 0; C < inputFBP.Count(); C++)
