@@ -134,7 +134,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                         if (!_refsysNames.ContainsKey(pair.Key.Value)) _refsysNames.Add(pair.Key.Value, pinst);
                                         break;
                                     } else {
-                                        double target = 20.0 - instance.Parameter.ValueSI;
+                                        double target = Math.Abs(20.0 - instance.Parameter.ValueSI);
                                         if (target == 0) {
                                             if (!_refsysIDs.ContainsKey(pair.Key.Key)) _refsysIDs.Add(pair.Key.Key, pinst);
                                             if (!_refsysNames.ContainsKey(pair.Key.Value)) _refsysNames.Add(pair.Key.Value, pinst);
@@ -143,7 +143,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                                         bool closer = true;
                                         foreach (IAfamPropertyInstance RISinst in table.Properties.PropertyInstancesForProperty("RefractIdx")) {
-                                            if (20.0 - RISinst.Parameter.ValueSI < target) {
+                                            if (Math.Abs(20.0 - RISinst.Parameter.ValueSI) < target) {
                                                 closer = false;
                                                 break;
                                             }
@@ -464,6 +464,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 int totalCount = 0;
                 while (totalCount < mw.Length) {
                     if (string.IsNullOrEmpty(file[Begin])) {
+                        Begin++;
                         totalCount++;
                         continue;
                     }
@@ -506,8 +507,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     // Density not found in the file. Do estimation lookup CSV data and Kue AsTM
                     Begin = dataBegin;
                     for (int i = 0; i < density.Length; i++) {
-                        if (string.IsNullOrEmpty(file[Begin]))
+                        if (string.IsNullOrEmpty(file[Begin])) {
+                            Begin++;
                             continue;
+                        }
 
                         string[] splitStr = file[Begin].Split(new char[] { ',' });
                         if (splitStr[0].EndsWith("*")) {
@@ -519,8 +522,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             var name = splitStr[0];
                             var csvname = ComponentList.GetComponentNameByDisplayName(name);
                             var comp = ComponentList.FindComponent(csvname);
-                            if (comp == null)
+                            if (comp == null) {
+                                Begin++;
                                 continue;
+                            }
                             density[i] = comp.GetPropertyByName("StdLiquidDensity").ValueSI;
                         }
 
@@ -532,8 +537,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     // MW not found in the file. Do estimation lookup CSV data and Kue AsTM
                     Begin = dataBegin;
                     for (int i = 0; i < mw.Length; i++) {
-                        if (string.IsNullOrEmpty(file[Begin]))
+                        if (string.IsNullOrEmpty(file[Begin])) {
+                            Begin++;
                             continue;
+                        }
 
                         string[] splitStr = file[Begin].Split(new char[] { ',' });
                         if (splitStr[0].EndsWith("*")) {
@@ -545,8 +552,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             var name = splitStr[0];
                             var csvname = ComponentList.GetComponentNameByDisplayName(name);
                             var comp = ComponentList.FindComponent(csvname);
-                            if (comp == null)
+                            if (comp == null) {
+                                Begin++;
                                 continue;
+                            }
                             mw[i] = comp.GetPropertyByName("MolecularWeight").ValueSI;
                         }
 
@@ -575,6 +584,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 int count = 0;
                 while (count < mw.Length) {
                     if (string.IsNullOrEmpty(file[Begin])) {
+                        Begin++;
                         count++;
                         continue;
                     }
