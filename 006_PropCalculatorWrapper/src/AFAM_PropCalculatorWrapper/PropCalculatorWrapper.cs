@@ -27,7 +27,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 					double midBoilingTemp = GetMidBoilingTemp(convertUnit, cut, assay);
 					double density = dens[i];
 
-					if (!IsValidPropertyValue(assay.MicroCuts[i, balPropIndex])) {
+					if (balPropIndex > -1 && !IsValidPropertyValue(assay.MicroCuts[i, balPropIndex])) {
 						assay.MicroCuts[i, balPropIndex].ValueSI = midBoilingTemp;
 					}
 
