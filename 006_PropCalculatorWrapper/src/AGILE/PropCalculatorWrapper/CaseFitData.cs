@@ -1464,6 +1464,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 iLoop++;
 
                                 double scale = val / could1;
+                                Array.Copy(X01, scaleOriginal, np);
                                 for (int i = useRange.c1; i <= useRange.c2; i++)
                                 {
                                     scaleOriginal[i] = X01[i] * scale;
@@ -1472,6 +1473,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     else if (maxGrid[i] < scaleOriginal[i]) scaleOriginal[i] = maxGrid[i];
                                 }
 
+                                molAssay.UpdateStdLiqDen(scaleOriginal);
                                 could1 = molAssay.ComputeStdDen(Tlow, Tupp);
                                 if (iLoop > 200)
                                 {
@@ -1564,6 +1566,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     {
                         cinst = assay.CreatePropertyInstance("StdLiquidDensity");
                         mlc = wrapper.ReCutProperty(assay, cinst, ds);                            //will return NaN if the value was not found within the ranges of the set
+                    }
+
+                    if (double.IsNaN(mlc))
+                    {
+                        continue;
                     }
 
                     double cutTargetStdLiqDensity = mlc;
