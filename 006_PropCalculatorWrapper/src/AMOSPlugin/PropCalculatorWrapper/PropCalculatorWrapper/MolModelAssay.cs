@@ -422,11 +422,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 								{
 									tmpDists[i].probRead[nnew] = 0.0;
 								}
-								else if (nnew + dboundDiff > uBound)
+								else if (nnew + lRange > uBound)
 								{
 									tmpDists[i].probRead[nnew] = 0.0;
 								}
-								else if (nnew + 1 > oldCount)
+								else if (nnew + dboundDiff + 1 > oldCount)
 								{
 									//list does not contain range, so probability should be 0.0
 									tmpDists[i].probRead[nnew] = 0.0;
