@@ -148,6 +148,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     var propInstWithDifferentUnit = GetPropInstWithDifferentUnit(item, assay.MergedRawData);
                     if (propInstWithDifferentUnit == null) //create a new property instance
                     {
+                        if (item.Property == null) continue;
                         var newPropInst = assay.MergedRawData.Properties.CreatePropertyInstance(item.Property.Name);
                         if (item.Parameter != null)
                         {
@@ -225,6 +226,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 var bViscosity = false;
                 for (var i = 0; i < BulkInput.Count(); i++)
                 {
+                    if (BulkInput.ElementAt(i).Key.Property == null) continue;
                     var propName = BulkInput.ElementAt(i).Key.Property.Name;
                     if (propName.Contains("Viscosity")) bViscosity = true;
                 }
@@ -259,6 +261,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 for (var i = 0; i < BulkInput.Count(); i++)
                 { 
                     // Make selected Properties w/ a factor of 1.
+                    if (BulkInput.ElementAt(i).Key.Property == null) continue;
                 var propName = BulkInput.ElementAt(i).Key.Property.Name;
                   assay.MolChar.SetRegressionData(propName, 1);
                 }
