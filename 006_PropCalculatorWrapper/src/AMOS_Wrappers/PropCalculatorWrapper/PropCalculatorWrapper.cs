@@ -63,11 +63,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     }
                     // some products can have different initial yield coefficient in the OOMF problem
                     double iWf = PrdYieldWtFactor[n];
+                    double dPrdFeed = dOOMFFeed;
                     if (iWf > 0.0)
                     {
-                        dOOMFFeed = iWf * dOOMFFeed;
+                        dPrdFeed = iWf * dOOMFFeed;
                     }
-                    pWrapper.SetFixModelDataValue(PrdName[n], PrdYields[n], dOOMFFeed, false, false);
+                    pWrapper.SetFixModelDataValue(PrdName[n], PrdYields[n], dPrdFeed, false, false);
                 }
             }
             /// <summary>
