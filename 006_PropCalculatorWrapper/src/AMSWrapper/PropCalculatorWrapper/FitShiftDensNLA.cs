@@ -225,7 +225,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
          // Set the Upper and Lower bounds
          Xlb[0] = 0.25;
          Xub[0] = 4.0;
-         Xlb[1] = Math.Max(pmin, -lb);
+         Xlb[1] = Math.Max(pmin - vmin, -lb);
          Xub[1] = Math.Min(pmax - vmax, 2.0 * lb);
 
          // Usually # eqns = # prop values, for bulk, add only 1 eqn (if user present)
