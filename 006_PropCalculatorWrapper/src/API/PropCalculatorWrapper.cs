@@ -34,7 +34,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 changeinmethod = true;
             }
             
-            if (KinVis != FEMPTY || !Double.IsNaN(VIrecut) || changeinmethod)
+            if ((KinVis != FEMPTY && !Double.IsNaN(KinVis)) || changeinmethod)
             {
                 if (Viscmethod.CompareTo("ABML_ViscosityIndex1") == 0 || Viscmethod.CompareTo("ABML_ViscosityIndex2") == 0 || Viscmethod.CompareTo("ABML_ViscosityIndex3") == 0)
                 {
@@ -92,8 +92,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     Double factor = IsoParaffin / (IsoParaffin + NormParaffin);
                     IsopPro = factor * ParPro;
                 }
-                else if (IsoParaffin == 0.0)
-                    IsopPro = ParPro;
+                else if (IsoParaffin == 0.0 && NormParaffin > 0.0)
+                    IsopPro = 0.0;
                 else if (NormParaffin == 0.0)
                 {
                     IsopPro = ParPro;
@@ -138,8 +138,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     Double factor = IsoParaffin / (IsoParaffin + NormParaffin);
                     IsopPro = factor * ParPro;
                 }
-                else if (IsoParaffin == 0.0)
-                    IsopPro = ParPro;
+                else if (IsoParaffin == 0.0 && NormParaffin > 0.0)
+                    IsopPro = 0.0;
                 else if (NormParaffin == 0.0)
                 {
                     IsopPro = ParPro;
@@ -187,7 +187,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     NormPro = 0.0;
                 else if (IsoParaffin == 0.0)
                 {
-                    NormPro = 0.0;
+                    NormPro = ParPro;
                 }
 
                 if (NormPro < 0.0000000001)
@@ -233,7 +233,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     NormPro = 0.0;
                 else if (IsoParaffin == 0.0)
                 {
-                    NormPro = 0.0;
+                    NormPro = ParPro;
                 }
 
                 if (NormPro < 0.0000000001)
@@ -683,12 +683,16 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 Int32 nmatch = 0;
                 Int32 mstart = 0;
                 Int32 mend = 0;
+                Boolean mstartset = false;
                 for (Int32 jj = 0; jj < tt.Count(); jj++)
                 {
                     if (tt[jj] >= TLowerSI && tt[jj] <= TUpperSI)
                         nmatch++;
-                    if (tt[jj] >= TLowerSI && mstart == 0)
+                    if (tt[jj] >= TLowerSI && !mstartset)
+                    {
                         mstart = jj;
+                        mstartset = true;
+                    }
                     if (tt[jj] >= TUpperSI && mend == 0)
                         mend = jj;
                 }
