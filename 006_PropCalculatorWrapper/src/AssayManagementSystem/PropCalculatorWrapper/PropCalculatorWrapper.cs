@@ -207,7 +207,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     frzPtI -= 273.15;
                     frzPtA -= 273.15;
 
-                    if (wtPar != FEMPTY &&
+                    if (mw != FEMPTY && wtPar != FEMPTY &&
                         wtNap != FEMPTY &&
                         wtArom != FEMPTY)
                         frzPt = (wtPar * frzPtN + wtNap * frzPtI + wtArom * frzPtA) / 100;
