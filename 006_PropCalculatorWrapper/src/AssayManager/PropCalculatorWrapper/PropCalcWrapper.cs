@@ -267,7 +267,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                                     readGCResult.Add((j).ToString() + ":");
                                                 }
                                                 MoleFracDiff[j] = MoleFracDiff[j] + yield * StdDen[j] / cutDen;
-                                                if (MoleFracDiff[j] >= assay.MolChar.MassFrac[j])
+                                                if (MoleFracDiff[j] > assay.MolChar.MassFrac[j])
                                                 {
                                                     FixedMoleFracAdjustAdjustBeforeAdjustment
                                                         = FixedMoleFracAdjustAdjustBeforeAdjustment + yield;
@@ -501,7 +501,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                                         readGCResult.Add((j).ToString() + ":");
                                                     }
                                                     MoleFracDiff[j] = MoleFracDiff[j] + yield * StdDen[j] / cutDen;
-                                                    if (MoleFracDiff[j] >= assay.MolChar.MassFrac[j])
+                                                    if (MoleFracDiff[j] > assay.MolChar.MassFrac[j])
                                                     {
                                                         FixedMoleFracAdjustAdjustBeforeAdjustment
                                                             = FixedMoleFracAdjustAdjustBeforeAdjustment + yield;
