@@ -194,7 +194,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                         if (MolTypeToRawDataClassMapping.ContainsKey(iXX))
                             if (dProdComp.ContainsKey(MolTypeToRawDataClassMapping[iXX]))
-                                adj = dProdComp[MolTypeToRawDataClassMapping[iXX]];
+                                AddClassDistribution(adj, dProdComp[MolTypeToRawDataClassMapping[iXX]]);
                         break;
                     }
                 }
@@ -245,7 +245,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             if (ReadFTIR || ReadGC || ReadNoise)
                 NormalizeComposite = NormalizeCompositeDistribution(ref ProdCompDic);
 
-            ProdCompDic = assay.MolChar.ComputedCompositeDistribution;
+            if (!NormalizeComposite && assay.MolChar.ComputedCompositeDistribution != null)
+                ProdCompDic = assay.MolChar.ComputedCompositeDistribution;
 
             double[][] Distribution = new double[MolModelSignal.NumCarbon().Max() + 1][];
             for (int iDC = 0; iDC < (MolModelSignal.NumCarbon().Max() + 1); ++iDC) { Distribution[iDC] = new double[50]; }
@@ -280,10 +281,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             if (dClassContent.ContainsKey(UIPlotClassName[iX]))
                             {
-                                classExperimentalWF = dClassContent[UIPlotClassName[iX]];
+                                classExperimentalWF += dClassContent[UIPlotClassName[iX]];
 
                                 if (ProdCompDic.ContainsKey(MolTypeToRawDataClassMapping[iXX]))
-                                    adj = ProdCompDic[MolTypeToRawDataClassMapping[iXX]];
+                                    AddClassDistribution(adj, ProdCompDic[MolTypeToRawDataClassMapping[iXX]]);
                             }
                         }
 
@@ -489,7 +490,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         // Thus, we need to do a mapping when we say "let's check class GC_NORM"
                         if (MolTypeToRawDataClassMapping.ContainsKey(iXX))
                             if (dProdComp.ContainsKey(MolTypeToRawDataClassMapping[iXX]))
-                                adj = dProdComp[MolTypeToRawDataClassMapping[iXX]];
+                                AddClassDistribution(adj, dProdComp[MolTypeToRawDataClassMapping[iXX]]);
 
                         break;
                     }
@@ -548,6 +549,13 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             sg *= NBS_RO60;
             return sg;
+        }
+
+        private static void AddClassDistribution(double[,] adj, double[,] src)
+        {
+            for (int i = 0; i < adj.GetLength(0) && i < src.GetLength(0); ++i)
+                for (int j = 0; j < adj.GetLength(1) && j < src.GetLength(1); ++j)
+                    adj[i, j] += src[i, j];
         }
 
         public void PropertyAdjustment(IAfamAssay assay, IAfamPropertiesForCutsTable target, IAfamPIMSTables PIMSTables, int branchIdx, Dictionary<string, double[]> SCDProdComp)
