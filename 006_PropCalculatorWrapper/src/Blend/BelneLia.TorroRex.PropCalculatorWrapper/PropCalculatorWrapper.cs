@@ -339,7 +339,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     mytotVol[0] += myVol[i];
                 }
                 if (mytotVol[0] > 1e-6)
-                    for (int ix = 0; ix < myVols.Length; ++ix) myVols[ix] /= mytotVol[0];
+                    for (int ix = 0; ix < myVols.Length; ++ix) myVol[ix] /= mytotVol[0];
                 double* Tval = stackalloc double[Tvals.Count()];
                 for (int i = 0; i < Tvals.Count(); i++)
                 {
@@ -720,7 +720,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 else
                 {
                     for (int i = 0; i < CutFraction.Length; ++i)
-                        CutFraction[i] = cutinf.myMolcomposition[i];
+                        CutFraction[i] = propName == "CutYieldByVol" ? cutinf.myVolcomposition[i] : propName == "CutYieldByWt" ? cutinf.myMasscomposition[i] : cutinf.myMolcomposition[i];
                 }
                 double total = 0;
                 for (int i = 0; i < CutFraction.Length; ++i)
