@@ -440,11 +440,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double lower = 0;
             double upper = 0;
             if (Math.Abs(cut.LowerTemperature.GetValueInUnits(uvc) - AFAMPreDefineValue.IBP) < AFAMPreDefineValue.Tol)
-                lower = assay.InitialBoilingPoint.ValueSI;
+                lower = assay.InitialBoilingPoint.GetValueInUnits(uvc);
             else
                 lower = cut.LowerTemperature.GetValueInUnits(uvc);
             if (Math.Abs(cut.UpperTemperature.GetValueInUnits(uvc) - AFAMPreDefineValue.FBP) < AFAMPreDefineValue.Tol)
-                upper = assay.FinalBoilingPoint.ValueSI;
+                upper = assay.FinalBoilingPoint.GetValueInUnits(uvc);
             else
                 upper = cut.UpperTemperature.GetValueInUnits(uvc);
             double mid = 0.5 * (lower + upper);
