@@ -356,7 +356,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             for (int i = 0; i < 1000; i++)
             {
                 double temperatureMinInK = Tmin;
-                double temperatureMaxInK = temperatureMinInK + (i + 1) * dh;
+                double temperatureMaxInK = temperatureMinInK + dh;
                 double avgDensity = -1.0;
                 double averageTemperature = 0;
                 double massFrac = 0.0;
@@ -645,7 +645,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         }
         public Int32[][] RetrieveMCCalcMassFracForBubblePlot(IAfamAssay assay, List<string> UIPlotClassName, string baseType, double IBPinC, double FBPinC, int maxPointPeak, double classExpWtFracMax)
         {
-            MolModelAssay molAssay = this.GetMolAssayAfterFineTune(assay);
+            MolModelAssay molAssay = assay.MolChar != null && assay.MolChar.MassFrac != null ? this.GetMolAssayAfterFineTune(assay) : null;
 
             int[] numCarbon = MolModelSignal.NumCarbon(); 
             int cnCount = MolModelSignal.NumCarbon().Max()+1;
@@ -668,9 +668,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             int[] dbe = MolModelSignal.MoleculeDBE();
             double[] molWeight = MolModelSignal.MW();
             string[] className = MolModelSignal.ClassType();
-            double[] massFrac = assay.MolChar.MassFrac;
+            double[] massFrac = assay.MolChar != null ? assay.MolChar.MassFrac : null;
 
-            if (massFrac.Count() != numberPureComposition)
+            if (massFrac == null || massFrac.Count() != numberPureComposition)
             {
                 return null;
             }
