@@ -132,7 +132,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         double density = FEMPTY;
                         if (iafamComp.GetPropertyByName("MolecularWeight").VType == (AfamValueType)1)
                             molWt = iafamComp.GetPropertyByName("MolecularWeight").ValueSI;
-                        if (molWt == FEMPTY) molWt = 0;
+                        if (molWt == FEMPTY) continue;
                         if (iafamComp.GetPropertyByName("StdLiquidDensity").VType == (AfamValueType)1)
                             density = iafamComp.GetPropertyByName("StdLiquidDensity").ValueSI;
                         if (density == FEMPTY) density = 0;
