@@ -564,7 +564,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         if (tmpResult != FEMPTY)
                             result = tmpResult;
 
-                        if (prp.UnitDimensionName == "Temperature") result -= 273.15;
+                        if (prp.UnitDimensionName == "Temperature" && result != FEMPTY) result -= 273.15;
                     }
 
                     // fall back to the default blending method
@@ -601,7 +601,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     switch (propname)
                     {
                         case "CurveFitData":
-                            propname = propname + myapi.Parameter.ValueSI.ToString("G4"); // for this ocassion, the property name is passed in as nonsence, private function handled it.
+                            propname = propname + dParam.ToString("G4"); // for this ocassion, the property name is passed in as nonsence, private function handled it.
                             double tmpResult = FEMPTY;
                             tmpResult = VolumeBlend(propname, cutinf, 0.95);
                             if (tmpResult != FEMPTY)
@@ -639,63 +639,63 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             break;
                         case "Distillation Mass @ X Pct":
                             double retTmp;
-                            switch (myapi.Method)
+                            switch (myapi != null ? myapi.Method : null)
                             {
                                 case "TBP":
-                                    result = TBP_xPlot(4, cutinf, myapi.Parameter.ValueSI, 1);
+                                    result = TBP_xPlot(4, cutinf, dParam, 1);
                                     break;
                                 case "D86":
-                                    D86_xPlot(4, cutinf, myapi.Parameter.ValueSI, &retTmp, 1);
+                                    D86_xPlot(4, cutinf, dParam, &retTmp, 1);
                                     result = retTmp;
                                     break;
                                 case "D2887":
-                                    retTmp = D2887_xPlot(4, cutinf, myapi.Parameter.ValueSI);
+                                    retTmp = D2887_xPlot(4, cutinf, dParam);
                                     result = retTmp;
                                     break;
                                 case "D1160":
-                                    double retTmp1 = D1160_xPlot(cutinf, 4, myapi.Parameter.ValueSI, 1);
+                                    double retTmp1 = D1160_xPlot(cutinf, 4, dParam, 1);
                                     result = retTmp1;
                                     break;
                                 default:
-                                    retTmp = TBP_xPlot(4, cutinf, myapi.Parameter.ValueSI, 1);
+                                    retTmp = TBP_xPlot(4, cutinf, dParam, 1);
                                     result = retTmp;
                                     break;
                             }
-                            if (myapi.Parameter.ValueSI == 0 && result == 36.0)
+                            if (dParam == 0 && result == 36.0)
                             {
                                 result = _myAssay.InitialBoilingPoint.ValueSI;
                             }
                             break;
                         case "Distillation Vol @ X Pct":
-                            switch (myapi.Method)
+                            switch (myapi != null ? myapi.Method : null)
                             {
                                 case "TBP":
-                                    result = TBP_xPlot(4, cutinf, myapi.Parameter.ValueSI, 0);
+                                    result = TBP_xPlot(4, cutinf, dParam, 0);
                                     break;
                                 case "D86":
-                                    D86_xPlot(4, cutinf, myapi.Parameter.ValueSI, &retTmp, 0);
+                                    D86_xPlot(4, cutinf, dParam, &retTmp, 0);
                                     result = retTmp;
                                     break;
                                 case "D2887":
                                     result = FEMPTY;
                                     break;
                                 case "D1160":
-                                    double retTmp1 = D1160_xPlot(cutinf, 4, myapi.Parameter.ValueSI, 0);
+                                    double retTmp1 = D1160_xPlot(cutinf, 4, dParam, 0);
                                     result = retTmp1;
                                     break;
                                 default:
-                                    retTmp = TBP_xPlot(4, cutinf, myapi.Parameter.ValueSI,0);
+                                    retTmp = TBP_xPlot(4, cutinf, dParam,0);
                                     result = retTmp;
                                     break;
                             }
-                            if (myapi.Parameter.ValueSI == 0 && result == 36.0)
+                            if (dParam == 0 && result == 36.0)
                             {
                                 result = _myAssay.InitialBoilingPoint.ValueSI;
                             }
                             break;
                         case "Distillation Mass @ Temp":
                             int methId = 1;
-                            switch (myapi.Method)
+                            switch (myapi != null ? myapi.Method : null)
                             {
                                 case "TBP":
                                     methId = 1;
@@ -710,12 +710,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     methId = 4;
                                     break;
                             }
-                            double retTmp2 = DistillationYield(cutinf, 4, myapi.Parameter.ValueSI, methId, 1);
+                            double retTmp2 = DistillationYield(cutinf, 4, dParam, methId, 1);
                             result = retTmp2;
                             break;
                         case "Distillation Vol @ Temp":
                                 int methId1 = 1;
-                                switch (myapi.Method)
+                                switch (myapi != null ? myapi.Method : null)
                                 {
                                     case "TBP":
                                         methId1 = 1;
@@ -730,7 +730,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                         methId1 = 4;
                                         break;
                                 }
-                                double retTmp3 = DistillationYield(cutinf, 4, myapi.Parameter.ValueSI, methId1, 0);
+                                double retTmp3 = DistillationYield(cutinf, 4, dParam, methId1, 0);
                                 result = retTmp3;
                                 break;
                     }
@@ -762,7 +762,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         double propvalue = FEMPTY;
         double alpt = EvaluateProp(null, cutinf, "FreezePoint", null, FEMPTY); 
        
-        IAfamProperty prpInst = myapi.Property;
+        IAfamProperty prpInst = myapi != null ? myapi.Property : GlobalPropList.Find("FreezePointIndex");
         string propMethodName = string.Empty;
 
         if (prpInst != null
@@ -798,7 +798,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
     {
         double propvalue = FEMPTY;
         double SmPt = EvaluateProp(null, cutinf, "SmokePt", null, FEMPTY); 
-        IAfamProperty prpInst = myapi.Property;
+        IAfamProperty prpInst = myapi != null ? myapi.Property : GlobalPropList.Find("SmokePointIndex");
         string propMethodName = string.Empty;
         if (prpInst != null && !string.IsNullOrEmpty(prpInst.EstimationMethod))
             propMethodName = prpInst.EstimationMethod;
@@ -807,7 +807,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         bool selectMethod = false;
         if (myapi != null && !string.IsNullOrEmpty(myapi.Method))
         {
-            propMethodValue = myapi.Method;
+            propMethodName = myapi.Method;
+            selectMethod = true;
         }
         if ((SmPt != FEMPTY && SmPt != 0) || selectMethod)
         {
@@ -815,7 +816,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 propvalue = 1.0e-3/SmPt;
             else
             {
-                var currentProp = GlobalPropList.Find(myapi.Property.Name);
+                var currentProp = GlobalPropList.Find(prpInst.Name);
                 if (currentProp != null)
                     propvalue = EvalulateFormulaMethod(currentProp, myapi, cutinf, 0.95, 0.0);
             }
@@ -829,7 +830,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
       double propvalue = FEMPTY;
       double rvp = EvaluateProp(null, cutinf, "RVP", null, FEMPTY);
       
-        IAfamProperty prpInst = myapi.Property;
+        IAfamProperty prpInst = myapi != null ? myapi.Property : GlobalPropList.Find("RVPIndex");
         string propMethodName = string.Empty;
 
         if (prpInst != null
@@ -865,7 +866,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
           
             else
             {
-                var currentProp = GlobalPropList.Find(myapi.Property.Name);
+                var currentProp = GlobalPropList.Find(prpInst.Name);
                 if (currentProp != null)
                     propvalue = EvalulateFormulaMethod(currentProp, myapi, cutinf, 0.95, 0.0);
             }
