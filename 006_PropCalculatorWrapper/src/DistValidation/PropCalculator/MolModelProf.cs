@@ -74,7 +74,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
     }
 
     public MolModelProf(string loadedProfFileName, bool intern, string afamSelectedVersion) {
-      LoadProfile(loadedProfFileName, intern);
+      LoadProfile(loadedProfFileName, intern, afamSelectedVersion);
       MolModelGenToSignals.LoadMolModelGenCSV(afamSelectedVersion);
 
       ComputeAssayProf();
@@ -513,7 +513,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
       }
 
       if (string.IsNullOrEmpty(FileVersion)) {
-        LoadProfile("Initial profile.prof", true);
+        LoadProfile("Initial profile.prof", true, afamSelectedVersion);
       }
       return true;
     }
