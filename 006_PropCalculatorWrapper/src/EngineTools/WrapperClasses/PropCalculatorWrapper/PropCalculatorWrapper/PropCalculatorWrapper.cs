@@ -16,7 +16,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double ret = FEMPTY;
             double CloudPt = FEMPTY;
 
-            var cutCloudPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("CloudPoint").First();
+            var cutCloudPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("CloudPoint").FirstOrDefault();
             if (cutCloudPt != null)
                 CloudPt = EvaluateProp(null, cutinf, "CloudPoint");
 
@@ -42,7 +42,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 double[] CloudPtTrue = new double[count];
                 double[] CloudPtFalse = new double[count];
 
-                if (method.CompareTo("ABML_CloudPointIndex1") == 0 || method.CompareTo("ABML_CloudPointndex2") == 0)
+                if (method.CompareTo("ABML_CloudPointIndex1") == 0 || method.CompareTo("ABML_CloudPointIndex2") == 0)
                 {
                     CloudPtTrue[0] = CloudPt;
                     ABMLCalculator(count, CloudPtTrue, CloudPtFalse, method);
@@ -84,7 +84,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double ret = FEMPTY;
             double PourPt = FEMPTY;
 
-            var cutPourPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("PourPoint").First();
+            var cutPourPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("PourPoint").FirstOrDefault();
             if (cutPourPt != null)
                 PourPt = EvaluateProp(null, cutinf, "PourPoint");
 
@@ -156,7 +156,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double ret = FEMPTY;
             double FlashPt = FEMPTY;
 
-            var cutFlashPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("FlashPoint").First();
+            var cutFlashPt = _myAssay.MicroCuts.Properties.PropertyInstancesForProperty("FlashPoint").FirstOrDefault();
             if (cutFlashPt != null)
                 FlashPt = EvaluateProp(null, cutinf, "FlashPoint");
 
@@ -325,7 +325,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             ret = VolumeBlend("RefractIdx", cutinf, 0.95);
             bool IsForced = false;
 
-            if (!string.IsNullOrEmpty(mypropInstMethod) && method.CompareTo(mypropInstMethod) != 0)
+            if (!string.IsNullOrEmpty(mypropInstMethod) && method != mypropInstMethod)
             {
                 method = mypropInstMethod;
                 IsForced = true;
@@ -388,7 +388,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 Nap_mfp -= 273.15;
                 Arom_mfp -= 273.15;
 
-                if (Parr != FEMPTY && Nap != FEMPTY && Arom != FEMPTY)
+                if (MW != FEMPTY && Parr != FEMPTY && Nap != FEMPTY && Arom != FEMPTY)
                     ret = (Parr * Par_mfp + Nap * Nap_mfp + Arom * Arom_mfp) / 100.0;
 
             }
@@ -481,6 +481,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             ret = VolumeBlend("DONLeaded", cutinf, 0.95);
             if (ret == FEMPTY)  //not defined directly
             {
+                if (myapi.Parameter == null || myapi.Parameter.VType == AfamValueType.N) //leaded property that has no Parameter set to reflect leaded value
+                    return FEMPTY;
                 double LeadConc = myapi.Parameter.ValueSI;
                 double LeadConcSq = LeadConc * LeadConc;
                 double DONClear = EvaluateProp(null, cutinf, "DONClear");
@@ -840,6 +842,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 totalVol += VolCompVal;
 
             }
+            if (totalVol == 0.0)
+                return FEMPTY;
             pureRON = pureRON / totalVol;
 
             return pureRON;
@@ -912,7 +916,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (comp.GetPropertyByName("StdLiquidDensity").VType == AfamValueType.R)
                     Dens = comp.GetPropertyByName("StdLiquidDensity").ValueSI;
                 if (Dens == FEMPTY)
-                    Dens = 0.0;
+                    continue;
                 ret += VolCompVal * 1.0 / Dens;
                 totalVol += VolCompVal;
 
