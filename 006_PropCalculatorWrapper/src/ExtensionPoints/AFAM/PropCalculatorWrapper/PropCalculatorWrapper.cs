@@ -13,7 +13,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             for (int i = 0; i < assay.MicroCuts.Cuts.Length; i ++)
             {
-                if (inst.Property.UnitDimensionName == "Temperature")
+                if (inst.Property.UnitDimensionName == "Temperature" && newValues[i] != FEMPTY)
                 {
                     assay.MicroCuts[i, colIndex].ValueSI = newValues[i] - 273.15;
                 }
