@@ -214,6 +214,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             // mass fractions of aromatic and paraffin
             double aromMassFrac = 0.0, parMassFrac = 0.0;
             probability = 1.0;
+            if ((parVolume == 0.0) && (aromVolume > 0.0))
+                probability = aromVisVol / aromVolume;
+            else if ((aromVolume == 0.0) && (parVolume > 0.0))
+                probability = parVisVol / parVolume;
             if ((aromVisVol / aromVolume) >= (parVisVol / parVolume))
             {
                 aromMassFrac = aromVolume / totVol;
