@@ -284,7 +284,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     count++;
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { return null; }
 
             return afamCutDescriptions;
         }
