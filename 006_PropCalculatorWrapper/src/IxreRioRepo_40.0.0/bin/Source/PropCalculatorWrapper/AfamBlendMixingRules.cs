@@ -59,7 +59,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int ai = 0; ai < Assaymassfraction.Count; ai++)
                     {
                         if (propValues[ai][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         avgssum += massPercent[ai][cutindex] * Assaymassfraction[ai];
                         ssum += massPercent[ai][cutindex] * Assaymassfraction[ai] / propValues[ai][cutindex];
                         psum += propValues[ai][cutindex];
@@ -96,7 +96,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int ai = 0; ai < Assaymassfraction.Count; ai++)
                     {
                         if (propValues[ai][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         avgssum += massPercent[ai][cutindex] * Assaymassfraction[ai];
                         ssum += massPercent[ai][cutindex] * Assaymassfraction[ai] / propValues[ai][cutindex];
                         psum += propValues[ai][cutindex];
@@ -162,7 +162,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int ai = 0; ai < Assaymassfraction.Count; ai++)
                     {
                         if (propValues[ai][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         ssum += massPercent[ai][cutindex] * Assaymassfraction[ai] * propValues[ai][cutindex];
                         avgssum += massPercent[ai][cutindex] * Assaymassfraction[ai];
                     }
@@ -204,7 +204,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int ai = 0; ai < Assayvolfraction.Count; ai++)
                     {
                         if (propValues[ai][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         ssum += volmPercent[ai][cutindex] * Assayvolfraction[ai] * propValues[ai][cutindex];
                         avgssum += volmPercent[ai][cutindex] * Assayvolfraction[ai];
                     }
@@ -247,7 +247,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int ai = 0; ai < Assaymolfraction.Count; ai++)
                     {
                         if (propValues[ai][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         ssum += molePercent[ai][cutindex] * Assaymolfraction[ai] * propValues[ai][cutindex];
                         avgssum += molePercent[ai][cutindex] * Assaymolfraction[ai];
                     }
@@ -300,6 +300,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         // Get the fractions for MicroCuts of each input assay
                         foreach (IAfamAssay ia in AssayInputs)
                         {
+                            RON[i] = 0; MON[i] = 0; Ole[i] = 0; Aro[i] = 0;
                             if (name.CompareTo("MONClear") == 0)
                             {
                                 IEnumerable<IAfamPropertyInstance> a = ia.MicroCuts.Properties.PropertyInstancesForProperty("RONClear");
@@ -401,7 +402,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int i = 0; i < num; i++)
                     {
                         if (propValues[i][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         dblTmp[i] = pcw.PC_AnilinePointIndex1(propValues[i][cutindex]);
                         ssum += volmPercent[i][cutindex] * Assayvolfraction[i] * dblTmp[i];
                         avgssum += volmPercent[i][cutindex] * Assayvolfraction[i];
@@ -410,9 +411,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         abc = FEMPTY;
                     else
                         abc = ssum / avgssum;
-                    xyz = pcw.PC_AnilinePointFromIndex1Mix(abc);
+                    if (abc == FEMPTY) xyz = FEMPTY;
+                    else xyz = pcw.PC_AnilinePointFromIndex1Mix(abc) - 273.15;
                     pvalue = BlendAssay.MicroCuts.CreateAt(cd, vp);
-                    pvalue.ValueSI = xyz - 273.15;
+                    pvalue.ValueSI = xyz;
                     cutindex++;
                 }
             }
@@ -465,6 +467,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         ssum += volmPercent[i][cutindex] * Assayvolfraction[i] * dblTmp[i];
                         avgssum += volmPercent[i][cutindex] * Assayvolfraction[i];
                     }
+                    xyz = FEMPTY;
                     if (isvalid)
                     {
                         if (avgssum <= 0.0)
@@ -690,7 +693,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int i = 0; i < num; i++)
                     {
                         if (propValues[i][cutindex] == FEMPTY)
-                            break;
+                            continue;
                         dblTmp[i] = pcw.PC_FlashPointIndex1(propValues[i][cutindex]);
                         ssum += volmPercent[i][cutindex] * Assayvolfraction[i] * dblTmp[i];
                         avgssum += volmPercent[i][cutindex] * Assayvolfraction[i];
@@ -699,9 +702,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         abc = FEMPTY;
                     else
                         abc = ssum / avgssum;
-                    xyz = pcw.PC_FlashPointFromIndex1Mix(abc);
+                    if (abc == FEMPTY) xyz = FEMPTY;
+                    else xyz = pcw.PC_FlashPointFromIndex1Mix(abc) - 273.15;
                     pvalue = BlendAssay.MicroCuts.CreateAt(cd, vp);
-                    pvalue.ValueSI = xyz - 273.15;
+                    pvalue.ValueSI = xyz;
                     cutindex++;
                 }
             }
@@ -732,7 +736,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     for (int i = 0; i < num; i++)
                     {
                         if (propValues[i][cutindex] == FEMPTY || propValues[i][cutindex] < 0.0)
-                            break;
+                            continue;
                         dblTmp[i] = pcw.PC_RVPIndex1(propValues[i][cutindex]);
                         ssum += volmPercent[i][cutindex] * Assayvolfraction[i] * dblTmp[i];
                         avgssum += volmPercent[i][cutindex] * Assayvolfraction[i];
