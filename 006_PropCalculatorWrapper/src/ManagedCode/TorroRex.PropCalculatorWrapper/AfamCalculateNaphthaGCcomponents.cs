@@ -218,6 +218,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             this.pureTBParr.Add(AfamCalculateNaphthaGCcomponents.FEMPTY);
                             this.pure_SG.Add(AfamCalculateNaphthaGCcomponents.FEMPTY);
+                            this.pureMaxBP.Add(AfamCalculateNaphthaGCcomponents.FEMPTY);
+                            this.pureStddev.Add(0.5);
+                            this.pure_MW.Add(0.0);
                         }
                         
                     }
@@ -327,7 +330,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 for (int ii = AfamCalculateNaphthaGCcomponents.num_purecomp; ii < myNewNormalizedLumps.Count; ii++)
                                 {
                                     if (myNewNormalizedLumps[ii] > 0)
-                                        wtCompPct = myNewNormalizedLumps[ii];
+                                        wtCompPct += myNewNormalizedLumps[ii];
                                 }
                             }
 
@@ -383,8 +386,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     }
 
                     int i4 = 0;
-                    IAfamPropertyInstance RONClearRef = assay.MicroCuts.Properties.PropertyInstancesForProperty("RONClear").First();
-                    IAfamPropertyInstance MONClearRef = assay.MicroCuts.Properties.PropertyInstancesForProperty("MONClear").First();
+                    IAfamPropertyInstance RONClearRef = assay.MicroCuts.Properties.PropertyInstancesForProperty("RONClear").FirstOrDefault();
+                    IAfamPropertyInstance MONClearRef = assay.MicroCuts.Properties.PropertyInstancesForProperty("MONClear").FirstOrDefault();
 
                     if (RONClearRef == null)
                         RONClearRef = assay.MicroCuts.Properties.CreatePropertyInstance("RONClear");
@@ -401,12 +404,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             IAfamPropertyValue propVal = assay.MicroCuts[cut2, RONClearRef];
                             if (propVal == null)
                                 propVal = assay.MicroCuts.CreateAt(cut2, RONClearRef);
-                            if (propVal.VType == AfamValueType.vtEmpty || propVal.ValueSI == FEMPTY)
+                            if ((propVal.VType == AfamValueType.vtEmpty || propVal.ValueSI == FEMPTY) && i4 < M__Naptha_rconc.Count && !double.IsNaN(M__Naptha_rconc[i4]))
                                 propVal.ValueSI = M__Naptha_rconc[i4];
                             propVal = assay.MicroCuts[cut2, MONClearRef];
                             if (propVal == null)
                                 propVal = assay.MicroCuts.CreateAt(cut2, MONClearRef);
-                            if (propVal.VType == AfamValueType.vtEmpty || propVal.ValueSI == FEMPTY)
+                            if ((propVal.VType == AfamValueType.vtEmpty || propVal.ValueSI == FEMPTY) && i4 < M_Naptha_curve.Count && !double.IsNaN(M_Naptha_curve[i4]))
                                 propVal.ValueSI = M_Naptha_curve[i4];
                             i4 = i4 + 1;
                         }
@@ -927,7 +930,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     totalMW = totalMW + Comp_RConc[i][0];
                 }
                 temAMaxBP = sumMolMW / temMol_wt;
-                assay.MicroCuts[0, arrDensityIndex].SetValueInUnits(temAMaxBP, unitSG_H2Onbs);
+                if (arrDensityIndex > -1)
+                    assay.MicroCuts[0, arrDensityIndex].SetValueInUnits(temAMaxBP, unitSG_H2Onbs);
                 if (arrMWIndex > -1)
                     assay.MicroCuts[0, arrMWIndex].SetValueInUnits(sumMolMW, null);
                 sumMolMW = 0.0;
@@ -1011,20 +1015,21 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double sumPAC5 = myCarbonComp[0] + myCarbonComp[1];
             myCarbonComp[0] = sumPAC5 * (p[0]) / 100.0;
             myCarbonComp[1] = sumPAC5 * (n[0] + a[0]) / 100.0;
+            double[] origCarbonComp = (double[])myCarbonComp.Clone();
             for (int i = 2; i < theNumCarbonNBP; i += 3)
             {
-                double sumC6 = myCarbonComp[i] + myCarbonComp[i + 1] +
-                    myCarbonComp[i + 2];
+                double sumC6 = origCarbonComp[i] + origCarbonComp[i + 1] +
+                    origCarbonComp[i + 2];
                 myCarbonComp[i] = sumC6 * (p[1 + (i - 2) / 3]) / 100.0;
             }
             for (int i = 3; i < theNumCarbonNBP; i += 3)
             {
-                double sumC6 = myCarbonComp[i - 1] + myCarbonComp[i] + myCarbonComp[i + 1];
+                double sumC6 = origCarbonComp[i - 1] + origCarbonComp[i] + origCarbonComp[i + 1];
                 myCarbonComp[i] = sumC6 * (n[1 + (i - 3) / 3]) / 100.0;
             }
             for (int i = 4; i < theNumCarbonNBP; i += 3)
             {
-                double sumC6 = myCarbonComp[i - 2] + myCarbonComp[i - 1] + myCarbonComp[i];
+                double sumC6 = origCarbonComp[i - 2] + origCarbonComp[i - 1] + origCarbonComp[i];
                 myCarbonComp[i] = sumC6 * (a[1 + (i - 4) / 3]) / 100.0;
             }
 
@@ -1092,7 +1097,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         string info2 = string.Format("  {0:F6}", delta2[0])
                             + string.Format("  {0:F6}", delta2[1]);
                         MessageBox.Show(wrapper + "\n" + eassayname + "\n" + info1 + "\n" + info2);
-                        MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + ex.InnerException.Message);
+                        MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + (ex.InnerException != null ? ex.InnerException.Message : string.Empty));
                     }
 
                     double vsum = 0;
@@ -1106,12 +1111,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     fixed (double* bb0 = &StepJacob[0][0])
                     {
                         double*[] pointerarray7 = new double*[StepJacob.Length];
+                        GCHandle[] pins7 = new GCHandle[StepJacob.Length];
                         for (int j = 0; j < StepJacob.Length; j++)
                         {
-                            fixed (double* aa0 = &StepJacob[j][0])
-                            {
-                                pointerarray7[j] = aa0;
-                            }
+                            pins7[j] = GCHandle.Alloc(StepJacob[j], GCHandleType.Pinned);
+                            pointerarray7[j] = (double*)pins7[j].AddrOfPinnedObject().ToPointer();
                         }
 
                         fixed (double** b2 = &pointerarray7[0])
@@ -1130,21 +1134,22 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     + string.Format("  {0:F6}", b2[1][0])
                                     + string.Format("  {0:F6}", b2[1][1]);
                                 MessageBox.Show(wrapper + "\n" + eassayname + "\n" + info1 + "\n" + info2);
-                                MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + ex.InnerException.Message);
+                                MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + (ex.InnerException != null ? ex.InnerException.Message : string.Empty));
                             }
 
                         }
+                        for (int j = 0; j < pins7.Length; j++)
+                            pins7[j].Free();
                     }
 
                     fixed (double* bb = &StepJacob[0][0])
                     {
                         double*[] pointerarray6 = new double*[StepJacob.Length];
+                        GCHandle[] pins6 = new GCHandle[StepJacob.Length];
                         for (int j = 0; j < StepJacob.Length; j++)
                         {
-                            fixed (double* aa = &StepJacob[j][0])
-                            {
-                                pointerarray6[j] = aa;
-                            }
+                            pins6[j] = GCHandle.Alloc(StepJacob[j], GCHandleType.Pinned);
+                            pointerarray6[j] = (double*)pins6[j].AddrOfPinnedObject().ToPointer();
                         }
 
                         fixed (double** b1 = &pointerarray6[0])
@@ -1181,10 +1186,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 string info3 = string.Format("  {0:F6}", indepdelta[0])
                                 + string.Format("  {0:F6}", indepdelta[1]);
                                 MessageBox.Show(wrapper + "\n" + eassayname + "\n" + info1 + "\n" + info2 + "\n" + info3);
-                                MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + ex.InnerException.Message);
+                                MessageBox.Show(ex.StackTrace + "\n Message:" + ex.Message + (ex.InnerException != null ? ex.InnerException.Message : string.Empty));
                             }
 
                         }
+                        for (int j = 0; j < pins6.Length; j++)
+                            pins6[j].Free();
 
                     }
                     for (int j = 0; j < numIndepVars; j++)
@@ -1377,7 +1384,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             if (sumTotalNormCompon > 1.0E-10)
             {
-                for (int i = numLightEnds1 + 1; i < num_purecomp; ++i)
+                for (int i = numLightEnds1; i < num_purecomp; ++i)
                 {
                     myNormalizedLumps[i] /= sumTotalNormCompon;
                     myNormalizedLumps[i] *= (1.0 - tempSum);
@@ -1406,7 +1413,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     IAfamAssay assayBlend = blendAssay.Assays.ElementAt(i);
                     IAfamPropertyInstance propSG = assayBlend.CreatePropertyInstance("StdLiquidDensity");
-                    IAfamPropertyValue theprop = assay.BulkProperty(propSG);
+                    IAfamPropertyValue theprop = assayBlend.BulkProperty(propSG);
                     if (theprop != null && theprop.VType != AfamValueType.vtEmpty)
                     {
                         cSG = theprop.ValueInDefaultUnits;
@@ -1414,7 +1421,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     comp_SG.Add(cSG);
 
                     IAfamPropertyInstance propMW = assayBlend.CreatePropertyInstance("MolecularWeight");
-                    IAfamPropertyValue theprop2 = assay.BulkProperty(propMW);
+                    IAfamPropertyValue theprop2 = assayBlend.BulkProperty(propMW);
                     if (theprop2 != null && theprop2.VType != AfamValueType.vtEmpty)
                     {
                         cMW = theprop2.ValueInDefaultUnits;
@@ -1800,7 +1807,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             conct[ij][jcu] /= arrMassYield[jcu];
                             conctvol[ij][jcu] /= arrVolYield[jcu];
-                            conctmol[ij][jcu] /= arrMolYield[jcu];
+                            if (arrMolYield[jcu] > 0.0)
+                                conctmol[ij][jcu] /= arrMolYield[jcu];
                         }
                         if(assay.MicroCuts[jcu, propID1] == null)
                         {
@@ -1885,8 +1893,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             }
                         }// for pureCompName in range of components.
                     }
-                    IAfamPropertyInstance CutInternalYield = assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByWt").First();
-                    int arrMassYieldIndex = assay.MicroCuts.Properties.IndexOf(CutInternalYield);
+                    IAfamPropertyInstance CutInternalYield = assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByWt").FirstOrDefault();
+                    int arrMassYieldIndex = CutInternalYield != null ? assay.MicroCuts.Properties.IndexOf(CutInternalYield) : -1;
                     if (arrMassYieldIndex > -1)
                     {
                         if (assay.MicroCuts[0, arrMassYieldIndex] != null &&
@@ -2023,8 +2031,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             }
                         }// for pureCompName in range of components.
                     }
-                    IAfamPropertyInstance CutInternalYield = assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByWt").First();
-                    int arrMassYieldIndex = assay.MicroCuts.Properties.IndexOf(CutInternalYield);
+                    IAfamPropertyInstance CutInternalYield = assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByWt").FirstOrDefault();
+                    int arrMassYieldIndex = CutInternalYield != null ? assay.MicroCuts.Properties.IndexOf(CutInternalYield) : -1;
                     if (arrMassYieldIndex > -1)
                     {
                         if (assay.MicroCuts[0, arrMassYieldIndex] != null &&
@@ -2166,7 +2174,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 arrMassYieldIndex = assay.MicroCuts.Properties.IndexOf(MassYield.First());
             }
 
-            if (assay.MicroCuts[0, arrMassYieldIndex].VType != AfamValueType.vtEmpty)
+            if (arrMassYieldIndex > -1 && assay.MicroCuts[0, arrMassYieldIndex].VType != AfamValueType.vtEmpty)
                 volFrac = assay.MicroCuts[0, arrMassYieldIndex].ValueSI / 100;
 
             List<int> validIndex = new List<int>();
