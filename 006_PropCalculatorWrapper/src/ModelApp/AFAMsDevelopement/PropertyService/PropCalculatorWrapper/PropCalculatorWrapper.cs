@@ -221,8 +221,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     foreach (IAfamCutDescription cutDesc in tableGeneric.Cuts.Cuts)
                     {
                         double temp = (cutDesc.UpperTemperature.ValueSI + cutDesc.LowerTemperature.ValueSI) / 2.0;
-                        IAfamPropertyInstance densityInstance = tableGeneric.Properties.PropertyInstancesForProperty("StdLiquidDensity").First();
-                        if (tableGeneric[cutDesc, densityInstance] == null) continue;
+                        IAfamPropertyInstance densityInstance = tableGeneric.Properties.PropertyInstancesForProperty("StdLiquidDensity").FirstOrDefault();
+                        if (densityInstance == null || tableGeneric[cutDesc, densityInstance] == null) continue;
                         double dens = tableGeneric[cutDesc, densityInstance].ValueSI;
                         double mws = PC_mw(temp + 273.15, dens, key);
                         IAfamPropertyValue pValue = tableGeneric.Create(MW_prop_instance);
@@ -441,7 +441,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 bIsSuceess = IdentMCSegmentProfile(assay, advClassesFoundList);
             }
 
-            return true;
+            return bIsSuceess;
 
         }
 
@@ -457,7 +457,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 bIsSuceess = GenerateMCSegmentProfile(assay, advClassesUserSelectedList);
             }
 
-            return true;
+            return bIsSuceess;
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double[] vols = GetAfamProps(assay.MicroCuts, "CutYieldByVol");
             for (id = assay.MicroCuts.Cuts.Cuts.Count() - 1; id >= 0; id--)
             {
-                if (vols[id] > 0.0)
+                if (vols != null && vols[id] > 0.0)
                     break;
             }
             if (id < 0) //no positive yields found in micro cuts
@@ -694,10 +694,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 double[] ylds = GetAfamProps(assay.MicroCuts, "CutYieldByWt");
                 for (id = assay.MicroCuts.Cuts.Cuts.Count() - 1; id >= 0; id--)
                 {
-                    if (ylds[id] > 0.0)
+                    if (ylds != null && ylds[id] > 0.0)
                         break;
                 }
             }
+            if (id < 0)
+                return;
             var temp = assay.MicroCuts.Cuts.Cuts.ElementAt(id);
             if (assay.FinalBoilingPoint.ValueSI < temp.LowerTemperature.ValueSI)
                 assay.FinalBoilingPoint.ValueSI = temp.UpperTemperature.ValueSI;
