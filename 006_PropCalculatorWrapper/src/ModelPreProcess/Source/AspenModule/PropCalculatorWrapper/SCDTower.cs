@@ -42,9 +42,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 else
                 {
                     returnval = feed.ConvertAssayToSCDFeed(assay, num_pureComp, pureCompList, pureCompTag, YieldBasis);
-                    returnval = feed.ConvertProductToSCDFeed(FeedName, FeedName, FeedMC, num_pureComp, pureCompTag, pureCompList, PureCompYields);
+                    returnval = returnval && feed.ConvertProductToSCDFeed(FeedName, FeedName, FeedMC, num_pureComp, pureCompTag, pureCompList, PureCompYields);
                     reconstruction = false;
                 }
+
+                if (!returnval) return returnval;
 
                 returnval = RunOOMFWithSCD_Feed(feed, pimsModelPath, pimsModelName, CutCrudeObject,
                     num_pureComp, num_prod, pureCompList, pureCompTag, ProdName, ProdNameTag, ecpTemp, ecpOffset, siTops, siBottoms,
