@@ -161,7 +161,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 }
                 else
                 {
-                    var index = assay.MicroCuts.Properties.IndexOf(pnam);
+                    IAfamPropertyInstance microprop = assay.MicroCuts.Properties.CreatePropertyInstance(kv.Key);
+                    var index = assay.MicroCuts.Properties.IndexOf(microprop);
                     for (int microCut = 0; microCut < assay.MicroCuts.Cuts.Length; ++microCut)
                     {
                         var val = assay.MicroCuts.CreateAt(microCut, index);
