@@ -58,7 +58,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 foreach (var pi in assay.Characterization.Properties.PropertyInstances)
                 {
-                    bool isformula = pi.Property.IsFormula;
+                    bool isformula = pi.Property != null && pi.Property.IsFormula;
 
                     if (isformula)
                     {
