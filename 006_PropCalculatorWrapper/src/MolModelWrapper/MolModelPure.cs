@@ -416,7 +416,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         double doubleBuf;
                         if (!string.IsNullOrEmpty(row[cols_GCNum]))
                         {
-                            intBuf = 0;
+                            intBuf = int.Parse(row[cols_GCNum]);
                         }
                         gcNumCSVList.Add(intBuf);
                         doubleBuf = string.IsNullOrEmpty(row[cols_TBK]) ? 0.0 : double.Parse(row[cols_TBK], invariantCulture);
