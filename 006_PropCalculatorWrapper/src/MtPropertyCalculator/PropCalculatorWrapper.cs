@@ -93,6 +93,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             if (i <= _pureIndex)
                                 continue;
                             IAfamPropertyValue value = assay.MicroCuts[i, assaypropIndex];
+                            if (value == null)
+                                value = assay.MicroCuts.CreateAt(i, assaypropIndex);
                             value.SetValueSI(microcutsprop[i], false);
                         }
                     }
