@@ -69,7 +69,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 IAfamPropertyValue compPropVal = comp.GetPropertyByName(pair.Key.Property.Name);
                 double compPropSI = FEMPTY;
 
-                if (compPropVal.VType != AfamValueType.AFAM_EMPTY) compPropSI = compPropVal.ValueSI;
+                if (compPropVal != null && compPropVal.VType != AfamValueType.AFAM_EMPTY) compPropSI = compPropVal.ValueSI;
 
                 #region linearly mix ones that are directy supported
                 if (PureVolume.Contains(pair.Key.Property.Name))
@@ -125,7 +125,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     double oldCutYield = table[cut, cutYieldInst].ValueSI;
 
                     // Merge component into cut
-                    MergePureIntoCut(comp, cut, compMolFrac, oldCutYield, table);
+                    if (!MergePureIntoCut(comp, cut, compMolFrac, oldCutYield, table)) return false;
 
                     // Update cut yield by mol
                     table[cut, cutYieldInst].ValueSI += compMolFrac;
