@@ -55,7 +55,7 @@ namespace BelneLia.TorroRex
                 using (CsvFileReader parse = new CsvFileReader(resource))
                 {
                     CsvRow row = new CsvRow();
-                    NumberStyles style = System.Globalization.NumberStyles.AllowDecimalPoint;
+                    NumberStyles style = System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign;
                     while (parse.ReadRow(row))
                     {
                         double tempValue;
