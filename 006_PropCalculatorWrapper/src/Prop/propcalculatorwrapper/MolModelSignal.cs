@@ -516,7 +516,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                         if (!string.IsNullOrEmpty(row[gcNumIndex]))
                         {
-                            gcNum = 0;
+                            gcNum = (int)Double.Parse(row[gcNumIndex], ci);
                         }
                         gcNumList.Add(gcNum);
 
@@ -590,10 +590,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         ccrWTList.Add(value);
 
 
-                        intvalue = string.IsNullOrEmpty(row[numCarbonIndex]) ? 0 : (int)Double.Parse(row[numCarbonIndex]);
+                        intvalue = string.IsNullOrEmpty(row[numCarbonIndex]) ? 0 : (int)Double.Parse(row[numCarbonIndex], ci);
                         numCarbonList.Add(intvalue);
 
-                        intvalue = string.IsNullOrEmpty(row[sidechainCNIndex]) ? 0 : (int)Double.Parse(row[sidechainCNIndex]);
+                        intvalue = string.IsNullOrEmpty(row[sidechainCNIndex]) ? 0 : (int)Double.Parse(row[sidechainCNIndex], ci);
                         sidechainCNList.Add(intvalue);
 
                         s1 = string.IsNullOrEmpty(row[totalClassIndex]) ? "" : row[totalClassIndex].ToUpperInvariant();
@@ -625,62 +625,62 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         
                         if (aromaticRingsIndex >= 0)
                         {
-                            intvalue = string.IsNullOrEmpty(row[paraffinicCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[paraffinicCarbonNumberIndex]);
+                            intvalue = string.IsNullOrEmpty(row[paraffinicCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[paraffinicCarbonNumberIndex], ci);
                             paraffinicCarbonNumberList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[naphthenicCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[naphthenicCarbonNumberIndex]);
+                            intvalue = string.IsNullOrEmpty(row[naphthenicCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[naphthenicCarbonNumberIndex], ci);
                             naphthenicCarbonNumberList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[aromaticCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[aromaticCarbonNumberIndex]);
+                            intvalue = string.IsNullOrEmpty(row[aromaticCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[aromaticCarbonNumberIndex], ci);
                             aromaticCarbonNumberList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[c13NparaffinCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[c13NparaffinCarbonNumberIndex]);
+                            intvalue = string.IsNullOrEmpty(row[c13NparaffinCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[c13NparaffinCarbonNumberIndex], ci);
                             c13NparaffinCarbonNumberList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[c13IsoparaffinCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[c13IsoparaffinCarbonNumberIndex]);
+                            intvalue = string.IsNullOrEmpty(row[c13IsoparaffinCarbonNumberIndex]) ? 0 : (int)Double.Parse(row[c13IsoparaffinCarbonNumberIndex], ci);
                             c13IsoparaffinCarbonNumberList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[aromaticRingsIndex]) ? 0 : (int)Double.Parse(row[aromaticRingsIndex]);
+                            intvalue = string.IsNullOrEmpty(row[aromaticRingsIndex]) ? 0 : (int)Double.Parse(row[aromaticRingsIndex], ci);
                             aromaticRingsList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[naphthenicRingsIndex]) ? 0 : (int)Double.Parse(row[naphthenicRingsIndex]);
+                            intvalue = string.IsNullOrEmpty(row[naphthenicRingsIndex]) ? 0 : (int)Double.Parse(row[naphthenicRingsIndex], ci);
                             naphthenicRingsList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[basicNitrogenFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[basicNitrogenFunctionalGroupIndex]);
+                            intvalue = string.IsNullOrEmpty(row[basicNitrogenFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[basicNitrogenFunctionalGroupIndex], ci);
                             basicNitrogenFunctionalGroupList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[neutralNitrogenFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[neutralNitrogenFunctionalGroupIndex]);
+                            intvalue = string.IsNullOrEmpty(row[neutralNitrogenFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[neutralNitrogenFunctionalGroupIndex], ci);
                             neutralNitrogenFunctionalGroupList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[thiopheneFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[thiopheneFunctionalGroupIndex]);
+                            intvalue = string.IsNullOrEmpty(row[thiopheneFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[thiopheneFunctionalGroupIndex], ci);
                             thiopheneFunctionalGroupList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[naphthenicSulfideFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[naphthenicSulfideFunctionalGroupIndex]);
+                            intvalue = string.IsNullOrEmpty(row[naphthenicSulfideFunctionalGroupIndex]) ? 0 : (int)Double.Parse(row[naphthenicSulfideFunctionalGroupIndex], ci);
                             naphthenicSulfideFunctionalGroupList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[hydrogenCountIndex]) ? 0 : (int)Double.Parse(row[hydrogenCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[hydrogenCountIndex]) ? 0 : (int)Double.Parse(row[hydrogenCountIndex], ci);
                             hydrogenCountList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[nitrogenCountIndex]) ? 0 : (int)Double.Parse(row[nitrogenCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[nitrogenCountIndex]) ? 0 : (int)Double.Parse(row[nitrogenCountIndex], ci);
                             nitrogenCountList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[sulfurCountIndex]) ? 0 : (int)Double.Parse(row[sulfurCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[sulfurCountIndex]) ? 0 : (int)Double.Parse(row[sulfurCountIndex], ci);
                             sulfurCountList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[oxygenCountIndex]) ? 0 : (int)Double.Parse(row[oxygenCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[oxygenCountIndex]) ? 0 : (int)Double.Parse(row[oxygenCountIndex], ci);
                             oxygenCountList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[vanadiumandNickelCountIndex]) ? 0 : (int)Double.Parse(row[vanadiumandNickelCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[vanadiumandNickelCountIndex]) ? 0 : (int)Double.Parse(row[vanadiumandNickelCountIndex], ci);
                             vanadiumCountList.Add(intvalue);
 
-                            intvalue = string.IsNullOrEmpty(row[nickelCountIndex]) ? 0 : (int)Double.Parse(row[nickelCountIndex]);
+                            intvalue = string.IsNullOrEmpty(row[nickelCountIndex]) ? 0 : (int)Double.Parse(row[nickelCountIndex], ci);
                             nickelCountList.Add(intvalue);
                         }
 
-                        intvalue = string.IsNullOrEmpty(row[moleculeDBEIndex]) ? 0 : (int)Double.Parse(row[moleculeDBEIndex]);
+                        intvalue = string.IsNullOrEmpty(row[moleculeDBEIndex]) ? 0 : (int)Double.Parse(row[moleculeDBEIndex], ci);
                         moleculeDBEList.Add(intvalue);
 
-                        intvalue = string.IsNullOrEmpty(row[paraffinBranchCountIndex]) ? 0 : (int)Double.Parse(row[paraffinBranchCountIndex]);
+                        intvalue = string.IsNullOrEmpty(row[paraffinBranchCountIndex]) ? 0 : (int)Double.Parse(row[paraffinBranchCountIndex], ci);
                         paraffinBranchCountList.Add(intvalue);
 
                         s3 = string.IsNullOrEmpty(row[paraffinBranchTypeIndex]) ? "" : row[paraffinBranchTypeIndex].ToUpperInvariant();
@@ -692,7 +692,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                         if (numberOfIsomersIndex >= 0)
                         {
-                            intvalue = string.IsNullOrEmpty(row[numberOfIsomersIndex]) ? 0 : (int)Double.Parse(row[numberOfIsomersIndex]);
+                            intvalue = string.IsNullOrEmpty(row[numberOfIsomersIndex]) ? 0 : (int)Double.Parse(row[numberOfIsomersIndex], ci);
                             numberOfIsomersList.Add(intvalue);
                             
                             string IsomerComp = string.IsNullOrEmpty(row[compsInSignalIndex]) ? "" : row[compsInSignalIndex].ToUpperInvariant();
