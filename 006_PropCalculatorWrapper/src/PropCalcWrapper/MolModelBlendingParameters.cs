@@ -149,7 +149,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             for (int i = 2; i < row.Count; i++)
                             {
                                 double thisValue;
-                                if (double.TryParse(row[i], out thisValue))
+                                if (double.TryParse(row[i], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                                 {
                                     InitialRONBlendingParameter[j, i - 2] = thisValue;
                                 }
@@ -222,7 +222,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             for (int i = 2; i < row.Count; i++)
                             {
                                 double thisValue;
-                                if (double.TryParse(row[i], out thisValue))
+                                if (double.TryParse(row[i], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                                 {
                                     InitialMONBlendingParameter[j, i - 2] = thisValue;
                                 }
@@ -292,7 +292,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             CetaneNumberSubclassNames[j] = row[1];
 
                             double thisValue;
-                            if (double.TryParse(row[2], out thisValue))
+                            if (double.TryParse(row[2], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                             {
                                 InitialCetaneNumberBlendingParameter[j] = thisValue;
                             }
