@@ -51,56 +51,56 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     double thisValue;
                     if (param == "F")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialFParameter = thisValue;
                         }
                     }
                     else if (param == "A_1")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialAParameter = thisValue;
                         }
                     }
                     else if (param == "B_1")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialBParameter[0] = thisValue;
                         }
                     }
                     else if (param == "B_2")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialBParameter[1] = thisValue;
                         }
                     }
                     else if (param == "B_3")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialBParameter[2] = thisValue;
                         }
                     }
                     else if (param == "B_4")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialBParameter[3] = thisValue;
                         }
                     }
                     else if (param == "B_5")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             InitialBParameter[4] = thisValue;
                         }
                     }
                     else if (param == "B_N")
                     {
-                        if (double.TryParse(row[1], out thisValue))
+                        if (double.TryParse(row[1], NumberStyles.Float | NumberStyles.AllowThousands, invariantCulture, out thisValue))
                         {
                             AssayBNaphParameter = thisValue;
                         }
