@@ -97,6 +97,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     BlendTemp = ConvertFromIndex(BlendTemp, "RVP");
                 if(BlendTemp == FEMPTY)
                 {
+                    TempIndex++;
                     continue;
                 }
                 assay.MicroCuts[TempIndex, PropInd].SetValueSI(BlendTemp, false);
@@ -201,7 +202,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             }
             foreach (var moleComp in assay.MicroCuts.Properties.PropertyInstancesForProperty("MoleComposition"))
             {
-                if (MassDictionary.ContainsKey(moleComp.Parameter.StringValue))
+                if (MoleDictionary.ContainsKey(moleComp.Parameter.StringValue))
                 {
                     int moleCompInd = assay.MicroCuts.Properties.IndexOf(moleComp);
                     IAfamPropertyValue MicroPropVal = assay.MicroCuts[cutIndex, moleCompInd];
