@@ -257,7 +257,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (cut == GetWholeCrude(assay))
                         continue;
                     IAfamPropertyValue pValue = assay.MergedRawData[cut, propInst];
-                    if (pValue.VType == AfamValueType.AvesBlank || pValue.ValueSI == FEMPTY)
+                    if (pValue == null || pValue.VType == AfamValueType.AvesBlank || pValue.ValueSI == FEMPTY)
                     {
                         continue;
                     }
