@@ -188,7 +188,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 else if (Math.Abs(resultFraction - resultPart) < 0.001)
                     result = FEMPTY;
                 else
-                    result /= resultFraction;
+                    result /= (resultFraction - resultPart);
 
                 int v = assay.MicroCuts.Properties.IndexOf(viscInst);
                 IAfamPropertyValue val = assay.MicroCuts[i, v];
