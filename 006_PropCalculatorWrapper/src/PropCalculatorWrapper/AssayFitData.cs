@@ -1195,6 +1195,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             double attFac1 = targetSI / newDen;
 
                             // set the updated densities
+                            Array.Copy(densIndex, newDens, nc);
                             for (int i3 = si.c1; i3 <= si.c2; ++i3)
                             {
                                 newDens[i3] = densIndex[i3] * attFac1;
@@ -1207,6 +1208,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             }
 
                             // recheck the density
+                            molAssay.UpdateStdLiqDen(newDens);
                             newDen = molAssay.ComputeStdDen(ltemp, utemp);
 
                             if (noLoops > 200)
@@ -1295,6 +1297,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     {
                         IAfamPropertyInstance props = assay.CreatePropertyInstance("StdLiquidDensity");
                         volfracCurrentCut = wrapper.ReCutProperty(assay, props, cd);
+                    }
+                    if (Double.IsNaN(volfracCurrentCut))
+                    {
+                        cutIdx++;
+                        continue;
                     }
 
                     double targetSI = volfracCurrentCut;
