@@ -43,7 +43,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             if (!yield.Contains(IBPFBPBarrel[j]))
                             {
-                                while (yield[startIndex] < IBPFBPBarrel[j])
+                                while (startIndex < yield.Count() && yield[startIndex] < IBPFBPBarrel[j])
                                 {
                                     if (yield.Count() > startIndex)
                                         startIndex++;
@@ -181,7 +181,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             continue;
                         }
                         double LB = -273.15;
-                        double UB = -273.15;
+                        double UB = double.MaxValue;
                         if (cur_cut.LowerTemperature.VType != AfamValueType.NotExist)
                             LB = cur_cut.LowerTemperature.ValueSI;
                         if (cur_cut.UpperTemperature.VType != AfamValueType.NotExist)
@@ -320,6 +320,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
             else
@@ -378,6 +379,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                     CutsDistTempData[n] = new double[N];
                     CutsDistYieldData[n] = new double[N];
+                    for (int m = 0; m < N; m++)
+                    {
+                        CutsDistTempData[n][m] = FEMPTY;
+                        CutsDistYieldData[n][m] = FEMPTY;
+                    }
 
                     foreach (KeyValuePair<IAfamPropertyInstance, IAfamPropertyValue> curkey in PropTable.ValuesForCut(curcut))
                     {
