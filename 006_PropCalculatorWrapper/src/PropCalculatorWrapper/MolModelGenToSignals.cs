@@ -205,9 +205,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 {
                                     tmpCompIDCol.Add(row[0].ToUpperInvariant().Trim().ToString());
                                 }
-                                if (props[i - frCol] < 0)
+                                if (props[i - frCol + 1] < 0 || props[i - frCol + 1] >= distsL.Count)
                                     continue;
-                                MolModelDist dist = distsL[props[i - frCol]];
+                                MolModelDist dist = distsL[props[i - frCol + 1]];
                             }
                         }
 
@@ -248,9 +248,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     tmpCompIDCol.Add(row[0].ToUpperInvariant().Trim().ToString());
                                 }
 
-                                if (props[i - frCol] == -1)
+                                if (props[i - frCol + 1] < 0 || props[i - frCol + 1] >= distsL.Count)
                                     continue;
-                                MolModelDist dist = distsL[props[i - frCol]];
+                                MolModelDist dist = distsL[props[i - frCol + 1]];
                             }
                         }
                         comps.Add(iComp);
@@ -493,9 +493,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 {
                                     tmpCompIDCol.Add(row[0].ToUpperInvariant().Trim().ToString());
                                 }
-                                if (props[i - frCol] < 0)
+                                if (props[i - frCol + 1] < 0 || props[i - frCol + 1] >= distsL.Count)
                                     continue;
-                                MolModelDist dist = distsL[props[i - frCol]];
+                                MolModelDist dist = distsL[props[i - frCol + 1]];
                             }
                         }
 
@@ -536,9 +536,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     tmpCompIDCol.Add(row[0].ToUpperInvariant().Trim().ToString());
                                 }
 
-                                if (props[i - frCol] == -1)
+                                if (props[i - frCol + 1] < 0 || props[i - frCol + 1] >= distsL.Count)
                                     continue;
-                                MolModelDist dist = distsL[props[i - frCol]];
+                                MolModelDist dist = distsL[props[i - frCol + 1]];
                             }
                         }
                         comps.Add(iComp);
@@ -612,7 +612,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
         public static MolModelDist[] CopyDists(string afamSelectedVersion)
         {
-            if (!(nDist > 0))
+            if (!(nDist > 0) || LoadedMolModelGenVersion != afamSelectedVersion)
             {
                 LoadMolModelGenCSV(afamSelectedVersion);
             }
