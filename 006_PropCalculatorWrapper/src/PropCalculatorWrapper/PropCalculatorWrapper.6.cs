@@ -14,7 +14,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double[] yield = GetAfamProps(assay.MicroCuts, yieldName);
             for (int icut = 0; icut <= _pureIndex; icut++)
             {
-                if (yield[icut] == 0) return;
+                if (yield[icut] == 0) continue;
                 double weightedAverage = 0;
                 double blendedWeight = 0;
                 double pureWeight = 0;
@@ -39,7 +39,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if ((blendedWeight == pureWeight) || (blendedWeight == 0))
                     weightedAverage = FEMPTY;
                 else
-                    weightedAverage = weightedAverage / blendedWeight;
+                    weightedAverage = weightedAverage / (blendedWeight - pureWeight);
                 var existingProps = assay.MicroCuts.Properties.PropertyInstancesForProperty(propName);
                 if (existingProps.Count() > 0)
                 {
@@ -412,7 +412,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     if (Idx > 0) //few if not any assays we will get report those values; so leave cuts after first empty
                     {
-                        assay.MicroCuts[Idx, MassDensityIdx].ValueSI = FEMPTY;
+                        if (assay.MicroCuts[Idx, MassDensityIdx] != null)
+                            assay.MicroCuts[Idx, MassDensityIdx].ValueSI = FEMPTY;
                     }
                     else
                     {
@@ -428,7 +429,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         double massdensity = FEMPTY;
                         if (MWIndx > -1)
                         {
-                            if (assay.MicroCuts[Idx, MWIndx].VType != AfamValueType.Empty)
+                            if (assay.MicroCuts[Idx, MWIndx] != null && assay.MicroCuts[Idx, MWIndx].VType != AfamValueType.Empty)
                             {
                                 massdensity = assay.MicroCuts[Idx, MWIndx].ValueSI;
                             }
