@@ -525,7 +525,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 else
                 {
-                    if (parVal.Value.VType != AfamValueType.EMPTY && parVal.Value.ValueSI != FEMPTY) 
+                    if (parVal.Value != null && parVal.Value.VType != AfamValueType.EMPTY && parVal.Value.ValueSI != FEMPTY) 
                         BulkProperties.Add(parVal.Key.Property.Name, parVal.Value.ValueSI);
                 }
             }
@@ -642,7 +642,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (sum == volBulkSum[j])
                         volBulkCont[j] = FEMPTY; // To signify that the property has no values
                     else
-                        volBulkCont[j] /= sum;
+                        volBulkCont[j] /= (sum - volBulkSum[j]);
                 }
                 sum = 0;
 
@@ -691,7 +691,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (sum == massBulkSum[j])
                         massBulkCont[j] = FEMPTY; // To signify that the property has no values
                     else
-                        massBulkCont[j] /= sum;
+                        massBulkCont[j] /= (sum - massBulkSum[j]);
                 }
                 sum = 0;
 
@@ -743,7 +743,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (sum == volIndSum[j])
                         volIndCont[j] = FEMPTY; // To signify that the property has no values
                     else
-                        volIndCont[j] /= sum;
+                        volIndCont[j] /= (sum - volIndSum[j]);
                 }
                 sum = 0;
 
