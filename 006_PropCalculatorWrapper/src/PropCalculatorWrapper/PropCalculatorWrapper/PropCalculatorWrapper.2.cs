@@ -477,7 +477,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     TmpLower = c.LowerTemperature.ValueSI;
 
                     // FBP, IBP
-                    if (TmpLower == FBP && TmpUpper == IBP)
+                    if (TmpUpper == FBP && TmpLower == IBP)
                         return false;
 
                     if (TmpUpper <= TmpLower)
@@ -742,7 +742,6 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     else if (fwdOrbkd == 1 && Math.Abs(c.LowerTemperature.ValueSI - ct.UpperTemperature.ValueSI) <= AFAMPreDefineValue.TempTol)
                     {
                         truesList.Add(c);
-                        break;
                     }
                 }
 
