@@ -164,7 +164,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             assay.MergedRawData.MergeAndOverwrite(assay.BackBlend.HeavyStreamRaw);
 
             SetAssayIBPFBP(assay);
-            CharacterizeBBAssay(assay);
+            if (!CharacterizeBBAssay(assay)) return false;
             ReCut(assay, assay.BackBlend.HeavyStreamTable);
             ReCut(assay, assay.BackBlend.LightStreamTable);
 
@@ -315,6 +315,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     sum += assay.MicroCuts[item, microPureBasisInst].ValueSI;
                 }
                 sum /= 100;
+                if (sum > 0)
                 foreach (var item in assay.MicroCuts.Cuts.Cuts)
                 {
                     assay.MicroCuts[item, microPureBasisInst].ValueSI /= sum;
