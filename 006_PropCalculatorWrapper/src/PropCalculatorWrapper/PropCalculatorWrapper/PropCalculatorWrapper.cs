@@ -26,7 +26,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 for (int iCut = 0; iCut < assay.MicroCuts.Cuts.Length; iCut++)
                 {
                     IAfamCutDescription cut = assay.MicroCuts.Cuts[iCut];
-                    double TempC = cut.UpperTemperature.GetValueInUnits(TempUnitAt1atm);
+                    double TempC = cut.UpperTemperature.GetValueInUnits(TempUnitAt1atm) - 273.15;
                     double PropVal = FEMPTY;
                     if (CByWt > -1) if (assay.MicroCuts[iCut, CByWt].VType != enumAssayPropertyVType.PVT_Null) PropVal = assay.MicroCuts[iCut, CByWt].ValueSI;
                     if (CByVol > -1 && CByWt == -1) if (assay.MicroCuts[iCut, CByVol].VType != enumAssayPropertyVType.PVT_Null) PropVal = assay.MicroCuts[iCut, CByVol].ValueSI;
