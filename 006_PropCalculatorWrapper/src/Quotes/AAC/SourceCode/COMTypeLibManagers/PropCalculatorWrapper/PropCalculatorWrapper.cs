@@ -179,7 +179,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (!mcAdvData.isUseData)
                         continue;
 
-                    if ((mcAdvData.CutInfo != null) && (mcAdvData.CutInfo.Name.Equals(cutName)))
+                    if ((mcAdvData.CutInfo != null) && (cutName.Equals(mcAdvData.CutInfo.Name)))
                     {
                         assembledCutData.CutInfo = mcAdvData.CutInfo;
                         if (mcAdvData.DataType.Contains("APPI"))
@@ -724,6 +724,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         componentsContributionSumAbove100.Add(checkStr);
                     }
                 }
+                lumpIDNum.Clear();
             }
 
             if (lumpGCDataExist)
