@@ -150,9 +150,9 @@ namespace PropCalculatorWrapper.Tests
         }
 
         // E12, a given molecular weight or density is kept, an FEMPTY one is estimated; a component the list does not
-        // know and that is not hypothetical has no molecular weight, so the conversion gives no answer.
+        // know and that is not hypothetical has no molecular weight, so the conversion leaves it out.
         [Fact]
-        public void ConversionKeepsGivenValuesAndFailsOnUnknownComponent()
+        public void ConversionKeepsGivenValuesAndSkipsUnknownComponent()
         {
             Engine engine = EngineOf(EngineHost.StartCase());
             var boiling = new Dictionary<string, double> { { "TOLUENE", 383.8 }, { "NBP_150*", 423.15 } };
@@ -170,7 +170,7 @@ namespace PropCalculatorWrapper.Tests
 
             var unknown = new Dictionary<string, double> { { "NO-SUCH-COMPONENT", 1.0 } };
             Dictionary<string, double> mw2 = null, density2 = null;
-            Assert.Null(engine.ConvertMoltoWt(unknown, ref mw2, unknown, ref density2));
+            Assert.Empty(engine.ConvertMoltoWt(unknown, ref mw2, unknown, ref density2));
         }
 
         // E12, the RefSYS table as the HYSYS host asks for it (IAfamAssay.ReCutRefSYSPropertyTable): each cut of the

@@ -170,6 +170,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 foreach (string compName in TotalNamesList)
                 {
+                    if (!weightFractionDic.ContainsKey(compName))
+                        continue;
                     weightFractionDic[compName] /= AllWeight;
                 }
                 #endregion
@@ -756,7 +758,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     //when delete molecomposition row clean the property data
                     foreach (var item in instances)
                     {
-                        if (String.Equals(property.Property.Name, "MoleComposition"))
+                        if (String.Equals(item.Property.Name, "MoleComposition"))
                             continue;
                         dataTable[wholeCrudeCut, item] = null;
                     }
