@@ -597,7 +597,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             switch (inst.Property.MixingEquation)
             {
                 case 1:
-                       if ( (d * val + c) / e < 0 || Math.Pow(val,a) * b < 0)
+                       if ( (d * val + c) / e < 0 || Math.Pow((d * val + c) / e, a) * b < 0)
                        {
                            empty = true;
                        }
@@ -631,7 +631,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 case 4:
                     {
-                        double cnd = a + val + b;
+                        double cnd = a + val * b;
                         if (cnd > 100 || Math.Exp(cnd) < 0)
                         {
                             empty = true;
@@ -704,7 +704,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 				continue;
 			}
 			volFound += vol;
-			retVal += vol * Math.Pow(xm, a);
+			retVal += vol * Math.Pow((d * xm + c) / e, a);
 		}
 
 		if ((volFound < MinThreshold) || (volFound == 0)) return FEMPTY;
@@ -967,8 +967,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 		if ((Math.Abs(b) > 100) || (Math.Abs(b) < 0.01))
 			return FEMPTY;
 
-		double minXm = 1E+10;
-		double maxXm = -1E+10;
+		double minXm = -1E+10;
+		double maxXm = 1E+10;
 
 		double mult = 1.0;
 		double denominator = 1.0 - pureFracWithEmpty;
@@ -977,10 +977,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 			mult = pureFrac + denominator;
 
 		// blended value with pure layer.
-		double rhsSum = a * mixVal + Math.Pow(10, b * mixVal) * mult;
+		double rhsSum = (a * mixVal + Math.Pow(10, b * mixVal)) * mult;
 
         double pureValBlended = 
-            pureFrac * a * pureVal + Math.Pow(10, b * pureVal);
+            pureFrac * (a * pureVal + Math.Pow(10, b * pureVal));
 
         //remove pure part                                                               
         double tmpval = (rhsSum - pureValBlended) / denominator;
@@ -1168,7 +1168,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             rhsSum /= volFound;
 
 		if (rhsSum >= 0)
-			return (1 / (Math.Log(rhsSum) / Math.Log(10) - a / b) - c) / d;
+			return (b / (Math.Log(rhsSum) / Math.Log(10) - a) - c) / d;
 		else
 			return FEMPTY;
 	}
