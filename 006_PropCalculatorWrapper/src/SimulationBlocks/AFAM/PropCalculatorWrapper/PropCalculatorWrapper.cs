@@ -208,8 +208,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 }
                             }
                         }
-                        r = rList.Average();
-                        r1 = pList.Average();
+                        r = rList.Any() ? rList.Average() : 0;
+                        r1 = pList.Any() ? pList.Average() : 0;
                     }
                     if (ratio.Count() > 3)      // If 4 data points or more give a straight line fit
                     {
@@ -259,6 +259,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     {
                         IAfamCutDescription microCut = assay.MicroCuts.Cuts.Cuts.ElementAt(j);
                         double UT = microCut.UpperTemperature.ValueSI;
+                        if (Math.Abs(UT - AFAMPreDefineValue.FBP) < AFAMPreDefineValue.Tol)
+                            UT = assay.FinalBoilingPoint.ValueSI;
                         double LNP = r + r1 / (UT + 273.15);
                         LNP = Math.Exp(LNP);
                         IAfamPropertyValue v = assay.MicroCuts.CreateAt(j, TVPIndex);
