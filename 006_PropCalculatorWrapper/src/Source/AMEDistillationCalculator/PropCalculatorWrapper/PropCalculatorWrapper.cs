@@ -363,7 +363,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 if ((assay.MicroCuts[cut, idxP] != null) && (assay.MicroCuts[cut, idxP].VType == AfamValueType.entered)) valP = assay.MicroCuts[cut, idxP].ValueSI;
 
-                assay.MicroCuts[cut, idxP].SetValueSI(valP * p); // modify Paraffins by vol
+                if (assay.MicroCuts[cut, idxP] != null) assay.MicroCuts[cut, idxP].SetValueSI(valP * p); // modify Paraffins by vol
 
                 if ((assay.MicroCuts[cut, idxO] != null) && (assay.MicroCuts[cut, idxO].VType == AfamValueType.entered)) assay.MicroCuts[cut, idxO].SetValueSI(valP * o); // modify Olefins by vol
                 else
@@ -376,7 +376,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                 if ((assay.MicroCuts[cut, idxP1] != null) && (assay.MicroCuts[cut, idxP1].VType == AfamValueType.entered)) valP1 = assay.MicroCuts[cut, idxP1].ValueSI;
 
-                assay.MicroCuts[cut, idxP1].SetValueSI(valP1 * p); // modify Paraffins by wt
+                if (assay.MicroCuts[cut, idxP1] != null) assay.MicroCuts[cut, idxP1].SetValueSI(valP1 * p); // modify Paraffins by wt
 
                 if ((assay.MicroCuts[cut, idxO1] != null) && (assay.MicroCuts[cut, idxO1].VType == AfamValueType.entered)) assay.MicroCuts[cut, idxO1].SetValueSI(valP1 * o); // modify Olefins by wt
                 else
@@ -563,12 +563,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             }
 
             // Storing the retrieved properties
-            PNAMCval.Add(paraff_prop_indexVol, paraffinsMCByVol);
-            PNAMCval.Add(naphatheses_prop_indexVol, naphthenesMCByVol);
-            PNAMCval.Add(aromatics_prop_indexVol, aromaticsMCByVol);
-            PNAMCval.Add(paraff_prop_indexWt, paraffinsMCByWt);
-            PNAMCval.Add(naphatheses_prop_indexWt, naphthenesMCByWt);
-            PNAMCval.Add(aromatics_prop_indexWt, aromaticsMCByWt);
+            PNAMCval[paraff_prop_indexVol] = paraffinsMCByVol;
+            PNAMCval[naphatheses_prop_indexVol] = naphthenesMCByVol;
+            PNAMCval[aromatics_prop_indexVol] = aromaticsMCByVol;
+            PNAMCval[paraff_prop_indexWt] = paraffinsMCByWt;
+            PNAMCval[naphatheses_prop_indexWt] = naphthenesMCByWt;
+            PNAMCval[aromatics_prop_indexWt] = aromaticsMCByWt;
         }
     }
 }
