@@ -703,7 +703,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         ProdDistTemp.Add(assayname + stemp[i], tmpTemp);
                 }
 
-                Result = CloseSimulation(pimsModelPath);
+                Result = CloseSimulation(pimsModelPath) && Result;
 
                 return Result;
             }
