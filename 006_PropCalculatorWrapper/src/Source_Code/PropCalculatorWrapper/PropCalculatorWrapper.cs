@@ -69,6 +69,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             if (D86Prop10 == FEMPTY || D86Prop50 == FEMPTY || D86Prop90 == FEMPTY) return FEMPTY;
 
             double StdLiqDensity = ReCutStdLiquidDensity(cutinf);
+            if (StdLiqDensity == FEMPTY) return FEMPTY;
             StdLiqDensity /= NBS_RO60;
 
             if (method == 1)
@@ -116,7 +117,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double retVal = AnilinPoint(4, cutinf, 0);
             double StdLiqDensity = FEMPTY;
             StdLiqDensity = ReCutStdLiquidDensity(cutinf);
-            StdLiqDensity /= NBS_RO60;
+            if (StdLiqDensity != FEMPTY) StdLiqDensity /= NBS_RO60;
             if (StdLiqDensity != FEMPTY && retVal != FEMPTY)
             {
                 retVal = (retVal * 9.0 / 5.0 + 32);
@@ -150,7 +151,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             if (retVal == FEMPTY && kv != FEMPTY)
             {
-                double vist = EvaluateProp(null, cutinf, "KinematicViscosity", null, 140.0, -1);
+                double vist = kv;
                 double stdldt = EvaluateProp(null, cutinf, "StdLiquidDensity", null, FEMPTY, -1) / 1000.0;
                 double mwt = EvaluateProp(null, cutinf, "MolecularWeight", null, FEMPTY, -1);
                 retVal = 130.47 * Math.Pow(stdldt, 2.970566)
@@ -159,7 +160,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 retVal -= 273.15;
             }
 
-            else retVal -= 273.15;                                                   //K to C
+            else if (retVal != FEMPTY) retVal -= 273.15;                             //K to C
             return retVal;
         }
         private unsafe bool API6TBPtoD86(int phase, CutInfo cutinf, double* D86_6)
@@ -440,6 +441,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 }
             }
             double[] Tbp2FBPpoints = GetAfamMicroCutProps("CentroidBoilTemp");
+            if (Tbp2FBPpoints == null) return false;
             double* tbp2FBPpoints = stackalloc double[Tbp2FBPpoints.Length];
             for (int loop = 0; loop < Tbp2FBPpoints.Length; loop++)
             {
@@ -603,6 +605,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (Sum > 0) retVal = PC_Blend_D86(Xb, tbp2FBPpoints, numPts, mpow, mplus, 1, normalOrRawBoilingPoint);
                 else *mpow = FEMPTY;
                 if (retVal == true && *mpow != FEMPTY) *retD86 = *mpow - 273.15;
+                else *retD86 = FEMPTY;
                 return true;
 
 
@@ -657,6 +660,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (Sum > 0) retVal = PC_Blend_D86(Xb, tbp2FBPpoints, cutinf.myVolcomposition.Count(), mpow, mplus, 1, normalOrRawBoilingPoint);
                 else *mpow = FEMPTY;
                 if (retVal == true && *mpow != FEMPTY) *retD86 = *mpow - 273.15;
+                else *retD86 = FEMPTY;
                 return true;
             }
 
