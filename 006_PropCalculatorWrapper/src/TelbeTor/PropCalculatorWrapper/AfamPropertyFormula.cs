@@ -90,7 +90,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             foreach (string pi in indepProperties.Keys.ToList())
             {
                 if (!(sExp.Contains(pi)))
-                    sExp = GetFormulaForEngine(sExpression, indepProperties);
+                    sExp = GetFormulaForEngine(sExp, indepProperties);
 
                 string sPropSimpleName = GetSimpleCode(PropIndx);
                 DependInfo.Add(sPropSimpleName, pi);
