@@ -123,7 +123,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         public bool GenerateLinearCurveViscosity(Infrastructure.IAfamAssay assay, List<double> InputTemp, List<double> InputProp, List<double> Temp, out List<double> PropVal)
         {
             bool isIncrease = assay.AdvSetting.ViscosityOption == Infrastructure.ViscosityFitOption.AfamDefaultIncrease;
-            return GenerateLinearCurve(InputTemp, InputProp, Temp, out PropVal, true, isIncrease);
+            return GenerateLinearCurve(InputTemp, InputProp, Temp, out PropVal, isIncrease, true);
         }
         /// <summary>
         /// Linear fitting
@@ -445,9 +445,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     lcutData.Add(cutData);
             }
             if (isMass && distData.Count() > 0)
-                assay.MolChar.SetRegressionData("CutYieldByWt", 0.1);
+                assay.MolChar?.SetRegressionData("CutYieldByWt", 0.1);
             else
-                assay.MolChar.SetRegressionData("CutYieldByVol", 0.1);
+                assay.MolChar?.SetRegressionData("CutYieldByVol", 0.1);
         }
 
         private int GetMicrocutPropIndex(Infrastructure.IAfamAssay assay, string propName, bool create)
