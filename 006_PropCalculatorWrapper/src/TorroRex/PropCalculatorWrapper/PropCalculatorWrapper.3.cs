@@ -78,6 +78,7 @@ public partial class PropCalculatorWrapper : IAfamCalculateAssay
         bool Bvacuum = false;
         bool BCut2Cut1 = false;
         bool BMW1 = false;
+        bool characterized = true;
         ViscosityHandler = -1;
 
         #region Mol Based
@@ -132,6 +133,7 @@ public partial class PropCalculatorWrapper : IAfamCalculateAssay
         }
         catch
         {
+            characterized = false;
             
         }
 
@@ -140,7 +142,7 @@ public partial class PropCalculatorWrapper : IAfamCalculateAssay
             myABML.ABML_Uninitialization();
         }
 
-        return true;
+        return characterized;
     }
 
 
