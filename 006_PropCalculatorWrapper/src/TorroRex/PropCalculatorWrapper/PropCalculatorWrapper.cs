@@ -78,6 +78,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         List<double> cutMidTemp = new List<double>();
 
                         Dictionary<IAfamCutDescription, double> ApiCut = ViscValues[apiTemp];
+                        if (!apiCutsCBP.ContainsKey(apiTemp))
+                            continue;
                         List<double> cutIndex = apiCutsCBP[apiTemp];
                         List<double> currCutRatio = CutRatio[apiTemp];
                         List<double> currTemp = CutMidTemp[apiTemp];
@@ -176,6 +178,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             {
                                 for (int ii = _pureIndex + 1; ii < assay.MicroCuts.Cuts.Length; ii++)
                                 {
+                                    if (assay.MicroCuts[ii, fromViscosityID].ValueSI == FEMPTY)
+                                        continue;
                                     assay.MicroCuts[ii, fromViscosityID].ValueSI = assay.MicroCuts[ii, fromViscosityID].ValueSI * targetRatio;
                                 }
                                 break;
@@ -212,6 +216,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     int FocusID = assay.MicroCuts.Properties.IndexOf(Focus);
                     for (int ii = _pureIndex + 1; ii < assay.MicroCuts.Cuts.Length; ii++)
                     {
+                        if (assay.MicroCuts[ii, FocusID].ValueSI == FEMPTY)
+                            continue;
                         assay.MicroCuts[ii, FocusID].ValueSI = assay.MicroCuts[ii, FocusID].ValueSI + IBPFocus;
                     }
                 }
