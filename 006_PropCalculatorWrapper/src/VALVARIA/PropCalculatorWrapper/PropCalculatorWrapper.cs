@@ -82,22 +82,23 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
                         double dN2 = 100 - dTotalVal - dTotalVal3;
                         if (dN2 < 0 && (dTotalVal + dTotalVal3) > 0)
                         {
-                            dTotalVal2 = 0; dTotalVal = 100 * dTotalVal / (dTotalVal + dTotalVal3);
-                            dTotalVal3 = 100 * dTotalVal3 / (dTotalVal + dTotalVal3);
+                            double dSum = dTotalVal + dTotalVal3;
+                            dTotalVal2 = 0; dTotalVal = 100 * dTotalVal / dSum;
+                            dTotalVal3 = 100 * dTotalVal3 / dSum;
                         }
 
 
                         if (P[iLoop] > 99.9)
                         {
-                            dTotalVal = P[iLoop]; dTotalVal2 = 0; dTotalVal3 = 0;
+                            dTotalVal = dTotal; dTotalVal2 = 0; dTotalVal3 = 0;
                         }
                         if (N[iLoop] > 99.9)
                         {
-                            dTotalVal = 0; dTotalVal2 = N[iLoop]; dTotalVal3 = 0;
+                            dTotalVal = 0; dTotalVal2 = dTotal; dTotalVal3 = 0;
                         }
                         if (ARO[iLoop] > 99.9)
                         {
-                            dTotalVal = 0; dTotalVal2 = 0; dTotalVal3 = ARO[iLoop];
+                            dTotalVal = 0; dTotalVal2 = 0; dTotalVal3 = dTotal;
                         }
                         if (dTotal != 0)
                         {
@@ -124,21 +125,22 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
                         double dN2 = 100 - dTotalVal - dTotalVal3;
                         if (dN2 < 0 && (dTotalVal + dTotalVal3) > 0)
                         {
-                            dTotalVal2 = 0; dTotalVal = 100 * dTotalVal / (dTotalVal + dTotalVal3);
-                            dTotalVal3 = 100 * dTotalVal3 / (dTotalVal + dTotalVal3);
+                            double dSum = dTotalVal + dTotalVal3;
+                            dTotalVal2 = 0; dTotalVal = 100 * dTotalVal / dSum;
+                            dTotalVal3 = 100 * dTotalVal3 / dSum;
                         }
 
                         if (P[iLoop] > 99.9)
                         {
-                            dTotalVal = P[iLoop]; dTotalVal2 = 0; dTotalVal3 = 0;
+                            dTotalVal = dTotal; dTotalVal2 = 0; dTotalVal3 = 0;
                         }
                         if (N[iLoop] > 99.9)
                         {
-                            dTotalVal = 0; dTotalVal2 = N[iLoop]; dTotalVal3 = 0;
+                            dTotalVal = 0; dTotalVal2 = dTotal; dTotalVal3 = 0;
                         }
                         if (ARO[iLoop] > 99.9)
                         {
-                            dTotalVal = 0; dTotalVal2 = 0; dTotalVal3 = ARO[iLoop];
+                            dTotalVal = 0; dTotalVal2 = 0; dTotalVal3 = dTotal;
                         }
 
                         if (dTotal != 0)
