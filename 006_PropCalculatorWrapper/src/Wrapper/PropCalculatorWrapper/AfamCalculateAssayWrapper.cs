@@ -151,7 +151,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 }
                                 if (VIBlend == -32767)
                                 {
-                                    break;
+                                    continue;
                                 }
                                 VIMSum = VIMSum + volmPercent[kol][iCut] * Assayvolfraction[kol] * VIBlend;
                                 VIVolSum = VIVolSum + volmPercent[kol][iCut] * Assayvolfraction[kol];
@@ -386,8 +386,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     if (prop != null && prop.VType == AfamValueType.Value)
                         sg = prop.ValueSI;
                     var pmws = assay.MicroCuts.Properties.PropertyInstancesForProperty("MolecularWeight");
-                    if (pmws.Count() > 0)
-                        propd = pmws.First();
+                    propd = pmws.Count() > 0 ? pmws.First() : null;
                     IAfamPropertyValue prop1 = assay.BulkProperty(propd);
                     if (prop1 != null && prop1.VType == AfamValueType.Value)
                         mw = prop1.ValueSI;
