@@ -261,7 +261,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             IAfamPropertyInstance micInstOfCompData = assay.ComponentData.Properties.CreatePropertyInstance(compositionName);
             micInstOfCompData.Parameter.StringValue = comp.Name;
 
-            IAfamPropertyValue compval = GetPropertyValueMicroCuts(assay, wholeCrudeCut, micInstOfCompData);
+            IAfamPropertyValue compval = GetPropertyValue(assay.ComponentData, wholeCrudeCut, micInstOfCompData);
             compval.SetValueSI(compVal, false);
         }
 
@@ -653,6 +653,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         if (bulkvalue != null && bulkvalue.VType != 0 && bulkvalue.ValueSI != FEMPTY && !double.IsNaN(bulkvalue.ValueSI))
                         {
                             calcList.Add(bulkvalue.ValueSI);
+                            expList.Add(values);
+                        }
+                        else
+                        {
+                            calcList.Add(FEMPTY);
                             expList.Add(values);
                         }
                     }
