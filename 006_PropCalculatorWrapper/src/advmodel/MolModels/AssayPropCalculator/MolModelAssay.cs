@@ -77,7 +77,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -104,7 +104,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -131,7 +131,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -226,7 +226,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -253,7 +253,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -280,7 +280,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         for (int jk = 0; jk < nSegment; ++jk)
                                         {
-                                            segmentDist[jk] = segmentDist[jk] / segmentDist.Length;
+                                            segmentDist[jk] = 1.0 / segmentDist.Length;
                                             segmentDist1[jk] = segmentDist[jk];
                                         }
                                     }
@@ -703,6 +703,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 break;
                             }
                         }
+
+                        if (justExtended && c1 == 0 && c2 == nPure - 1) break;
 
                         if (justExtended)
                         {
