@@ -268,7 +268,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             break;
                         }
                     }
-                    var PropName = inst.Property.Name;
+                    var PropName = newInst == null ? inst.Property.Name : GetPropIDName(newInst);
                     if (newInst == null)
                     {
                         newInst = newTable.Properties.CreatePropertyInstance(inst.Property.Name);
