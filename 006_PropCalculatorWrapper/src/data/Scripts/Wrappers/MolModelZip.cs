@@ -8,6 +8,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
   public static class MolModelZip
   {
     static ZipFile zipfile = null;
+    static ZipFile versionZip = null;
 
     /// <summary> Open the models zip file </summary>
     /// <returns>Returns a ZipFile</returns>
@@ -26,13 +27,17 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
     /// <returns>Returns a ZipFile</returns>
     public static ZipFile OpenZip(string version)
     {
-      zipfile = null;
-      if (zipfile == null)
+      if (versionZip != null)
+      {
+        versionZip.Dispose();
+        versionZip = null;
+      }
+      if (versionZip == null)
       {
         string fname = PropCalculatorWrapper.GetMolecularBased(version);
-        zipfile = ZipFile.Read(fname);
+        versionZip = ZipFile.Read(fname);
       }
-      return zipfile;
+      return versionZip;
     }
     
 
@@ -43,6 +48,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
       {
         zipfile.Dispose();
         zipfile = null;
+      }
+      if (versionZip != null)
+      {
+        versionZip.Dispose();
+        versionZip = null;
       }
     }
 
