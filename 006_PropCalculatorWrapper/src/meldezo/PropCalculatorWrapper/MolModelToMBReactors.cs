@@ -166,7 +166,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     MCNOxygen[i],
                     MCNSulfur[i]);
 
-                if (MBPureComponentIndex[i] > 0)
+                if (MBPureComponentIndex[i] >= 0)
                 {
                     Mapping.Add(new int[1] { MBPureComponentIndex[i] });
                 }
@@ -539,27 +539,27 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         string valtempSPCCode = string.IsNullOrEmpty(row[col_SPCCode]) ? "" : row[col_SPCCode];
                         SPCCode.Add(valtempSPCCode);
                         string valtempClosestComp = string.Empty;
-                        for (int i = startclosestcompcol; i < endclosestcompcol; i++)
+                        for (int i = startclosestcompcol; i >= 0 && i <= endclosestcompcol; i++)
                         {
                             valtempClosestComp += string.IsNullOrEmpty(row[i]) ? ";" : (row[i].ToUpperInvariant() + ";");
                         }
                         closestCompList.Add(valtempClosestComp);
-                        int valInt = string.IsNullOrEmpty(row[col_NumCarbon]) ? 0 : (int)double.Parse(row[col_NumCarbon]);
+                        int valInt = string.IsNullOrEmpty(row[col_NumCarbon]) ? 0 : (int)double.Parse(row[col_NumCarbon], inv);
                         numCarbonList.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_NitrogenCount]) ? 0 : (int)double.Parse(row[col_NitrogenCount]);
+                        valInt = string.IsNullOrEmpty(row[col_NitrogenCount]) ? 0 : (int)double.Parse(row[col_NitrogenCount], inv);
                         NitrogenCount.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_SulfurCount]) ? 0 : (int)double.Parse(row[col_SulfurCount]);
+                        valInt = string.IsNullOrEmpty(row[col_SulfurCount]) ? 0 : (int)double.Parse(row[col_SulfurCount], inv);
                         SulfurCount.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_OxygenCount]) ? 0 : (int)double.Parse(row[col_OxygenCount]);
+                        valInt = string.IsNullOrEmpty(row[col_OxygenCount]) ? 0 : (int)double.Parse(row[col_OxygenCount], inv);
                         OxygenCount.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_DBE]) ? 0 : (int)double.Parse(row[col_DBE]);
+                        valInt = string.IsNullOrEmpty(row[col_DBE]) ? 0 : (int)double.Parse(row[col_DBE], inv);
                         DBE.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_AromaticRings]) ? 0 : (int)double.Parse(row[col_AromaticRings]);
+                        valInt = string.IsNullOrEmpty(row[col_AromaticRings]) ? 0 : (int)double.Parse(row[col_AromaticRings], inv);
                         MBRXRAromaticRings.Add(valInt);
-                        valInt = string.IsNullOrEmpty(row[col_NaphthenicRings]) ? 0 : (int)double.Parse(row[col_NaphthenicRings]);
+                        valInt = string.IsNullOrEmpty(row[col_NaphthenicRings]) ? 0 : (int)double.Parse(row[col_NaphthenicRings], inv);
                         MBRXRNaphthenicRings.Add(valInt);
 
-                        valInt = string.IsNullOrEmpty(row[col_IsIM]) ? 0 : (int)double.Parse(row[col_IsIM]);
+                        valInt = string.IsNullOrEmpty(row[col_IsIM]) ? 0 : (int)double.Parse(row[col_IsIM], inv);
                         if (valInt == 1)
                             isIMList.Add(true);
                         else
@@ -567,7 +567,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                         if (col_PS_isCoreORSidechainMB > 0)
                         {
-                            valInt = string.IsNullOrEmpty(row[col_PS_isCoreORSidechainMB]) ? 0 : (int)double.Parse(row[col_PS_isCoreORSidechainMB]);
+                            valInt = string.IsNullOrEmpty(row[col_PS_isCoreORSidechainMB]) ? 0 : (int)double.Parse(row[col_PS_isCoreORSidechainMB], inv);
 
                             if (valInt == 2)
                             {
