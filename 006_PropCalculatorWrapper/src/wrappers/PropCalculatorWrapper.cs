@@ -199,6 +199,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             }
             if (mediumCutIndex1 <= 0 || mediumCutIndex2 <= 0 || mediumCutIndex3 <= 0)
                 return curve;
+            if (mediumCutIndex2 == mediumCutIndex1 || mediumCutIndex3 == mediumCutIndex2)
+                return curve;
 
             double percent1 = Theta / 100 / (mediumCutIndex2 - mediumCutIndex1);
             double percent2 = Theta / 100 / (mediumCutIndex3 - mediumCutIndex2);
@@ -209,17 +211,17 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (curve[i] == 0) continue;
                 output_curve[i] = curve[i] - percent1;
             }
-            for (int i = 0; i < mediumCutIndex2; i++)
+            for (int i = mediumCutIndex1; i < mediumCutIndex2; i++)
             {
                 if (curve[i] == 0) continue;
                 output_curve[i] = curve[i] + percent1;
             }
-            for (int i = 0; i < mediumCutIndex3; i++)
+            for (int i = mediumCutIndex2; i < mediumCutIndex3; i++)
             {
                 if (curve[i] == 0) continue;
                 output_curve[i] = curve[i] - percent2;
             }
-            for (int i = 0; i < n; i++)
+            for (int i = mediumCutIndex3; i < n; i++)
             {
                 if (curve[i] == 0) continue;
                 output_curve[i] = curve[i] + percent2;
