@@ -418,8 +418,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 this._points = new PlotPoint[numValid];
             else
             {
-                this._points = new PlotPoint[defaultNumberOfPoints];
-                numValid = defaultNumberOfPoints;
+                this._points = new PlotPoint[0];
+                numValid = 0;
             }
             for (int i = 0; i < numValid; i++)
             {
@@ -756,7 +756,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 for (int j = 0; j < this._numberOfPoints; j++)
                 {
-                    properties[j] = this._wrapper.PC_ViscosityIndex3(properties[j]);
+                    if (properties[j] != FEMPTY)
+                        properties[j] = this._wrapper.PC_ViscosityIndex3(properties[j]);
                 }
             }
             int kk = 0;
@@ -970,7 +971,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     PlotPoint plotPoint = new PlotPoint(this._assay, this._property, plotPropertyInstance);
                     plotPoint.Temperature.ValueSI = x[i];
-                    plotPoint.Value.ValueSI = y[i];
+                    plotPoint.Value.ValueSI = (isRVP && isPositive) ? Math.Exp(y[i]) : y[i];
                     this._points[i] = plotPoint;
                 }
 
