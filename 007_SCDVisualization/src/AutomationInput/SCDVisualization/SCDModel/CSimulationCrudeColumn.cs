@@ -31,6 +31,7 @@ namespace SCDVisualization.SCDModel
             _feeds = new ArrayList();
             _productCuts = new ArrayList();
             _pureProducts = new ArrayList();
+            _mixerFeeds = new CSimulationDataCollection();
 		}
 
         public CSimulationCrudeColumn( string name )
