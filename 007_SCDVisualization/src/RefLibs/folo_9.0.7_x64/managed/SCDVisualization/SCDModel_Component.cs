@@ -574,8 +574,11 @@ namespace SCDVisualization.SCDModel
                 {
                     case LabelOrderTag:
                         productCutChildNode = new TreeNode(TagTreeLabel);
-                        productCutChildNode.Tag = this.Tag;
-                        tnInner = new TreeNode(productCutChildNode.Tag.ToString());
+                        if (this.Tag != null)
+                        {
+                            productCutChildNode.Tag = this.Tag;
+                            tnInner = new TreeNode(productCutChildNode.Tag.ToString());
+                        }
                         break;
                     case LabelOrderCutParameters:
                         productCutChildNode = new TreeNode(CutParametersTreeLabel);
@@ -748,13 +751,19 @@ namespace SCDVisualization.SCDModel
                 {
                     case LabelOrderTag:
                         pureProductChildNode = new TreeNode(TagTreeLabel);
-                        pureProductChildNode.Tag = this.Tag;
-                        tn = new TreeNode(pureProductChildNode.Tag.ToString());
+                        if (this.Tag != null)
+                        {
+                            pureProductChildNode.Tag = this.Tag;
+                            tn = new TreeNode(pureProductChildNode.Tag.ToString());
+                        }
                         break;
                     case LabelOrderCompStream:
                         pureProductChildNode = new TreeNode(CompStreamTreeLabel);
-                        pureProductChildNode.Tag = this.CompStreamName;
-                        tn = new TreeNode(pureProductChildNode.Tag.ToString());
+                        if (this.CompStreamName != null)
+                        {
+                            pureProductChildNode.Tag = this.CompStreamName;
+                            tn = new TreeNode(pureProductChildNode.Tag.ToString());
+                        }
                         break;
                     default:
                         break;
