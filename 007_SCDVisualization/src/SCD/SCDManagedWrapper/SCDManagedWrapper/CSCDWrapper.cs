@@ -238,7 +238,7 @@ namespace SCDVisualization.SCDAccess
 
         [DllImport("XNLPCrudeMdl.dll", EntryPoint = "GetMicroCutInfoInSlate", CallingConvention = CallingConvention.Cdecl)]
         private static extern Int32 GetMicroCutInfoInSlate(IntPtr scdCtrlPtr, string mcSlateName,
-            byte[] mcNames, double[] mcMidBP, double[] mcFVT, [Out, MarshalAs(UnmanagedType.I1)] bool[] pureComp);
+            byte[] mcNames, double[] mcMidBP, double[] mcFVT, [Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1)] bool[] pureComp);
 
         [DllImport("XNLPCrudeMdl.dll", EntryPoint = "GetMicroCutSlateSize", CallingConvention = CallingConvention.Cdecl)]
         private static extern Int32 GetMicroCutSlateSize(IntPtr scdCtrlPtr, Int32 mcSlateID);
@@ -1172,7 +1172,7 @@ namespace SCDVisualization.SCDAccess
 
             if (this.GetCrudeTypeInfo(crudeTypeName, out slateID, out propCount) == 0)
             {
-                Int32 slateSize = this.GetMicroCutSlateSize(0);
+                Int32 slateSize = this.GetMicroCutSlateSize(slateID);
                 if (slateSize > 0)
                 {
                     propValArray = new double[slateSize];
