@@ -949,7 +949,7 @@ namespace SCDVisualization.SCDModel
                                 {
                                     if (cCtr == 0)
                                     {
-                                        cDiff = uopBoundries[cCtr] - uopBoundries[cCtr + 1];
+                                        cDiff = uopBoundries[cCtr + 1] - uopBoundries[cCtr];
                                     }
                                     else
                                     {
