@@ -196,6 +196,20 @@ namespace Integrator.Tests
             Assert.EndsWith("/IPSCKPISvc", kpi.EndpointUri);
         }
 
+        // I4: the integrator's own KPI message (saving it to Results.mdb afterwards needs OleDb, which Mono lacks)
+        [Fact]
+        public void KpiSendOfItsMessage_OrionReceivesIt()
+        {
+            StartOrion();
+            AtIntegratorKpi kpi = (AtIntegratorKpi)AtIntegratorFactory.CreateIntegrator(AtIntegratorFactory.IntegrationType.KPI,
+                folder, AtIntegrator.MeasurementBasis.Volume, orionAddress);
+            kpi.KpiMessage = File.ReadAllText(TestEnv.Data("Kpi.xml"));
+
+            Record.Exception(() => kpi.Send());
+
+            Assert.Equal(kpi.KpiMessage, orion.ReceivedKpiMessages.Single());
+        }
+
         // rules and error paths
 
         [Fact]
