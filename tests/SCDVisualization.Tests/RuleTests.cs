@@ -2,6 +2,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using SCDVisualization.SCDAccess;
 using SCDVisualization.SCDModel;
 using Xunit;
 
@@ -111,6 +112,44 @@ namespace SCDVisualization.Tests
                 Assert.Equal(Case.Yield(double.MinValue, 375), Case.Cut(column, "DIESEL").YieldValue, 10);
                 Assert.Equal(Case.Yield(375, 425), Case.Cut(column, "NAPHTHA").YieldValue, 10);
             }
+        }
+
+        [Fact]
+        public void VolumeBalanceChartIsVolumePerDegreeFromTheFirstMicroCut()
+        {
+            string file = Case.Copy();
+            string path = file.Replace('\\', '/');
+            File.WriteAllLines(path, File.ReadAllLines(path).Select(l => l.StartsWith("CRUDEPROP\tLIGHTCRUDE\tSUL")
+                ? l + "\nCRUDEPROP\tLIGHTCRUDE\tVBAL\t1\t" + string.Join("\t", Case.Light) : l).ToArray());
+            using (Session s = new Session())
+            {
+                s.Model.OpenFile(file);
+                double[,] chart = s.Model.GetMicroCutChartData("LIGHTCRUDE", "VBAL");
+                // FVT steps of 50 degrees
+                Assert.Equal(15.0 / 50, chart[0, 1], 10);
+                Assert.Equal(15.0 / 50, chart[1, 1], 10);
+            }
+        }
+
+        [Fact]
+        public void CrudeOnASecondSlateGetsThatSlatesValues()
+        {
+            CSCDWrapper scd = new CSCDWrapper();
+            Assert.Equal(0, scd.XSCDcreate(0, "", "", ""));
+            scd.AddMicroCutSlateDefinition("S", 0);
+            scd.AddMicroCutDefToSlate("S", "M1", 100, 150, false);
+            scd.AddMicroCutDefToSlate("S", "M2", 300, 350, false);
+            scd.AddMicroCutDefToSlate("S", "M3", 500, 550, false);
+            scd.AddMicroCutSlateDefinition("S2", 1);
+            scd.AddMicroCutDefToSlate("S2", "N1", 100, 200, false);
+            scd.AddMicroCutDefToSlate("S2", "N2", 300, 400, false);
+            scd.AddCrudeDefinition("CR", 1);
+            scd.AddCrudeAssayProperty("CR", "WTPCT", new[] { 40.0, 60.0 });
+
+            double[] values;
+            Assert.Equal(0, scd.GetCrudeTypePropertyArray("CR", "WTPCT", out values));
+            Assert.Equal(new[] { 40.0, 60.0 }, values);
+            Assert.Equal(0, scd.XSCDdestroy());
         }
     }
 }
