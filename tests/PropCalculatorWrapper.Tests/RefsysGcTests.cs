@@ -149,6 +149,16 @@ namespace PropCalculatorWrapper.Tests
             Assert.Null(engine.ConvertMoltoWt("cpt,Composition\nN-HEXANE,50"));
         }
 
+        // E12, a blank line between the rows of the CSV text is passed over: the rows after it are read all the same.
+        [Fact]
+        public void CsvBlankLineBetweenRowsIsSkipped()
+        {
+            Engine engine = EngineOf(EngineHost.StartCase());
+            string csv = "cpt,Boiling Temperature,Composition\nN-HEXANE,341.9,50\nBENZENE,353.2,30\nNBP_180*,453.15,20";
+
+            Assert.Equal(engine.ConvertMoltoWt(csv), engine.ConvertMoltoWt(csv.Replace("\nBENZENE", "\n\nBENZENE")));
+        }
+
         // E12, a given molecular weight or density is kept, an FEMPTY one is estimated; a component the list does not
         // know and that is not hypothetical has no molecular weight, so the conversion leaves it out.
         [Fact]
