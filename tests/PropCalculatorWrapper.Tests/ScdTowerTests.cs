@@ -297,5 +297,21 @@ namespace PropCalculatorWrapper.Tests
             }
             Assert.Null(afamCase.FindAssay("SCDCalibBBtemp"));
         }
+
+        // E13: a tower configured with a PIMS cut code that none of its streams holds is not calibrated: the run says so
+        // and leaves no back-blended feed in the case.
+        [Fact]
+        public void TowerMissingAStreamOfItsCutCodesFails()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            AfamCutCrudes cutCrudes = new AfamCutCrudes();
+            IAfamCutCrudesSCDCalibTower tower = CrudeTower(afamCase);
+            tower.TowerConfiguration.PIMSCutCodes.Add("KER");
+            tower.TowerConfiguration.CutIsPureComponent.Add("KER", false);
+            cutCrudes.SCDCalib.Towers.Add("T-200", tower);
+
+            Assert.Equal(1, EngineHost.EngineOf(afamCase).RunSCDCalibration(afamCase, cutCrudes, ModelPath(), "PIMSMODEL"));
+            Assert.Null(afamCase.FindAssay("SCDCalibBBtemp"));
+        }
     }
 }
