@@ -360,6 +360,21 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(MassInCrude(assay, engine, "ISOPENTANE") + MassInCrude(assay, engine, "N-PENTANE"), MassInCrude(assay, engine, "TOTAL-PENTANES"), 6);
         }
 
+        // E10: a cut of the GC's propane alone has all its paraffins normal and none iso, by weight and by volume.
+        [Fact]
+        public void CutOfPropaneHasNormalParaffinsOnly()
+        {
+            IAfamAssay assay = CrudeWithGC(EngineHost.StartCase(), ("PROPANE", 0.5));
+
+            Assert.True(assay.Characterize());
+
+            foreach (string basis in new[] { "Wt", "Vol" })
+            {
+                Assert.Equal(0, assay.CutProperty(assay.CreatePropertyInstance("isoParaffinsBy" + basis), -60, -30).ValueSI, 6);
+                Assert.Equal(100, assay.CutProperty(assay.CreatePropertyInstance("nParaffinsBy" + basis), -60, -30).ValueSI, 6);
+            }
+        }
+
         // E10 rules: the user's split of a carbon-number lump (GCDistRatio) replaces the default one, so more of the
         // lump goes to the component given a larger ratio; without GC input GetUserInput reports none.
         [Fact]
