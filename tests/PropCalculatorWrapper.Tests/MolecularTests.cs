@@ -179,6 +179,17 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(0, paraffins.Sum(row => row.Skip(1).Sum()));
         }
 
+        // E11 rules: an assay without molecules (no mass fractions) has no bubble plot.
+        [Fact]
+        public void BubblePlotOfAssayWithoutMoleculesIsNull()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            MolecularCrude(afamCase);
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+
+            Assert.Null(EngineOf(afamCase).RetrieveMCCalcMassFracForBubblePlot(assay, new List<string> { "Paraffins [HC]" }, "Carbon", 0, 800, 6, 0.0));
+        }
+
         // E11 rules: without a profile the molecular input is not complete and characterization leaves no molecules;
         // a molecular assay without advanced analytical data (FTICR, ToF) gets no segment distributions from the
         // segment-profile calls (IAfamAssay.IDSegmentProfile, GenerateSegmentProfile).
