@@ -142,6 +142,24 @@ namespace PropCalculatorWrapper.Tests
             Assert.DoesNotContain(MicroCutValues(blend, "CutYieldByWt"), y => y > 0);
         }
 
+        // E5 rule: a micro-cut value that one parent lacks is blended from the others, whichever parent comes first.
+        [Fact]
+        public void BlendTakesAMissingValueFromTheOtherParent()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay sour = EngineHost.CrudeAssay(afamCase), sweet = EngineHost.CrudeAssay(afamCase);
+            Scale(sweet, "SulfurByWt", 0.3);
+            Assert.True(sour.Characterize());
+            Assert.True(sweet.Characterize());
+            IAfamPropertyInstance sulfur = sour.MicroCuts.Properties.PropertyInstancesForProperty("SulfurByWt").First();
+            sour.MicroCuts[sour.MicroCuts.Cuts.Cuts.ElementAt(20), sulfur].ValueSI = EngineHost.FEMPTY;
+            IAfamAssay blend = afamCase.CreateAssay("Blend");
+
+            Assert.Equal(0, EngineOf(afamCase).Blend_Calculation(new List<IAfamAssay> { sour, sweet }, new List<double> { 0.5, 0.5 }, true, null, blend));
+
+            Assert.Equal(MicroCutValues(sweet, "SulfurByWt")[20], MicroCutValues(blend, "SulfurByWt")[20], 9);
+        }
+
         /// <summary>The heavy streams' yields by mass; with the light stream's 2 % they make the whole.</summary>
         private static readonly double[] StreamYields = { 18, 14, 28, 38 };
 
