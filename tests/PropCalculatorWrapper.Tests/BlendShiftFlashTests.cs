@@ -303,6 +303,22 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(shifted ? 2.0 : before, Whole(assay, "SulfurByWt"), 3);
         }
 
+        // E6, a GC shift of one property (GCModifiedPropertyCalculation): a micro-cut without a GC value keeps its own
+        // value, and the later GC values go to their own micro-cuts.
+        [Fact]
+        public void GcShiftLeavesAMicroCutWithoutGcValue()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
+            Assert.True(assay.Characterize());
+            IAfamPropertyInstance sulfur = assay.MicroCuts.Properties.PropertyInstancesForProperty("SulfurByWt").First();
+            double[] before = MicroCutValues(assay, "SulfurByWt");
+
+            EngineOf(afamCase).GCModifiedPropertyCalculation(assay, sulfur, new List<double> { 1, 1, 1 }, new List<double> { 1, 1, 1 }, new List<double> { 0.5, EngineHost.FEMPTY, 0.7 });
+
+            Assert.Equal(new[] { 0.5, before[2], 0.7 }, MicroCutValues(assay, "SulfurByWt").Skip(1).Take(3));
+        }
+
         // E6: paraffins, naphthenes and aromatics given by cut are shifted onto the micro-cuts by least squares
         // (DoShiftPNA -> DoShifting over the AMOS solver): each cut recuts to its measured PNA.
         [Fact]
