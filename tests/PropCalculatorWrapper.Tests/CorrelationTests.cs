@@ -97,6 +97,16 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(mix > low && mix < high, $"{name}: mix {mix} outside {low}..{high}");
         }
 
+        // E9, the user-property blend rules (mixing equations 1 and 5, parameters a..e): one cut blended alone gives its
+        // value back, and so does adjusting a rule-3 blend that holds no pure part.
+        [Fact]
+        public void UserBlendRulesGiveASingleValueBack()
+        {
+            Assert.Equal(50, pc.BlendUserRuleA(new[] { 50.0 }, new[] { 1.0 }, 0, new List<double> { 2, 1, 10, 1, 2 }, false), 9);
+            Assert.Equal(50, pc.BlendUserRuleE(new[] { 50.0 }, new[] { 1.0 }, 0, new List<double> { 1, 2, 10, 1, 2 }, false), 9);
+            Assert.Equal(50, pc.AdjustUserPropC(50, 0, 0, new List<double> { 1, 0.02, 0, 1, 1 }, true, 0), 4);
+        }
+
         // E9: ASTM D976 and D4737 cetane indices rise with the D86 mid-boiling point, and with lower density.
         [Fact]
         public void CetaneIndexRisesWithMidBoilingPoint()
