@@ -115,6 +115,20 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CutVisc40[2], visc40[2], EngineHost.CutVisc40[2] * 0.1);
         }
 
+        // E1: three true vapour pressures that give no falling line (all equal) leave the micro-cuts' TVP to the recut,
+        // and the characterization goes through.
+        [Fact]
+        public void CharacterizeTakesThreeFlatVapourPressures()
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            IAfamPropertiesForCutsTable table = assay.namedRawDataCuts["Cuts"];
+            IAfamPropertyInstance tvp = table.Properties.CreatePropertyInstance("TVP");
+            foreach (string name in CutNames.Take(3))
+                table.CreateAt(table.Cuts.Cuts.Single(c => c.Name == name), tvp).ValueSI = 10;
+
+            Assert.True(assay.Characterize(), string.Join("\n", assay.Errors));
+        }
+
         // E1, overwrite: data taken as characterized (OverWriteType 1, a table "Input" of contiguous cuts with molecular
         // weights and centroid temperatures): those cuts are the micro-cuts, the characterized table holds the input, and
         // a cut spanning two of them blends them (yields add, density by volume).
