@@ -345,6 +345,28 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
+        // E6: PNA by weight are converted to volume on the micro-cuts (ConvertPNABase): a light cut of paraffins alone
+        // gives micro-cuts of paraffins alone by volume too.
+        [Fact]
+        public void PureParaffinCutIsPureByVolumeInTheMicroCuts()
+        {
+            IAfamAssay assay = EngineHost.CrudeAssay();
+            IAfamPropertiesForCutsTable table = assay.namedRawDataCuts["Cuts"];
+            IAfamCutDescription light = table.Cuts.Cuts.First(c => c.LowerTemperature.ValueSI == AFAMPreDefineValue.IBP && c.UpperTemperature.ValueSI != AFAMPreDefineValue.FBP);
+            string[] names = { "ParaffinsByWt", "NaphthenesByWt", "AromByWt" };
+            double[] pna = { 100, 0, 0 };
+            for (int i = 0; i < names.Length; i++)
+                table.CreateAt(light, table.Properties.CreatePropertyInstance(names[i])).ValueSI = pna[i];
+
+            Assert.True(assay.Characterize());
+
+            IAfamPropertiesForCutsTable micro = assay.MicroCuts;
+            IAfamPropertyInstance byWt = micro.Properties.PropertyInstancesForProperty("ParaffinsByWt").First(), byVol = micro.Properties.PropertyInstancesForProperty("ParaffinsByVol").First();
+            List<IAfamCutDescription> pure = micro.Cuts.Cuts.Where(c => micro[c, byWt].ValueSI > 99.9).ToList();
+            Assert.NotEmpty(pure);
+            Assert.All(pure, c => Assert.Equal(100, micro[c, byVol].ValueSI, 6));
+        }
+
         // E6: a whole-crude PNA alone, with the default PONA option: the characterized whole crude matches it.
         [Fact]
         public void BulkPnaIsMatchedByTheWholeCrude()
