@@ -190,6 +190,22 @@ namespace PropCalculatorWrapper.Tests
             Assert.Null(EngineOf(afamCase).RetrieveMCCalcMassFracForBubblePlot(assay, new List<string> { "Paraffins [HC]" }, "Carbon", 0, 800, 6, 0.0));
         }
 
+        // E11, a vapour pressure plotted for a molecular assay (PlotProperty, by its input cuts without spline): the
+        // points are the vapour pressures of the cuts.
+        [Fact]
+        public void MolecularPlotOfVapourPressureGivesTheCutsValues()
+        {
+            AfamCase afamCase = EngineHost.StartCase();
+            Engine engine = EngineOf(afamCase);
+            IAfamAssay assay = MolecularCrude(afamCase);
+            IAfamPropertyInstance rvp = assay.MicroCuts.Properties.PropertyInstancesForProperty("RVP").Single();
+
+            IAfamPlot plot = engine.PlotProperty(assay, EngineHost.WholeCrude(assay.CreatePropertiesForCutsTable("Plot")), rvp);
+
+            var cuts = assay.MergedRawData.Cuts.Cuts.Where(c => c.Name != null && c.Name.StartsWith("cut"));
+            Assert.Equal(cuts.Select(c => engine.ReCutPropertyMC(assay, rvp, c)), plot.Values.Select(p => ((IAfamPropertyValue)p.GetType().GetProperty("Value").GetValue(p)).ValueSI), new Close(1e-9));
+        }
+
         // E11 rules: without a profile the molecular input is not complete and characterization leaves no molecules;
         // a molecular assay without advanced analytical data (FTICR, ToF) gets no segment distributions from the
         // segment-profile calls (IAfamAssay.IDSegmentProfile, GenerateSegmentProfile).
