@@ -159,7 +159,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 vi = PC_ViscosityIndex3(prop[i]);
 
                             if (vi == FEMPTY)
-                                break;
+                            {
+                                i++;
+                                continue;
+                            }
                             numer1 = numer1 + volmPercent[i][index] * Assayvolfraction[i] * vi;
                             denor = denor + volmPercent[i][index] * Assayvolfraction[i];
                             i++;
