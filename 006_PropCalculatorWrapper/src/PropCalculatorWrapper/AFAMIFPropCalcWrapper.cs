@@ -1,8 +1,0 @@
-using BelneLia.TorroRex.Infrastructure;
-
-namespace BelneLia.TorroRex.PropCalculatorWrapper
-{
-    public partial class PropCalculatorWrapper : IAfamCalculateAssay
-    {
-    }
-}
