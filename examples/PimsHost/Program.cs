@@ -30,19 +30,19 @@ namespace PimsHost
 
             using (new DialogCloser(Console.Out))
             {
-                // I1: create the integrator and test the connection
+                // Create the integrator and test the connection
                 AtIntegratorAssay integrator = (AtIntegratorAssay)AtIntegratorFactory.CreateIntegrator(
                     AtIntegratorFactory.IntegrationType.Assay, work, AtIntegrator.MeasurementBasis.Volume, orion);
                 bool connected = integrator.TestConnection();
                 Console.WriteLine("TestConnection: " + connected + " (" + integrator.EndpointUri + ")");
 
-                // I2: assays from XML, sent to Orion
+                // Assays from XML, sent to Orion
                 bool read = integrator.XmlToAssayContract(Path.Combine(data, "Assays.xml"));
                 Console.WriteLine("XmlToAssayContract: " + read + ", " + integrator.CrudeModes.Count + " mode(s), "
                     + integrator.CrudeModes.Sum(m => m.Crudes.Count) + " crude(s)");
                 Console.WriteLine("Send: " + integrator.Send());
 
-                // I3: callback service; PIMS solves the reference and evaluation cases into its results database
+                // Callback service; PIMS solves the reference and evaluation cases into its results database
                 integrator.ServiceStart(callback, "PSCSpotCrudeSvc", IntPtr.Zero);
                 string database = Path.Combine(work, "PimsResults.db");
                 CreateResultsDatabase(database, Path.Combine(data, "PimsResults.sql"));
@@ -57,7 +57,7 @@ namespace PimsHost
                 PrintResults(integrator._results);
                 integrator.ServiceStop();
 
-                // I4: a KPI message to Orion
+                // A KPI message to Orion
                 AtIntegratorKpi kpi = (AtIntegratorKpi)AtIntegratorFactory.CreateIntegrator(
                     AtIntegratorFactory.IntegrationType.KPI, work, AtIntegrator.MeasurementBasis.Volume, orion);
                 string message = File.ReadAllText(Path.Combine(data, "Kpi.xml"));

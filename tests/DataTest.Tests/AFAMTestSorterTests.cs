@@ -33,7 +33,7 @@ namespace DataTest.Tests
             return Fake<IAfamPropertyInstance>.With(new Dictionary<string, object> { { "Property", Property(name) }, { "Parameter", parameter } });
         }
 
-        // D4: property instances sort by property name, then by parameter value.
+        // Property instances sort by property name, then by parameter value.
         [Fact]
         public void SortsInstancesByNameThenByParameter()
         {

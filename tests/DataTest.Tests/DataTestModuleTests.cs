@@ -10,7 +10,7 @@ namespace DataTest.Tests
 {
     public class DataTestModuleTests
     {
-        // D1: the shell's module manager starts the DataTest module; its test-data service is then one shared instance.
+        // The shell's module manager starts the DataTest module; its test-data service is then one shared instance.
         [Fact]
         public void ModuleStartedByModuleManagerRegistersOneSharedTestData()
         {

@@ -9,7 +9,7 @@ namespace DataTest.Tests
 {
     public class PIMSSupportModuleTests
     {
-        // P1: the shell's module manager starts AfamPIMSSupportModule; its service is then one shared instance.
+        // The shell's module manager starts AfamPIMSSupportModule; its service is then one shared instance.
         [Fact]
         public void ModuleStartedByModuleManagerRegistersOneSharedPIMSSupport()
         {

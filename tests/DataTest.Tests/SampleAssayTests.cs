@@ -40,7 +40,7 @@ namespace DataTest.Tests
             return container.Resolve<IAfamTestData>();
         }
 
-        // D2: the sample assay lands in the current case with its cuts and values, read back in the unit set it creates.
+        // The sample assay lands in the current case with its cuts and values, read back in the unit set it creates.
         [Fact]
         public void SampleAssayLandsInCurrentCaseWithItsCutsAndValues()
         {

@@ -15,7 +15,7 @@ using Xunit;
 namespace DataTest.Tests
 {
     /// <summary>
-    /// D3: BuildTestSCD builds the test SCD model from the current case's first assay and solves it through CSCDWrapper.
+    /// BuildTestSCD builds the test SCD model from the current case's first assay and solves it through CSCDWrapper.
     /// The model keeps no result for the caller; with its preference TRACELEVEL HIGH the SCD model stand-in writes the
     /// product flows of each solve to XNLPCrudeMdl.trc in the working directory, which the test reads.
     /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace HysysHostWrapper.Tests
 {
     /// <summary>
-    /// H3 to H8 as the HYSYS adaptor calls them, in the host (the plug-in's module loaded and started, the in-memory model
+    /// The assay jobs as the HYSYS adaptor calls them, in the host (the plug-in's module loaded and started, the in-memory model
     /// with the engine, the shell's document and view models).
     /// </summary>
     public class AssayJobTests
@@ -43,7 +43,7 @@ namespace HysysHostWrapper.Tests
             return _host.Helper();
         }
 
-        // H4: an assay from a CSV file holds its cuts, their values and its TBP curve, has the fluid package and is in the tree.
+        // An assay from a CSV file holds its cuts, their values and its TBP curve, has the fluid package and is in the tree.
         [Fact]
         public void AssayFromCsvHoldsItsCutsAndValues()
         {
@@ -64,7 +64,7 @@ namespace HysysHostWrapper.Tests
             Assert.Same(assay, _host.Document.GetAssayViewModelByUUID(id).GetDataObject());
         }
 
-        // H4: an assay from CSV, characterized by the engine on its input cuts, gives HYSYS a row for each hypo component
+        // An assay from CSV, characterized by the engine on its input cuts, gives HYSYS a row for each hypo component
         // of the fluid package: a component within one cut has that cut's density, one across two cuts lies between.
         [Fact]
         public void CharacterizedAssayFromCsvGivesHysysThePropertyTable()
@@ -90,7 +90,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(960, double.Parse(rows["NBP[0]450*"][density]), 6);
         }
 
-        // H4: an assay from HYSYS's assay XML holds its cuts and values.
+        // An assay from HYSYS's assay XML holds its cuts and values.
         [Fact]
         public void AssayFromXmlHoldsItsCutsAndValues()
         {
@@ -106,7 +106,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(VALVARIAPreDefineValue.FBP, input.Cuts[1].UpperTemperature.ValueSI);
         }
 
-        // H4: assay XML that cannot be read gives an empty id and no assay; a missing assay has no characterized data.
+        // Assay XML that cannot be read gives an empty id and no assay; a missing assay has no characterized data.
         [Fact]
         public void InvalidAssayXmlGivesEmptyId()
         {
@@ -116,7 +116,7 @@ namespace HysysHostWrapper.Tests
             Assert.Null(Helper().GetCharacterizeData(Guid.NewGuid()));
         }
 
-        // H4 from AfamHost's start: an assay file that gives no assay is reported and the run ends with exit code 1.
+        // From AfamHost's start: an assay file that gives no assay is reported and the run ends with exit code 1.
         [Fact]
         public void AfamHostReportsAnAssayFileThatGivesNoAssay()
         {
@@ -137,7 +137,7 @@ namespace HysysHostWrapper.Tests
             Assert.Contains("No assay was created from " + assayFile, output.ToString());
         }
 
-        // H6: HYSYS display units that no unit set holds make a new unit set, which the case then uses.
+        // HYSYS display units that no unit set holds make a new unit set, which the case then uses.
         [Fact]
         public void DisplayUnitSetIsCreatedWhenNoneMatches()
         {
@@ -154,7 +154,7 @@ namespace HysysHostWrapper.Tests
             Assert.Single(changes);
         }
 
-        // H8: a cell of the distillation table is read back in HYSYS units (C), whatever unit the data came in;
+        // A cell of the distillation table is read back in HYSYS units (C), whatever unit the data came in;
         // results are only given for a calculated assay.
         [Fact]
         public void DistillationCellIsReadInHysysUnits()
@@ -169,9 +169,9 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { "10% ", "50% " }, link.GetAssayDistillationTablePropertyInstances(id, true));
         }
 
-        // H4: an assay restored from HYSYS keeps the property table HYSYS had as the data to characterize over, its pure
+        // An assay restored from HYSYS keeps the property table HYSYS had as the data to characterize over, its pure
         // components' compositions as the component data beside it, characterizes on them and sends the table back;
-        // H8: the object link finds a component by the name HYSYS gives it.
+        // The object link finds a component by the name HYSYS gives it.
         [Fact]
         public void RestoredAssayKeepsTheHysysPropertyTable()
         {
@@ -208,7 +208,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(2, link.GetAssayPureComponentCutPropertyValue(id, true, 140, 160, "i-Butane", 0), 6);
         }
 
-        // H4: an assay without a fluid package gives no characterized data; HYSYS is told why.
+        // An assay without a fluid package gives no characterized data; HYSYS is told why.
         [Fact]
         public void AssayWithoutFluidPackageGivesNoCharacterizedData()
         {
@@ -220,7 +220,7 @@ namespace HysysHostWrapper.Tests
             Assert.Contains("Sample2", Assert.Single(messages).Message);
         }
 
-        // H3: renaming a fluid package renames the case's default one too, and HYSYS hears old and new name.
+        // Renaming a fluid package renames the case's default one too, and HYSYS hears old and new name.
         [Fact]
         public void FluidPackageRenameFollowsTheDefault()
         {
@@ -240,7 +240,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal("FP2", change.NewName);
         }
 
-        // H4: characterizing by cut properties runs the assay node's command: an assay taking its input as given gets its
+        // Characterizing by cut properties runs the assay node's command: an assay taking its input as given gets its
         // input cuts as micro-cuts.
         [Fact]
         public void CharacterizeByCutPropertiesCharacterizesTheAssay()
@@ -254,7 +254,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { "Naphtha", "Residue" }, assay.MicroCuts.Cuts.Cuts.Select(c => c.Name));
         }
 
-        // H5: an assay from the file the user picks in the simulation environment (the shell's import dialog asks for its path)
+        // An assay from the file the user picks in the simulation environment (the shell's import dialog asks for its path)
         // comes back by id, holds the file's cuts, has the stream's fluid package and is in the tree; the assay library is
         // the maker's and gives none here.
         [Fact]
@@ -283,7 +283,7 @@ namespace HysysHostWrapper.Tests
             Assert.Single(_case.Assays);
         }
 
-        // H5: a clone gets a free name and its node in the case tree with the property-table tab; characterized, its
+        // A clone gets a free name and its node in the case tree with the property-table tab; characterized, its
         // property table goes to HYSYS. The assay is switched to another fluid package, then removed.
         [Fact]
         public void SimulationAssaysAreClonedSwitchedAndRemoved()
@@ -314,7 +314,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(4, copy.namedRawDataCuts["Input"].Cuts.Length);
         }
 
-        // H5: auto-characterization is switched for the assays that differ, and only those are announced.
+        // Auto-characterization is switched for the assays that differ, and only those are announced.
         [Fact]
         public void AutocharacterizationIsSwitchedForAssaysThatDiffer()
         {
@@ -330,7 +330,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { second }, announced);
         }
 
-        // H5: editing an assay in the simulation environment opens its assay watcher for the stream.
+        // Editing an assay in the simulation environment opens its assay watcher for the stream.
         [Fact]
         public void EditInSimulationOpensTheAssayWatcher()
         {
@@ -347,7 +347,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(id, (((AFAMAssayWatcherViewModel)subject.ViewModel).Assay).uuid);
         }
 
-        // H7: a user property is edited in the shell's property manager, which opens its screen on it; adding and removing
+        // A user property is edited in the shell's property manager, which opens its screen on it; adding and removing
         // one is announced.
         [Fact]
         public void UserPropertiesGoToThePropertyManagerAndAreAnnounced()

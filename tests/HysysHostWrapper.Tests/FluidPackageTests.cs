@@ -9,13 +9,13 @@ using Xunit;
 namespace HysysHostWrapper.Tests
 {
     /// <summary>
-    /// H3: a fluid package from HYSYS, its components matched to the case manager's component list, in the host.
+    /// A fluid package from HYSYS, its components matched to the case manager's component list, in the host.
     /// </summary>
     public class FluidPackageTests
     {
         private readonly HysysHost _host = new HysysHost();
 
-        // H3: pure components are found by CAS number or by name; hypo components keep their boiling range. HYSYS can
+        // Pure components are found by CAS number or by name; hypo components keep their boiling range. HYSYS can
         // use the package, which becomes the case's default and is announced.
         [Fact]
         public void FluidPackageComponentsAreMatchedByCasNumberOrName()
@@ -36,7 +36,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(new[] { -161.49, -88.6, -0.49, 100, 160, 190, VALVARIAPreDefineValue.FBP }, fp.Complist.Select(c => c.FBP));
         }
 
-        // H3: a package HYSYS cannot use (too few hypo components) is kept invalid; an assay on it gives HYSYS no
+        // A package HYSYS cannot use (too few hypo components) is kept invalid; an assay on it gives HYSYS no
         // characterized data but a message why.
         [Fact]
         public void FluidPackageHysysCannotUseIsInvalid()

@@ -23,7 +23,7 @@ namespace HysysHostWrapper.Tests
     {
         private readonly HysysHost _host = new HysysHost();
 
-        // H1: Module.Initialize registers the plug-in's types in the shell's container.
+        // Module.Initialize registers the plug-in's types in the shell's container.
         [Fact]
         public void ModuleRegistersThePlugInTypes()
         {
@@ -35,7 +35,7 @@ namespace HysysHostWrapper.Tests
             Assert.IsType<VALVARIAPropertyTableViewModel>(_host.Container.Resolve<IValvariaViewModel>("VALVARIAPropertyTableViewModel"));
         }
 
-        // H2: the plug-in manager starts the agent: HYSYS run mode, the host's new-assay command in the document.
+        // The plug-in manager starts the agent: HYSYS run mode, the host's new-assay command in the document.
         [Fact]
         public void InitializeSetsHysysRunModeAndTheHostCommands()
         {
@@ -50,7 +50,7 @@ namespace HysysHostWrapper.Tests
             Assert.True(_host.Document.GetCommand("NewAssay").CanExecute(null));
         }
 
-        // H2: an assay's characterization view gets one property-table tab, however often the tabs are made.
+        // An assay's characterization view gets one property-table tab, however often the tabs are made.
         [Fact]
         public void AssayGetsOnePropertyTableTab()
         {
@@ -65,7 +65,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(id, ((IAfamAssay)tab.GetDataObject()).uuid);
         }
 
-        // H2: a back-blending assay gets the shell's back-blending node, named after the assay and holding it.
+        // A back-blending assay gets the shell's back-blending node, named after the assay and holding it.
         [Fact]
         public void BackBlendingAssayGetsItsNode()
         {
@@ -78,7 +78,7 @@ namespace HysysHostWrapper.Tests
             Assert.Same(assay, node.GetDataObject());
         }
 
-        // H9: the node context menu gets the Make-FCC-Ready entry; commands are found by name.
+        // The node context menu gets the Make-FCC-Ready entry; commands are found by name.
         [Fact]
         public void NodeContextMenuGetsMakeFCCReady()
         {
@@ -92,7 +92,7 @@ namespace HysysHostWrapper.Tests
             Assert.Null(commands.GetCommand("NoSuchCommand"));
         }
 
-        // H9: a navigator node opens its screen in the current tab, or in a new tab named after the node.
+        // A navigator node opens its screen in the current tab, or in a new tab named after the node.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -112,7 +112,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal("subject", _host.Shell.ActiveWindow.ActiveScreen.ScreenSubject);
         }
 
-        // H9: before a screen pops up, the active screen is closed unless a screen already shows that view model.
+        // Before a screen pops up, the active screen is closed unless a screen already shows that view model.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -128,7 +128,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(shown, _host.Shell.ActiveWindow.ActiveScreen != null);
         }
 
-        // H11: the assay source reference tells which library an assay was downloaded from.
+        // The assay source reference tells which library an assay was downloaded from.
         [Theory]
         [InlineData("Equinor", DownloadAssaySourceEnum.Equinor)]
         [InlineData("BP", DownloadAssaySourceEnum.BP)]
@@ -144,7 +144,7 @@ namespace HysysHostWrapper.Tests
             Assert.Equal(DownloadAssaySourceEnum.NotDownload, track.GetAssayReferenceSource(Guid.NewGuid()));
         }
 
-        // H11: HYSYS filters formula properties out of the property lists.
+        // HYSYS filters formula properties out of the property lists.
         [Fact]
         public void PropertyFilterFiltersFormulaPropertiesOut()
         {
@@ -156,7 +156,7 @@ namespace HysysHostWrapper.Tests
             Assert.False(filter.IsFilterOut(properties.Find("SulfurByWt")));
         }
 
-        // H11: HYSYS's message service shows the message under the product's name.
+        // HYSYS's message service shows the message under the product's name.
         [Fact]
         public void MessageServiceShowsTheMessageUnderTheProductName()
         {
@@ -176,7 +176,7 @@ namespace HysysHostWrapper.Tests
             Assert.Contains("Licence expires soon", error.ToString());
         }
 
-        // H3: fluid package XML that cannot be read gives an empty id and no fluid package.
+        // Fluid package XML that cannot be read gives an empty id and no fluid package.
         [Theory]
         [InlineData("<HYSYSRequest><FluidTransfer Name=\"FP1\">")]
         [InlineData("<Other />")]
@@ -186,7 +186,7 @@ namespace HysysHostWrapper.Tests
             Assert.Empty(_host.Case.FluidPackages);
         }
 
-        // H8: a cell of an assay the case does not hold reads NaN.
+        // A cell of an assay the case does not hold reads NaN.
         [Fact]
         public void ObjectLinkOnMissingAssayGivesNaN()
         {

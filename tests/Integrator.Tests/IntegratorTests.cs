@@ -74,7 +74,6 @@ namespace Integrator.Tests
             return results.Single(r => r.Name == name && r.Case.Name == caseName).Properties.Single(p => p.Name == property).Data.Value;
         }
 
-        // I1
         [Fact]
         public void TestConnection_FindsTheAssayServiceThroughDiscovery()
         {
@@ -85,7 +84,6 @@ namespace Integrator.Tests
             Assert.Equal(orion.GetEndpoint(OrionEndPointDiscoveryContract.SvcTypeEnum.SvcType.IPSCAssaySvc) + "/IPSCAssaySvc", integrator.EndpointUri);
         }
 
-        // I2
         [Fact]
         public void Send_OrionReceivesTheAssaysRead()
         {
@@ -104,7 +102,6 @@ namespace Integrator.Tests
             Assert.Contains(integrator.CaptionSuccessGeneric, dialogs.Captions);
         }
 
-        // I2
         [Fact]
         public void ContractToXml_ReadsBackToTheSameContracts()
         {
@@ -124,7 +121,6 @@ namespace Integrator.Tests
             Assert.Equal(12, flat(integrator.CrudeModes).Count());
         }
 
-        // I2
         [Fact]
         public void SendTest_LocalServiceReceivesTheTestAssays()
         {
@@ -139,7 +135,6 @@ namespace Integrator.Tests
             Assert.Equal(12.3, mode.Crudes[0].Cuts[1].Properties[1].Value);
         }
 
-        // I3
         [Fact]
         public void CrudeEvaluation_OrionCollectsObjectiveAndCrudeActivities()
         {
@@ -181,7 +176,6 @@ namespace Integrator.Tests
             }
         }
 
-        // I4
         [Fact]
         public void KpiSend_OrionReceivesTheMessage()
         {
@@ -196,7 +190,7 @@ namespace Integrator.Tests
             Assert.EndsWith("/IPSCKPISvc", kpi.EndpointUri);
         }
 
-        // I4: the integrator's own KPI message (saving it to Results.mdb afterwards needs OleDb, which Mono lacks)
+        // The integrator's own KPI message (saving it to Results.mdb afterwards needs OleDb, which Mono lacks)
         [Fact]
         public void KpiSendOfItsMessage_OrionReceivesIt()
         {

@@ -8,7 +8,7 @@ using Xunit;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E1 (characterize), E2 (validate), E3 (recut) and E4 (plot) on the made-up crude of EngineHost, through the assay
+    /// Characterize, validate, recut and plot on the made-up crude of EngineHost, through the assay
     /// model and the engine registered as AfamHost registers it; then the rules and error paths those jobs rest on.
     /// Values in the model's SI: C, %, kg/m3, cSt.
     /// </summary>
@@ -45,7 +45,7 @@ namespace PropCalculatorWrapper.Tests
             return cut;
         }
 
-        // E1: the crude goes into micro-cuts whose yields make up the whole and whose densities rise with boiling point
+        // The crude goes into micro-cuts whose yields make up the whole and whose densities rise with boiling point
         // above the first cut point (below it the light ends and the fit to the lightest cut meet);
         // recut into the input cuts they give back the input yields, densities between their neighbours' and the bulk
         // density, and sulfur in every cut rising with boiling point. Both ways to the yields: from the TBP curve, and
@@ -83,7 +83,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CrudeSulfur, Value(table, "Whole crude", "SulfurByWt"), 0.01);
         }
 
-        // E1: the characterized TBP rises through the input points.
+        // The characterized TBP rises through the input points.
         [Fact]
         public void CharacterizedTbpRisesThroughTheInputPoints()
         {
@@ -98,7 +98,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.Equal(EngineHost.TbpTemperatures[i], temperatures[i], 2.0);
         }
 
-        // E1: viscosities at two temperatures come back for the input cuts, lower at the higher temperature and rising
+        // Viscosities at two temperatures come back for the input cuts, lower at the higher temperature and rising
         // with boiling point.
         [Fact]
         public void CharacterizedViscositiesFallWithTemperatureAndRiseWithBoilingPoint()
@@ -115,7 +115,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CutVisc40[2], visc40[2], EngineHost.CutVisc40[2] * 0.1);
         }
 
-        // E1: three true vapour pressures that give no falling line (all equal) leave the micro-cuts' TVP to the recut,
+        // Three true vapour pressures that give no falling line (all equal) leave the micro-cuts' TVP to the recut,
         // and the characterization goes through.
         [Fact]
         public void CharacterizeTakesThreeFlatVapourPressures()
@@ -129,7 +129,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(assay.Characterize(), string.Join("\n", assay.Errors));
         }
 
-        // E1, overwrite: data taken as characterized (OverWriteType 1, a table "Input" of contiguous cuts with molecular
+        // Overwrite: data taken as characterized (OverWriteType 1, a table "Input" of contiguous cuts with molecular
         // weights and centroid temperatures): those cuts are the micro-cuts, the characterized table holds the input, and
         // a cut spanning two of them blends them (yields add, density by volume).
         [Fact]
@@ -162,7 +162,7 @@ namespace PropCalculatorWrapper.Tests
                 assay.CutProperty(density, 70, 350).ValueSI, 0.5);
         }
 
-        // E1, overwrite, then the RefSYS table the HYSYS host asks for: the engine works out the molar yields of the
+        // Overwrite, then the RefSYS table the HYSYS host asks for: the engine works out the molar yields of the
         // micro-cuts from their mass yields and molecular weights.
         [Fact]
         public void CharacterizeOverWriteGivesMolarYieldsForTheRefsysTable()
@@ -196,7 +196,7 @@ namespace PropCalculatorWrapper.Tests
                 CutNames.Select(c => Math.Round(Value(assay.MicroCuts, c, "CutYieldByMol"), 6)));
         }
 
-        // E1, overwrite of input without molecular weights and centroid temperatures: the engine estimates them into the
+        // Overwrite of input without molecular weights and centroid temperatures: the engine estimates them into the
         // merged input; the characterized table takes them (centroid at the middle of each cut, weights rising with it).
         [Fact]
         public void CharacterizeOverWriteEstimatesMissingWeightsAndCentroids()
@@ -223,7 +223,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CutDensities, CutNames.Select(c => Value(assay.Characterization, c, "StdLiquidDensity")).ToArray());
         }
 
-        // E2: bad input gives the engine's validation messages in the assay's errors: a yield above 100 % and cuts out of
+        // Bad input gives the engine's validation messages in the assay's errors: a yield above 100 % and cuts out of
         // boiling order warn and characterize; a cut whose lower temperature is above its upper one is an error that stops it.
         [Theory]
         [InlineData("yield above 100", true, "Warning@", "120")]
@@ -253,7 +253,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(characterized, !assay.Errors.Any(e => e.StartsWith("Error@")));
         }
 
-        // E2: IsInputDataValid passes the good input without errors, and stops at an error, which it leaves in the assay.
+        // IsInputDataValid passes the good input without errors, and stops at an error, which it leaves in the assay.
         [Fact]
         public void IsInputDataValidPassesGoodInputAndStopsAtAnError()
         {
@@ -271,7 +271,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Contains(bad.Errors, e => e.StartsWith("Error@") && e.Contains("cut1"));
         }
 
-        // E3: a recut table for cuts the user defines: an input cut gives back its input yield and density, and two
+        // A recut table for cuts the user defines: an input cut gives back its input yield and density, and two
         // neighbouring cuts blend into the cut that spans them (yields add, sulfur by mass, density by volume).
         [Fact]
         public void RecutTableForUserCutsFollowsTheCharacterizedCrude()
@@ -295,7 +295,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(table[low, density].ValueSI < table[high, density].ValueSI);
         }
 
-        // E3: CutProperty recuts one property for a cut of the user, as the table does.
+        // CutProperty recuts one property for a cut of the user, as the table does.
         [Fact]
         public void CutPropertyGivesTheValueTheRecutTableGives()
         {
@@ -311,7 +311,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.InRange(value.ValueSI, EngineHost.CutDensities[2], EngineHost.CutDensities[3]);
         }
 
-        // E3: a property with no data in the crude gives an empty value; a cut beyond the crude's final boiling point
+        // A property with no data in the crude gives an empty value; a cut beyond the crude's final boiling point
         // holds no material.
         [Fact]
         public void RecutOfMissingDataIsEmptyAndBeyondTheCrudeIsNothing()
@@ -325,7 +325,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(0, beyond.ValueSI, 9);
         }
 
-        // E4: a plot of density against temperature over the whole crude: points rise in temperature and in density,
+        // A plot of density against temperature over the whole crude: points rise in temperature and in density,
         // within the densities of the micro-cuts that hold material; from the micro-cuts' own column or another instance.
         [Theory]
         [InlineData(true)]
@@ -351,7 +351,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.All(values, v => Assert.InRange(v, micro.Min() - 5, micro.Max() + 5));
         }
 
-        // E4: a plot over a cut keeps to the cut's boiling range.
+        // A plot over a cut keeps to the cut's boiling range.
         [Fact]
         public void PlotOverACutKeepsToItsRange()
         {

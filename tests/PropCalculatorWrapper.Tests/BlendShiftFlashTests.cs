@@ -11,8 +11,8 @@ using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E5 (blends and back-blends), E6 (shifts of micro-cut properties to measured data) and E7 (flash analysis,
-    /// TBP adjustment) through the engine as the model and the host reach it: IAfamAssay.Characterize (back-blend,
+    /// Blends and back-blends, shifts of micro-cut properties to measured data, flash analysis and
+    /// TBP adjustment through the engine as the model and the host reach it: IAfamAssay.Characterize (back-blend,
     /// shifting) and the public methods of the engine registered as IAfamCalculateAssay; then the rules and error paths
     /// they rest on. Values are the model's SI (C, %, kg/m3).
     /// </summary>
@@ -57,7 +57,7 @@ namespace PropCalculatorWrapper.Tests
             table[crude, instance].ValueSI = value;
         }
 
-        // E5: two characterized crudes blended half and half (by weight or by volume): the blend's sulfur and density lie
+        // Two characterized crudes blended half and half (by weight or by volume): the blend's sulfur and density lie
         // between its parents' (by weight the sulfur is the plain mean, sulfur blending by mass), its yields make the whole.
         [Theory]
         [InlineData(true)]
@@ -104,7 +104,7 @@ namespace PropCalculatorWrapper.Tests
             return assay;
         }
 
-        // E5, molecular assays blended half and half by weight (Blend_CalculationMC) into a molecular assay with a
+        // Molecular assays blended half and half by weight (Blend_CalculationMC) into a molecular assay with a
         // profile: its molecules are the mean of its parents' and its density lies between theirs.
         [Fact]
         public void HalfAndHalfMolecularBlendMixesTheMolecules()
@@ -125,7 +125,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.InRange(Whole(blend, "StdLiquidDensity"), Math.Min(low, high), Math.Max(low, high));
         }
 
-        // E5 rule: a source assay whose data were taken as characterized (an overwrite type) is not blended; no input, no blend.
+        // Rule: a source assay whose data were taken as characterized (an overwrite type) is not blended; no input, no blend.
         [Fact]
         public void BlendRefusesSourcesTheEngineDidNotCharacterize()
         {
@@ -142,7 +142,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.DoesNotContain(MicroCutValues(blend, "CutYieldByWt"), y => y > 0);
         }
 
-        // E5 rule: a micro-cut value that one parent lacks is blended from the others, whichever parent comes first.
+        // Rule: a micro-cut value that one parent lacks is blended from the others, whichever parent comes first.
         [Fact]
         public void BlendTakesAMissingValueFromTheOtherParent()
         {
@@ -214,7 +214,7 @@ namespace PropCalculatorWrapper.Tests
             return assay;
         }
 
-        // E5: the back-blend of the streams (Characterize -> SolveBlend -> CalculateBlendData, BackblendPure,
+        // The back-blend of the streams (Characterize -> SolveBlend -> CalculateBlendData, BackblendPure,
         // CharacterizeBBAssay): micro-cut yields make the whole, the light stream's yield is in the light-end
         // micro-cut, the light naphtha's range holds about its yield, the density lies within the streams', the whole
         // crude's sulfur is about the streams' mass average (1.2 %; a little above it, the back-blend reads the
@@ -247,7 +247,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E5 error paths, found by the input validation before the blend: a heavy stream needs three TBP points, and
+        // Error paths, found by the input validation before the blend: a heavy stream needs three TBP points, and
         // the light and heavy streams one yield basis.
         [Theory]
         [InlineData(2, false, "No valid distillation value available for backblend component")]
@@ -263,7 +263,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Contains(assay.Errors, e => e.StartsWith("Error@") && e.Contains(error));
         }
 
-        // E6: characterization shifts the micro-cut sulfur to the measured bulk (ShiftBulkPropertyAssay ->
+        // Characterization shifts the micro-cut sulfur to the measured bulk (ShiftBulkPropertyAssay ->
         // ShiftOneProperty) when the bulk is to be adjusted (the default), and leaves it to the cut data when skipped.
         [Theory]
         [InlineData(BulkOption.Adjust, true)]
@@ -283,7 +283,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.InRange(sulfur, 1.0, 1.9);
         }
 
-        // E6, asked by the host on a characterized assay (ShiftSingleProperty): the micro-cut sulfur is shifted to the
+        // Asked by the host on a characterized assay (ShiftSingleProperty): the micro-cut sulfur is shifted to the
         // bulk when the property's bulk is to be adjusted; otherwise nothing is shifted.
         [Theory]
         [InlineData(BulkOption.Adjust, true)]
@@ -303,7 +303,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(shifted ? 2.0 : before, Whole(assay, "SulfurByWt"), 3);
         }
 
-        // E6, a GC shift of one property (GCModifiedPropertyCalculation): a micro-cut without a GC value keeps its own
+        // A GC shift of one property (GCModifiedPropertyCalculation): a micro-cut without a GC value keeps its own
         // value, and the later GC values go to their own micro-cuts.
         [Fact]
         public void GcShiftLeavesAMicroCutWithoutGcValue()
@@ -319,7 +319,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(new[] { 0.5, before[2], 0.7 }, MicroCutValues(assay, "SulfurByWt").Skip(1).Take(3));
         }
 
-        // E6: paraffins, naphthenes and aromatics given by cut are shifted onto the micro-cuts by least squares
+        // Paraffins, naphthenes and aromatics given by cut are shifted onto the micro-cuts by least squares
         // (DoShiftPNA -> DoShifting over the AMOS solver): each cut recuts to its measured PNA.
         [Fact]
         public void PnaOfTheCutsIsMatchedByTheMicroCuts()
@@ -345,7 +345,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E6: PNA by weight are converted to volume on the micro-cuts (ConvertPNABase): a light cut of paraffins alone
+        // PNA by weight are converted to volume on the micro-cuts (ConvertPNABase): a light cut of paraffins alone
         // gives micro-cuts of paraffins alone by volume too.
         [Fact]
         public void PureParaffinCutIsPureByVolumeInTheMicroCuts()
@@ -367,7 +367,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.All(pure, c => Assert.Equal(100, micro[c, byVol].ValueSI, 6));
         }
 
-        // E6: a whole-crude PNA alone, with the default PONA option: the characterized whole crude matches it.
+        // A whole-crude PNA alone, with the default PONA option: the characterized whole crude matches it.
         [Fact]
         public void BulkPnaIsMatchedByTheWholeCrude()
         {
@@ -384,7 +384,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(pna, names.Select(n => Math.Round(Whole(assay, n), 1)));
         }
 
-        // E6: the micro-cut densities are fitted to the cut densities by least squares (DoShiftMatchInput over the AMOS
+        // The micro-cut densities are fitted to the cut densities by least squares (DoShiftMatchInput over the AMOS
         // solver) and the bulk density is then matched (ShiftBulkDensity): each cut recuts to its measured density and
         // the whole crude to its bulk, here set apart from the cuts' own mean.
         [Fact]
@@ -404,7 +404,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E7: the TBP curve redistributed towards heavier or lighter (AdjustTBPCurve on the yields by mole,
+        // The TBP curve redistributed towards heavier or lighter (AdjustTBPCurve on the yields by mole,
         // AdjustTBPCurve2 on the whole crude's TBP): the yields still make the whole, and the whole crude's mid-boiling
         // point moves the way asked.
         [Theory]
@@ -429,7 +429,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(heavier ? 1 : -1, Math.Sign(Whole(assay, "Distillation Mass @ X Pct", 50) - before));
         }
 
-        // E7: a flash analysis reconciled with the assay (FlashAssay). A bulk density alone: the TBP curve is shifted by
+        // A flash analysis reconciled with the assay (FlashAssay). A bulk density alone: the TBP curve is shifted by
         // least squares (DoShiftDistillation over AMOS, AdjustTBPCurve2) and the whole crude's density comes nearer the
         // flash's. With a TBP: the assay is characterized again on the flash TBP (heavier here) and its own TBP input is
         // restored. Either way the yields keep the mass balance.
@@ -465,7 +465,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.True(Math.Abs(Whole(assay, "StdLiquidDensity") - FlashDensity) < Math.Abs(densityBefore - FlashDensity));
         }
 
-        // E7 rule: with a TBP the flash's bulk values become the whole crude's input and the assay characterized again
+        // Rule: with a TBP the flash's bulk values become the whole crude's input and the assay characterized again
         // matches them.
         [Fact]
         public void FlashBulkValuesStayInTheInputOfTheNewCharacterization()
@@ -492,7 +492,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(FlashSulfur, Whole(assay, "SulfurByWt"), 2);
         }
 
-        // E7 rule: without flash data the assay is left as it is.
+        // Rule: without flash data the assay is left as it is.
         [Fact]
         public void FlashWithoutDataLeavesTheAssay()
         {

@@ -8,7 +8,7 @@ using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E8 (distillation conversions) and E9 (the PC_* correlations) through the engine's public methods on a
+    /// Distillation conversions and the PC_* correlations through the engine's public methods on a
     /// PropCalculatorWrapper made without an assay; then the rules and error paths they rest on.
     /// Temperatures in K unless said, yields as fractions.
     /// </summary>
@@ -23,7 +23,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.True(t[i] > t[i - 1], $"not rising at {i}: {string.Join(", ", t)}");
         }
 
-        // E8: a middle-distillate curve (C) to TBP by ConvertDistTypeToTBP, and back by the inverse PC_* conversion.
+        // A middle-distillate curve (C) to TBP by ConvertDistTypeToTBP, and back by the inverse PC_* conversion.
         // TBP separates more sharply than D86 and D1160 (a wider curve), less sharply than simulated distillation.
         [Theory]
         [InlineData("D86", new[] { 0, .1, .3, .5, .7, .9, 1 }, 1)]
@@ -47,7 +47,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.Equal(temps[i] + 273.15, back[i], 6);
         }
 
-        // E8, D86_x's call: the D86 of micro-cuts blended by amount rises with the percent distilled and keeps
+        // D86_x's call: the D86 of micro-cuts blended by amount rises with the percent distilled and keeps
         // within the cuts' boiling range; a D86 curve split back into the micro-cuts gives yields summing to the whole.
         [Fact]
         public void MicroCutBlendGivesD86AndD86GivesMicroCutYields()
@@ -65,7 +65,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(1, comp.Sum(), 9);
         }
 
-        // E9: every index blending pair: a value turned into its index and back is itself, and the index of a
+        // Every index blending pair: a value turned into its index and back is itself, and the index of a
         // 50/50 mix of two values, turned back, lies between them.
         public static IEnumerable<object[]> IndexPairs()
         {
@@ -97,7 +97,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(mix > low && mix < high, $"{name}: mix {mix} outside {low}..{high}");
         }
 
-        // E9, the user-property blend rules (mixing equations 1 and 5, parameters a..e): one cut blended alone gives its
+        // The user-property blend rules (mixing equations 1 and 5, parameters a..e): one cut blended alone gives its
         // value back, and so does adjusting a rule-3 blend that holds no pure part.
         [Fact]
         public void UserBlendRulesGiveASingleValueBack()
@@ -107,7 +107,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(50, pc.AdjustUserPropC(50, 0, 0, new List<double> { 1, 0.02, 0, 1, 1 }, true, 0), 4);
         }
 
-        // E9: ASTM D976 and D4737 cetane indices rise with the D86 mid-boiling point, and with lower density.
+        // ASTM D976 and D4737 cetane indices rise with the D86 mid-boiling point, and with lower density.
         [Fact]
         public void CetaneIndexRisesWithMidBoilingPoint()
         {
@@ -117,7 +117,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(pc.PC_Blend_CetaneIndexD4737(830, 480, 540, 620) > pc.PC_Blend_CetaneIndexD4737(870, 480, 540, 620));
         }
 
-        // E9 through the decorated entries (_pc_Calc_API_5B1_1@36, mapped in the engine's .dll.config): the RVP
+        // Through the decorated entries (_pc_Calc_API_5B1_1@36, mapped in the engine's .dll.config): the RVP
         // of the TVP computed from an RVP is that RVP.
         [Fact]
         public void ReidVapourPressureAndTrueVapourPressureInvertEachOther()
@@ -132,7 +132,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(9.0, rvp, 6);
         }
 
-        // E9 through the C++-mangled NR solver entries and managed callbacks: Newton steps solve x0^2 = 2, x0 x1 = 3.
+        // Through the C++-mangled NR solver entries and managed callbacks: Newton steps solve x0^2 = 2, x0 x1 = 3.
         [Fact]
         public void NewtonStepsThroughCallbacksReachTheRoot()
         {

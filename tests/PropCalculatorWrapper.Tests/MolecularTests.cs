@@ -12,7 +12,7 @@ using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E11, molecular characterization through the engine of the case manager's container: a molecular profile of
+    /// Molecular characterization through the engine of the case manager's container: a molecular profile of
     /// MolecularBased.zip set on an assay, saved and reloaded, a molecular assay characterized, regressed against its
     /// input, its MC plots and molecule-based reactor feed; then the rules it rests on.
     /// </summary>
@@ -34,7 +34,7 @@ namespace PropCalculatorWrapper.Tests
                 assay.MolChar.DictionaryMolDist[dists[i].name] = assay.MolChar.ListMolDistribution[i];
         }
 
-        // E11, a profile of the library (GetMolecularProfileList) set on an assay (SetSelectedMolecularProfile), edited,
+        // A profile of the library (GetMolecularProfileList) set on an assay (SetSelectedMolecularProfile), edited,
         // saved to a file (SaveSelectedMolecularProfile) and set on another assay from that file: the class weights (mass %, 100 in all)
         // and the distribution parameters (the first, G-P-C, a gamma of mode 30 in the library) come back as saved.
         [Fact]
@@ -43,7 +43,7 @@ namespace PropCalculatorWrapper.Tests
             AfamCase afamCase = EngineHost.StartCase();
             Engine engine = EngineOf(afamCase);
             IAfamAssay assay = EngineHost.CrudeAssay(afamCase);
-            string file = Path.Combine(Path.GetTempPath(), "E11-" + Guid.NewGuid() + ".prof");
+            string file = Path.Combine(Path.GetTempPath(), "profile-" + Guid.NewGuid() + ".prof");
 
             Dictionary<string, List<string>> ids;
             Dictionary<string, List<double>> bulks;
@@ -78,7 +78,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E11, a crude characterized as a molecular assay (RunMC inside IAfamAssay.Characterize, from the profile set on
+        // A crude characterized as a molecular assay (RunMC inside IAfamAssay.Characterize, from the profile set on
         // it): the molecules' mass fractions make up the crude, the molecule-based reactor components take that mass
         // (ConvertMCToMBReactorData), and the crude's distillation from the molecules rises to its end point (MCPlotDistillation).
         [Fact]
@@ -113,7 +113,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.InRange(percent.Last(), 99.0, 100.0);
         }
 
-        // E11, the class averages of a profile follow its distributions (UpdateMolecularProfile): a paraffin carbon
+        // The class averages of a profile follow its distributions (UpdateMolecularProfile): a paraffin carbon
         // number distribution moved to heavier molecules raises the paraffins' average boiling point and leaves the
         // aromatics' as they were.
         [Fact]
@@ -134,7 +134,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(aromatics, boiling(2), 9);
         }
 
-        // E11, a molecular assay regressed against its input (RegressCaseParametersMC, the case regression into a blend
+        // A molecular assay regressed against its input (RegressCaseParametersMC, the case regression into a blend
         // assay): the regression tables hold the input cut values, the values of the molecules for the same cuts, and
         // their difference in percent of the input over the standard deviation given for the property.
         [Fact]
@@ -161,7 +161,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E11, the bubble plot of the molecules of chosen classes (RetrieveMCCalcMassFracForBubblePlot): by carbon
+        // The bubble plot of the molecules of chosen classes (RetrieveMCCalcMassFracForBubblePlot): by carbon
         // number and double-bond equivalent; with no measured maximum to scale to, the largest bubble has the size asked
         // for; paraffins alone have no double bonds.
         [Fact]
@@ -179,7 +179,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(0, paraffins.Sum(row => row.Skip(1).Sum()));
         }
 
-        // E11 rules: an assay without molecules (no mass fractions) has no bubble plot.
+        // Rules: an assay without molecules (no mass fractions) has no bubble plot.
         [Fact]
         public void BubblePlotOfAssayWithoutMoleculesIsNull()
         {
@@ -190,7 +190,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Null(EngineOf(afamCase).RetrieveMCCalcMassFracForBubblePlot(assay, new List<string> { "Paraffins [HC]" }, "Carbon", 0, 800, 6, 0.0));
         }
 
-        // E11, a vapour pressure plotted for a molecular assay (PlotProperty, by its input cuts without spline): the
+        // A vapour pressure plotted for a molecular assay (PlotProperty, by its input cuts without spline): the
         // points are the vapour pressures of the cuts.
         [Fact]
         public void MolecularPlotOfVapourPressureGivesTheCutsValues()
@@ -206,7 +206,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(cuts.Select(c => engine.ReCutPropertyMC(assay, rvp, c)), plot.Values.Select(p => ((IAfamPropertyValue)p.GetType().GetProperty("Value").GetValue(p)).ValueSI), new Close(1e-9));
         }
 
-        // E11 rules: without a profile the molecular input is not complete and characterization leaves no molecules;
+        // Rules: without a profile the molecular input is not complete and characterization leaves no molecules;
         // a molecular assay without advanced analytical data (FTICR, ToF) gets no segment distributions from the
         // segment-profile calls (IAfamAssay.IDSegmentProfile, GenerateSegmentProfile).
         [Fact]

@@ -10,7 +10,7 @@ using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E12 (RefSYS tables, composition conversions), E15 (hide-raw-data calculator) and E10 (naphtha GC components)
+    /// RefSYS tables, composition conversions, the hide-raw-data calculator and naphtha GC components
     /// through the engine the case manager's container holds, on the made-up crude of EngineHost; then the rules
     /// and error paths they rest on. Temperatures in C unless said, yields and compositions in %.
     /// </summary>
@@ -96,7 +96,7 @@ namespace PropCalculatorWrapper.Tests
             return Enumerable.Range(0, cuts.Length).Where(i => HasValue(assay.MicroCuts[cuts[i], column])).Sum(i => assay.MicroCuts[cuts[i], column].ValueSI * yields[i]);
         }
 
-        // E12, mole fractions to weight fractions and back, and volume fractions to mole fractions: a pure component
+        // Mole fractions to weight fractions and back, and volume fractions to mole fractions: a pure component
         // takes its molecular weight and density from the component list, a hypothetical ("*") its estimates from its
         // boiling point (K); the fractions are x M / sum(x M), and w / M, v rho / M normalized.
         [Fact]
@@ -129,7 +129,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.Equal(m.Value, fromVolume[m.Key], 10);
         }
 
-        // E12, a GC read from RefSYS CSV text (ConvertMoltoWt of the text: header rows, a "cpt" row naming the columns,
+        // A GC read from RefSYS CSV text (ConvertMoltoWt of the text: header rows, a "cpt" row naming the columns,
         // a row a component, mole %) gives the weight fractions the dictionaries give.
         [Fact]
         public void CsvMoleCompositionConvertsAsDictionaries()
@@ -149,7 +149,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Null(engine.ConvertMoltoWt("cpt,Composition\nN-HEXANE,50"));
         }
 
-        // E12, a blank line between the rows of the CSV text is passed over: the rows after it are read all the same.
+        // A blank line between the rows of the CSV text is passed over: the rows after it are read all the same.
         [Fact]
         public void CsvBlankLineBetweenRowsIsSkipped()
         {
@@ -159,7 +159,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(engine.ConvertMoltoWt(csv), engine.ConvertMoltoWt(csv.Replace("\nBENZENE", "\n\nBENZENE")));
         }
 
-        // E12, a given molecular weight or density is kept, an FEMPTY one is estimated; a component the list does not
+        // A given molecular weight or density is kept, an FEMPTY one is estimated; a component the list does not
         // know and that is not hypothetical has no molecular weight, so the conversion leaves it out.
         [Fact]
         public void ConversionKeepsGivenValuesAndSkipsUnknownComponent()
@@ -183,7 +183,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Empty(engine.ConvertMoltoWt(unknown, ref mw2, unknown, ref density2));
         }
 
-        // E12, the RefSYS table as the HYSYS host asks for it (IAfamAssay.ReCutRefSYSPropertyTable): each cut of the
+        // The RefSYS table as the HYSYS host asks for it (IAfamAssay.ReCutRefSYSPropertyTable): each cut of the
         // table holds the engine's recut of the micro-cuts, each RefSYS id and name points at the column of its
         // property, and the sulfur of the cuts weighted by their yields is the crude's.
         [Fact]
@@ -217,7 +217,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CrudeSulfur, sum / yields, 2);
         }
 
-        // E12 rules: no assay, no table (-1); a RefSYS property without data in the assay leaves no column and no id;
+        // Rules: no assay, no table (-1); a RefSYS property without data in the assay leaves no column and no id;
         // the metals and basic nitrogen are shown in ppm; the user's last boiling point is put back after the recut.
         [Fact]
         public void RefsysTableDropsEmptyColumnsAndKeepsLastCut()
@@ -242,7 +242,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.Equal("ppm", copper.UnitValue.Name);
         }
 
-        // E12, a RefSYS table read from CSV taken over as it is (RecutOverWrite): the values go to the RefSYS cut
+        // A RefSYS table read from CSV taken over as it is (RecutOverWrite): the values go to the RefSYS cut
         // with the same upper temperature, whatever the order of the CSV's cuts; each property is mapped to its id.
         [Fact]
         public void RecutOverWriteTakesCsvTableByCutTemperature()
@@ -280,7 +280,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.False(assay.RefsysPropIDs.ContainsKey(20));
         }
 
-        // E15, the hide-raw-data preparation of a characterized assay: each micro-cut gets a molecular weight, its
+        // The hide-raw-data preparation of a characterized assay: each micro-cut gets a molecular weight, its
         // mole yield is its mass yield over that weight, normalized to 100, and the IBP and FBP are the recut 0 and
         // 100 % points; mole and volume composition columns stand beside each mass composition one.
         [Fact]
@@ -314,7 +314,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.True(assay.InitialBoilingPoint.ValueSI < assay.FinalBoilingPoint.ValueSI);
         }
 
-        // E15, a pure component set by the user (ChevronSetPureComponents): in the micro-cut holding its boiling point
+        // A pure component set by the user (ChevronSetPureComponents): in the micro-cut holding its boiling point
         // it is its amount over the cut's yield, the whole cut at most; the component gets a column in the input.
         [Theory]
         [InlineData(true, 0.5)]
@@ -338,7 +338,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Contains(assay.ComponentData.Properties.PropertyInstancesForProperty("MassComposition"), p => p.Parameter.StringValue == "BENZENE");
         }
 
-        // E10, the naphtha GC of a characterized crude from its TBP, PNA and GC input (AfamCalculateNaphthaGCcomponents,
+        // The naphtha GC of a characterized crude from its TBP, PNA and GC input (AfamCalculateNaphthaGCcomponents,
         // with GetUserInput): in each micro-cut up to the end of the GC range the components (lumps aside) make up the
         // whole cut, the components the user gave have the amounts given, and a lump is the sum of its members.
         [Fact]
@@ -360,7 +360,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(MassInCrude(assay, engine, "ISOPENTANE") + MassInCrude(assay, engine, "N-PENTANE"), MassInCrude(assay, engine, "TOTAL-PENTANES"), 6);
         }
 
-        // E10: a cut of the GC's propane alone has all its paraffins normal and none iso, by weight and by volume.
+        // A cut of the GC's propane alone has all its paraffins normal and none iso, by weight and by volume.
         [Fact]
         public void CutOfPropaneHasNormalParaffinsOnly()
         {
@@ -375,7 +375,7 @@ namespace PropCalculatorWrapper.Tests
             }
         }
 
-        // E10 rules: the user's split of a carbon-number lump (GCDistRatio) replaces the default one, so more of the
+        // Rules: the user's split of a carbon-number lump (GCDistRatio) replaces the default one, so more of the
         // lump goes to the component given a larger ratio; without GC input GetUserInput reports none.
         [Fact]
         public void UserDistributionRatiosShiftTheSplit()
@@ -400,7 +400,7 @@ namespace PropCalculatorWrapper.Tests
                 new Dictionary<int, double[]>(), new Dictionary<int, double[]>(), new Dictionary<int, double[]>()));
         }
 
-        // E12, the spiral tables of an assay with cut yields and light ends by mass (PopulateSpiralTables): what the cuts
+        // The spiral tables of an assay with cut yields and light ends by mass (PopulateSpiralTables): what the cuts
         // and light ends leave of 100 % goes to a cut from 40 to 50 C, the mole fractions of light ends and cuts are
         // their masses over their molecular weights, 100 in all, and each cut gets a viscosity at 38 C above the one at 40.
         [Fact]
@@ -437,7 +437,7 @@ namespace PropCalculatorWrapper.Tests
                 Assert.True(spiral[cut, kv38].ValueSI > spiral[cut, kv40].ValueSI);
         }
 
-        // E12, a RefSYS table read from CSV refitted to other cuts (RefitPropertyTableCSV, by mid boiling points): a
+        // A RefSYS table read from CSV refitted to other cuts (RefitPropertyTableCSV, by mid boiling points): a
         // property rising with the mid boiling point of the old cuts takes, in each new cut, a value between those of the
         // old cuts around its mid point (the old value where the mid points meet); it is mapped to its id.
         [Fact]

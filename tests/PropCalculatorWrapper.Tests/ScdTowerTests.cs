@@ -10,7 +10,7 @@ using Engine = BelneLia.TorroRex.PropCalculatorWrapper.PropCalculatorWrapper;
 namespace PropCalculatorWrapper.Tests
 {
     /// <summary>
-    /// E13: the SCD tower run and calibration through SCDTower, on the made-up crude characterized by the engine;
+    /// The SCD tower run and calibration through SCDTower, on the made-up crude characterized by the engine;
     /// the column is solved by the SCD model stand-in through the simulation host stand-in.
     /// </summary>
     public class ScdTowerTests
@@ -216,7 +216,7 @@ namespace PropCalculatorWrapper.Tests
             return Tower(afamCase, null, Products, Flows, Tbp, new double[] { 20, 180, 350 }, new double[] { 180, 350, 800 }, new double[] { 740, 850, 980 });
         }
 
-        // E13: initial cut points by spline of the back-blended feed's TBP at the products' cumulative yields (method 0),
+        // Initial cut points by spline of the back-blended feed's TBP at the products' cumulative yields (method 0),
         // with 30 C room each side: each lies between the mid-points (T50) of the two products it parts, so they rise with
         // the product order; the last one, at 99.5 % of the feed, beyond the heaviest product's T90 (96 % of the feed).
         [Fact]
@@ -255,7 +255,7 @@ namespace PropCalculatorWrapper.Tests
             return MicroCutValues(feed, "CutYieldByWt").Max();
         }
 
-        // E13: the case-level calibration of the vacuum tower, then of the crude tower, from their initial guesses: the
+        // The case-level calibration of the vacuum tower, then of the crude tower, from their initial guesses: the
         // vacuum tower's feed is its products together (the sum of their flows, its 50 % point between theirs); each
         // tower reports its tuned cut points, rising with the product order, and by yield weight the measured yield (as a
         // percent of the tower's feed) and a calculated one within a micro-cut of it.
@@ -298,7 +298,7 @@ namespace PropCalculatorWrapper.Tests
             Assert.Null(afamCase.FindAssay("SCDCalibBBtemp"));
         }
 
-        // E13: a tower configured with a PIMS cut code that none of its streams holds is not calibrated: the run says so
+        // A tower configured with a PIMS cut code that none of its streams holds is not calibrated: the run says so
         // and leaves no back-blended feed in the case.
         [Fact]
         public void TowerMissingAStreamOfItsCutCodesFails()

@@ -100,7 +100,7 @@ namespace SCDVisualization.Tests
         }
     }
 
-    /// <summary>CSCDModel with its SCD access object in reach (for the simulation process of S6).</summary>
+    /// <summary>CSCDModel with its SCD access object in reach (for the simulation process).</summary>
     public class TestModel : CSCDModel
     {
         public CSCDWrapper ScdAccess

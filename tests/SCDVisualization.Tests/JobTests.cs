@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SCDVisualization.Tests
 {
-    /// <summary>One test a job, S1 to S8.</summary>
+    /// <summary>One test a job.</summary>
     public class JobTests
     {
         [Fact]

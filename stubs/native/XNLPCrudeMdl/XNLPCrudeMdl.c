@@ -1,7 +1,7 @@
 /*
  * Stand-in for XNLPCrudeMdl.dll, the native SCD crude model (the DLL that 007 CSCDWrapper P/Invokes).
- * Only the entry points that the SCD Visualization jobs (S1-S8), 002 BuildTestSCD (D3) and the
- * 006 SCD tower (E13) reach. It keeps the definitions (options, property types, micro-cut slates,
+ * Only the entry points that the SCD Visualization jobs, 002 BuildTestSCD and the
+ * 006 SCD tower reach. It keeps the definitions (options, property types, micro-cut slates,
  * crudes and their assay properties, crude feeds, mixers, columns with product cuts, pure component
  * cuts and cut properties, splitters) in memory, with a configuration state each; named input and
  * output variable sets over one table of model variables; its own plain text case format

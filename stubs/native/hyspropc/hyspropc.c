@@ -1,7 +1,7 @@
 /*
  * Stand-in for hyspropc.dll, the petroleum property correlations (all Cdecl).
  * Externs served (006 Infrastructure/PropCalculatorWrapper/PropCalculatorWrapper.cs, reached through the public
- * PC_* wrappers, job E9, and through PopulateCritProps, ConvertMoltoWt, PopulateViscosity, RecutPenetration and
+ * PC_* wrappers, and through PopulateCritProps, ConvertMoltoWt, PopulateViscosity, RecutPenetration and
  * CalculateStdGasDensityForMicroCut):
  *   mw_api, mw_aspen_least_squares, mw_aspen, mw_bergman, mw_hariu_sage, mw_katz_firoozabadi, mw_katz_nokay,
  *   mw_lee_kesler, mw_pennstate, mw_riazi_daubert, mw_robinson_peng, mw_twu, mw_whitson, nbp_hysim_default,
