@@ -11,7 +11,7 @@ namespace SCDVisualization.Tests
     public class JobTests
     {
         [Fact]
-        public void S1_StartShowsTheCaseInTheMainWindow()
+        public void StartShowsTheCaseInTheMainWindow()
         {
             using (Session s = new Session())
             {
@@ -26,7 +26,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S2_OpenFileLoadsTheConfiguration()
+        public void OpenFileLoadsTheConfiguration()
         {
             using (Session s = new Session())
             {
@@ -48,7 +48,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S3_EditTheConfiguration()
+        public void EditTheConfiguration()
         {
             using (Session s = new Session())
             {
@@ -76,7 +76,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S4_SavedCaseReopensWithTheSameConfiguration()
+        public void SavedCaseReopensWithTheSameConfiguration()
         {
             string file = Case.Copy();
             string saved = Case.Beside(file, "saved.scd");
@@ -126,7 +126,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S5_ProductYieldsAddUpToTheFeedAndFollowTheCutPoints()
+        public void ProductYieldsAddUpToTheFeedAndFollowTheCutPoints()
         {
             using (Session s = new Session())
             {
@@ -168,7 +168,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S6_ChartDataFollowTheSolvedStreams()
+        public void ChartDataFollowTheSolvedStreams()
         {
             using (Session s = new Session())
             {
@@ -201,7 +201,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S7_SimulationSyncedToTheModelIsSaved()
+        public void SimulationSyncedToTheModelIsSaved()
         {
             string file = Case.Copy();
             using (Session s = new Session())
@@ -227,7 +227,7 @@ namespace SCDVisualization.Tests
         }
 
         [Fact]
-        public void S8_WrapperBuildsAndSolvesAModel()
+        public void WrapperBuildsAndSolvesAModel()
         {
             CSCDWrapper scd = new CSCDWrapper();
             Assert.Equal(0, scd.XSCDcreate(0, "", "", ""));
