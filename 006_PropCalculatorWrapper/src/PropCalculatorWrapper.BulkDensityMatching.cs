@@ -148,32 +148,32 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 double[] densityArr = GetAfamProps(assay.MicroCuts, "StdLiquidDensity");
                 double[] molW = GetAfamProps(assay.MicroCuts, "MolecularWeight");
                 int count = props.Count();
-                double[] AdjereByVol = new double[count];
+                double[] convertedYields = new double[count];
                 double total = 0;
                 for (i = 0; i < count; i++)
                 {
-                    AdjereByVol[i] = (props[i] / densityArr[i]);
+                    convertedYields[i] = (props[i] / densityArr[i]);
                     total += (props[i] / densityArr[i]);
                 }
                 int index = assay.MicroCuts.Properties.IndexOf(assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByVol").First());
                 for (i = 0; i < count; i++)
                 {
-                    assay.MicroCuts[i, index].SetValueSI(AdjereByVol[i] / total * 100, false);
+                    assay.MicroCuts[i, index].SetValueSI(convertedYields[i] / total * 100, false);
                 }
                 for (i = 0; i < count; i++)
                 {
-                    AdjereByVol[i] = AdjereByVol[i] * (100.0 / total);
+                    convertedYields[i] = convertedYields[i] * (100.0 / total);
                 }
                 total = 0;
                 for (i = 0; i < count; i++)
                 {
-                    AdjereByVol[i] = (props[i] / molW[i]);
+                    convertedYields[i] = (props[i] / molW[i]);
                     total += (props[i] / molW[i]);
                 }
                 index = assay.MicroCuts.Properties.IndexOf(assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByMol").First());
                 for (i = 0; i < count; i++)
                 {
-                    assay.MicroCuts[i, index].SetValueSI(AdjereByVol[i] / total * 100, false);
+                    assay.MicroCuts[i, index].SetValueSI(convertedYields[i] / total * 100, false);
                 }
             }
             else
@@ -182,28 +182,28 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 double[] densityArr = GetAfamProps(assay.MicroCuts, "StdLiquidDensity");
                 double[] molW = GetAfamProps(assay.MicroCuts, "MolecularWeight");
                 int count = props.Count();
-                double[] AdjereByVol = new double[count];
+                double[] convertedYields = new double[count];
                 double total = 0;
                 for (i = 0; i < count; i++)
                 {
-                    AdjereByVol[i] = (props[i] * densityArr[i]);
+                    convertedYields[i] = (props[i] * densityArr[i]);
                     total += (props[i] * densityArr[i]);
                 }
                 int index = assay.MicroCuts.Properties.IndexOf(assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByWt").First());
                 for (i = 0; i < count; i++)
                 {
-                    assay.MicroCuts[i, index].SetValueSI(AdjereByVol[i] / total * 100, false);
+                    assay.MicroCuts[i, index].SetValueSI(convertedYields[i] / total * 100, false);
                 }
                 total = 0;
                 for (i = 0; i < count; i++)
                 {
-                    AdjereByVol[i] = (props[i] * densityArr[i] / molW[i]);
+                    convertedYields[i] = (props[i] * densityArr[i] / molW[i]);
                     total += (props[i] * densityArr[i] / molW[i]);
                 }
                 j = assay.MicroCuts.Properties.IndexOf(assay.MicroCuts.Properties.PropertyInstancesForProperty("CutYieldByMol").First());
                 for (i = 0; i < count; i++)
                 {
-                    assay.MicroCuts[i, j].SetValueSI(AdjereByVol[i] / total * 100, false);
+                    assay.MicroCuts[i, j].SetValueSI(convertedYields[i] / total * 100, false);
                 }
             }
         }
