@@ -36,8 +36,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     bool useGCAsLightEnd = false;
 
-                    List<double> cytylightsByWt = new List<double>();
-                    List<double> cytylightsByVol = new List<double>();
+                    List<double> cutYieldsByWt = new List<double>();
+                    List<double> cutYieldsByVol = new List<double>();
 
                     double cumulateYieldWt = 0;
                     double cumulateYieldVol = 0;
@@ -71,14 +71,14 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                     {
                                         if (dbValue < 0.0001 && dbValue > 0.0)
                                             dbValue = 0.0001;
-                                        cytylightsByWt.Add(dbValue);
+                                        cutYieldsByWt.Add(dbValue);
                                         cumulateYieldWt += dbValue;
                                     }
                                     else
                                     {
                                         if (dbValue < 0.0001 && dbValue > 0.0)
                                             dbValue = 0.0001;
-                                        cytylightsByVol.Add(dbValue);
+                                        cutYieldsByVol.Add(dbValue);
                                         cumulateYieldVol += dbValue;
                                     }
                                     informationExist = true;
@@ -91,9 +91,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         if (!informationExist)
                         {
                             if (byWt)
-                                cytylightsByWt.Add(0.0);
+                                cutYieldsByWt.Add(0.0);
                             else
-                                cytylightsByVol.Add(0.0);
+                                cutYieldsByVol.Add(0.0);
                         }
                     }
 
@@ -121,12 +121,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             double yield = (100.0) - (cumulateYieldWt) - COMPTOL;
                             newmicrocuttemps.Insert(0, lower);
-                            cytylightsByWt.Insert(0, yield);
+                            cutYieldsByWt.Insert(0, yield);
                         }
-                        else if (lower == AFAMPreDefineValue.IBP && cytylightsByWt.Count() > 0)
+                        else if (lower == AFAMPreDefineValue.IBP && cutYieldsByWt.Count() > 0)
                         {
                             double more = 100.0 - cumulateYieldWt;
-                            cytylightsByWt[cytylightsByWt.Count() - 1] += more;
+                            cutYieldsByWt[cutYieldsByWt.Count() - 1] += more;
                         }
                     }
                     else if (byVol && cumulateYieldVol < 99.99 && cumulateYieldVol > 50.0)
@@ -147,12 +147,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 useGCAsLightEnd = true;
 
                             newmicrocuttemps.Insert(0, lower);
-                            cytylightsByVol.Insert(0, yield);
+                            cutYieldsByVol.Insert(0, yield);
                         }
-                        else if (lower == AFAMPreDefineValue.IBP && cytylightsByVol.Count() > 0)
+                        else if (lower == AFAMPreDefineValue.IBP && cutYieldsByVol.Count() > 0)
                         {
                             double more = 100.0 - cumulateYieldVol;
-                            cytylightsByVol[cytylightsByVol.Count() - 1] += more;
+                            cutYieldsByVol[cutYieldsByVol.Count() - 1] += more;
                         }
                     }
 
@@ -163,7 +163,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         if (cumulateYieldWt > 100) totalCutYieldWt = cumulateYieldWt;
 
                         double cumulate = 0.0;
-                        foreach (var yield in cytylightsByWt)
+                        foreach (var yield in cutYieldsByWt)
                         {
                             cumulate += yield;
                             cuts.Add(cumulate / totalCutYieldWt);
@@ -174,9 +174,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         double totalCutYieldVol = 100.0;
                         if (cumulateYieldVol > 100) totalCutYieldVol = cumulateYieldVol;
 
-                        double totalYieldVol = cytylightsByVol.Sum();
+                        double totalYieldVol = cutYieldsByVol.Sum();
                         double cumulateVol = 0.0;
-                        foreach (var yield in cytylightsByVol)
+                        foreach (var yield in cutYieldsByVol)
                         {
                             cumulateVol += yield;
                             cuts.Add(cumulateVol / totalCutYieldVol);
@@ -185,20 +185,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                     double[] newTemps = new double[newmicrocuttemps.Count()];
                     double[] newYields = new double[newmicrocuttemps.Count()];
-                    if (byWt && newmicrocuttemps.Count() == cytylightsByWt.Count())
+                    if (byWt && newmicrocuttemps.Count() == cutYieldsByWt.Count())
                     {
                         for (int i = 0; i < newmicrocuttemps.Count(); i++)
                         {
                             newTemps[i] = newmicrocuttemps[i];
-                            newYields[i] = cytylightsByWt[i];
+                            newYields[i] = cutYieldsByWt[i];
                         }
                     }
-                    else if (byVol && newmicrocuttemps.Count() == cytylightsByVol.Count())
+                    else if (byVol && newmicrocuttemps.Count() == cutYieldsByVol.Count())
                     {
                         for (int i = 0; i < newmicrocuttemps.Count(); i++)
                         {
                             newTemps[i] = newmicrocuttemps[i];
-                            newYields[i] = cytylightsByVol[i];
+                            newYields[i] = cutYieldsByVol[i];
                         }
                     }
 
