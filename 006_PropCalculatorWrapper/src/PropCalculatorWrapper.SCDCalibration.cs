@@ -401,63 +401,63 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         if (!curProp.Property.Name.Contains("Distillation")) continue;
                         if ((curProp.Parameter != null) && (curProp.Parameter.VType == Infrastructure.AfamValueType.avtScalar))
                         {
-                            int indexherder = -1;
-                            double pointHerder = curProp.Parameter.ValueSI;
+                            int pointIndex = -1;
+                            double pointPercent = curProp.Parameter.ValueSI;
                             string configTag = cutTag;
-                            if (pointHerder <= 2.0)
+                            if (pointPercent <= 2.0)
                             {
                                 configTag = configTag + ":T1";
-                                indexherder = 0;
+                                pointIndex = 0;
                             }
-                            else if (4.0 < pointHerder && pointHerder <= 6.0)
+                            else if (4.0 < pointPercent && pointPercent <= 6.0)
                             {
                                 configTag = configTag + ":T5";
-                                indexherder = 1;
+                                pointIndex = 1;
                             }
-                            else if (9.0 < pointHerder && pointHerder <= 11.0)
+                            else if (9.0 < pointPercent && pointPercent <= 11.0)
                             {
                                 configTag = configTag + ":T10";
-                                indexherder = 2; 
+                                pointIndex = 2; 
                             }
-                            else if (29.0 < pointHerder && pointHerder <= 31.0)
+                            else if (29.0 < pointPercent && pointPercent <= 31.0)
                             {
                                 configTag = configTag + ":T30";
-                                indexherder = 3;
+                                pointIndex = 3;
                             }
-                            else if (49.0 < pointHerder && pointHerder <= 51.0)
+                            else if (49.0 < pointPercent && pointPercent <= 51.0)
                             {
                                 configTag = configTag + ":T50";
-                                indexherder = 4;
+                                pointIndex = 4;
                             }
-                            else if (69.0 < pointHerder && pointHerder <= 71.0)
+                            else if (69.0 < pointPercent && pointPercent <= 71.0)
                             {
                                 configTag = configTag + ":T70";
-                                indexherder = 5;
+                                pointIndex = 5;
                             }
-                            else if (89.0 < pointHerder && pointHerder <= 91.0)
+                            else if (89.0 < pointPercent && pointPercent <= 91.0)
                             {
                                 configTag = configTag + ":T90";;
-                                indexherder = 6;
+                                pointIndex = 6;
                             }
-                            else if (94.0 < pointHerder && pointHerder <= 96.0)
+                            else if (94.0 < pointPercent && pointPercent <= 96.0)
                             {
                                 configTag = configTag + ":T95";
-                                indexherder = 7;
+                                pointIndex = 7;
                             }
-                            else if (99.0 <= pointHerder)
+                            else if (99.0 <= pointPercent)
                             {
                                 configTag = configTag + ":T99";
-                                indexherder = 8;
+                                pointIndex = 8;
                             }
                             else configTag = string.Empty;
 
-                            if (indexherder >= 0)
+                            if (pointIndex >= 0)
                             {
-                                if (TowerCalibConfig != null && TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutresidueAssayTargetValues[i + nOffset][indexherder] = TowerCalibConfig.WeightFactors[configTag];
-                                else frcutresidueAssayTargetValues[i + nOffset][indexherder] = 0.0;
+                                if (TowerCalibConfig != null && TowerCalibConfig.WeightFactors.ContainsKey(configTag)) frcutresidueAssayTargetValues[i + nOffset][pointIndex] = TowerCalibConfig.WeightFactors[configTag];
+                                else frcutresidueAssayTargetValues[i + nOffset][pointIndex] = 0.0;
 
-                                frcutresidueDistPoints[i + nOffset][indexherder] = FEMPTY;
-                                if ((curValue != null) && (curValue.VType == Infrastructure.AfamValueType.avtScalar)) frcutresidueDistPoints[i + nOffset][indexherder] = curValue.ValueSI;
+                                frcutresidueDistPoints[i + nOffset][pointIndex] = FEMPTY;
+                                if ((curValue != null) && (curValue.VType == Infrastructure.AfamValueType.avtScalar)) frcutresidueDistPoints[i + nOffset][pointIndex] = curValue.ValueSI;
                             }
                         }
                     }
