@@ -268,15 +268,15 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 IAfamUnitValue F = _unitTable.FindDimension("Temperature").FindValue("C");
                 IEnumerable<IAfamPropertyInstance> blendCPs = assay.MergedRawData.Properties.PropertyInstancesForProperty("CloudPoint");
-                IAfamPropertyInstance mciroCutCP = null;
+                IAfamPropertyInstance microCutCP = null;
                 IEnumerable<IAfamPropertyInstance> microCPs = assay.MicroCuts.Properties.PropertyInstancesForProperty("CloudPoint");
                 //Addditional densities info to calcuate cloud point
                 double[] densities = GetAfamProps(assay.MicroCuts, "StdLiquidDensity");
-                if (microCPs.Any()) mciroCutCP = microCPs.First(); else mciroCutCP = assay.MicroCuts.Properties.CreatePropertyInstance("CloudPoint");
+                if (microCPs.Any()) microCutCP = microCPs.First(); else microCutCP = assay.MicroCuts.Properties.CreatePropertyInstance("CloudPoint");
 
-                if (AllMicroCutsEmpty(assay, mciroCutCP))
+                if (AllMicroCutsEmpty(assay, microCutCP))
                 {
-                    int currentIndex = assay.MicroCuts.Properties.IndexOf(mciroCutCP);
+                    int currentIndex = assay.MicroCuts.Properties.IndexOf(microCutCP);
                     for (int i = 0; i < assay.MicroCuts.Cuts.Length; i++)
                     {
                         IAfamCutDescription currentCut = assay.MicroCuts.Cuts[i];
