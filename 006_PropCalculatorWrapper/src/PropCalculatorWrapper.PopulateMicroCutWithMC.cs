@@ -93,10 +93,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (lowerstart > -273.15)  //add a virtual cut
                 {
 
-                    double clsvirtual = -273.15;
-                    double cueefvirtual = (lowerstart);
-                    Cut_LowTemp.Add(numCuts, clsvirtual);
-                    Cut_UpperTemp.Add(numCuts, cueefvirtual);
+                    double lowerVirtual = -273.15;
+                    double upperVirtual = (lowerstart);
+                    Cut_LowTemp.Add(numCuts, lowerVirtual);
+                    Cut_UpperTemp.Add(numCuts, upperVirtual);
                     Cut_CompositionValue.Add(numCuts, composition_virtual_wt);
                     Cut_CompositionValueVol.Add(numCuts, composition_virtual_vol);
                     Cut_CompositionValueMol.Add(numCuts, composition_virtual_mol);
@@ -104,8 +104,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                     IAfamCutDescription cutvirtual = assay.CreateCut();
                     cutvirtual.Name = "virtual";
-                    cutvirtual.LowerTemperature.SetValueInUnits(clsvirtual, null);
-                    cutvirtual.UpperTemperature.SetValueInUnits(cueefvirtual, null);
+                    cutvirtual.LowerTemperature.SetValueInUnits(lowerVirtual, null);
+                    cutvirtual.UpperTemperature.SetValueInUnits(upperVirtual, null);
 
                     IAfamPropertyInstance x = assay.CreatePropertyInstance("CutYieldByWt");
                     double yieldVirtual_wt = ReCutProperty(assay, x, cutvirtual);
