@@ -71,7 +71,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     int nPar = 1;
 
                     double[][] ParsMc1 = new double[n][];
-                    double[] magValue = { -32767 };
+                    double[] magValue = { FEMPTY };
 
                     foreach (var assay in AssayInputs)
                     {
@@ -100,9 +100,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         viscProp.Parameter.ValueSI = viscByTemp;
                         var blendPropValue = ReCutProperty(assay, viscProp, acut);
                         viscs[kol] = blendPropValue;
-                        if ((double.IsNaN(blendPropValue) || blendPropValue == -32767) && volmPercent[kol][iCut] > zeroConc)
+                        if ((double.IsNaN(blendPropValue) || blendPropValue == FEMPTY) && volmPercent[kol][iCut] > zeroConc)
                         {
-                            viscs[kol] = -32767;
+                            viscs[kol] = FEMPTY;
                         }
                         ParsMc1[kol] = new double[nPar];
                         ParsMc1[kol][0] = viscs[kol];
@@ -112,8 +112,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
 
 
-                    double blendviscosity = -32767;
-                    double BlendVolmViscIndexSum = -32767;
+                    double blendviscosity = FEMPTY;
+                    double BlendVolmViscIndexSum = FEMPTY;
 
                     switch (blendingMethod)
                     {
@@ -123,12 +123,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             kol = 0;
                             for (; kol < n; kol++)
                             {
-                                if ((volmPercent[kol][iCut] < zeroConc) || (viscs[kol] == -32767)) continue;
+                                if ((volmPercent[kol][iCut] < zeroConc) || (viscs[kol] == FEMPTY)) continue;
                                 VLSum = VLSum + volmPercent[kol][iCut] * Assayvolfraction[kol] * viscs[kol];
                                 volSum = volSum + volmPercent[kol][iCut] * Assayvolfraction[kol];
                             }
                             if (volSum == 0)
-                                blendviscosity = -32767;
+                                blendviscosity = FEMPTY;
                             else
                                 blendviscosity = VLSum / volSum;
                             break;
@@ -136,11 +136,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         case "ViscosityIndex2":
                             double VIMSum = 0.0;
                             double VIVolSum = 0.0;
-                            double VIBlend = -32767;
+                            double VIBlend = FEMPTY;
                             kol = 0;
                             for (; kol < n; kol++)
                             {
-                                if ((volmPercent[kol][iCut] < zeroConc) || (viscs[kol] == -32767)) continue;
+                                if ((volmPercent[kol][iCut] < zeroConc) || (viscs[kol] == FEMPTY)) continue;
                                 if (blendingMethod.CompareTo("ViscosityIndex") == 0)
                                 {
                                     VIBlend = PC_Blend_ViscosityIndex2(viscs[kol]);
@@ -149,7 +149,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 {
                                     VIBlend = PC_ViscosityIndex3(viscs[kol]);
                                 }
-                                if (VIBlend == -32767)
+                                if (VIBlend == FEMPTY)
                                 {
                                     continue;
                                 }
@@ -158,8 +158,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             }
                             if (VIVolSum == 0)
                             {
-                                BlendVolmViscIndexSum = -32767;
-                                blendviscosity = -32767;
+                                BlendVolmViscIndexSum = FEMPTY;
+                                blendviscosity = FEMPTY;
                             }
                             else
                             {
@@ -199,8 +199,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             break;
                     }
                     double blendviscidx = PC_ViscosityIndex3(blendviscosity);
-                    if (blendviscosity == -32767)
-                        blendviscidx = -32767;
+                    if (blendviscosity == FEMPTY)
+                        blendviscidx = FEMPTY;
 
                     if (!blendedViscs.ContainsKey(iCut))
                         blendedViscs.Add(iCut, blendviscidx);
@@ -577,7 +577,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             {
                                 for (int indexm = 0; indexm < NumCuts; indexm++)
                                 {
-                                    if (mwsMc[indexn][indexm] == -32767)
+                                    if (mwsMc[indexn][indexm] == FEMPTY)
                                         continue;
                                     else
                                     {

@@ -579,7 +579,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             return bResult;
         }
 
-        private bool LightEndCompByYield(IAfamAssay assay, string yieldPropName, string compositionPropName, List<string> lightComponent, List<double> lightBP, List<double> lightComposition, double yieldVal = -32767.0)
+        private bool LightEndCompByYield(IAfamAssay assay, string yieldPropName, string compositionPropName, List<string> lightComponent, List<double> lightBP, List<double> lightComposition, double yieldVal = FEMPTY)
         {
             lightComponent.Clear();
             lightComposition.Clear();

@@ -1009,7 +1009,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         /// <param name="FBP">Overriding boiling point input curve FBP.
         /// Use -32767 (or any value lower than -32766) if not intent to override input curves FBP.</param>
         /// <returns>  True for success, False otherwise. Use error code function to view error code descriptions</returns>
-        public unsafe bool PC_Blend_TBP(double* refVol, double* refNBP, int compCount, double* outTBP, double* Cuts, int NumCutPoints, bool isBPendPt = true, double IBP = -32767.0, double FBP = -32767.0)
+        public unsafe bool PC_Blend_TBP(double* refVol, double* refNBP, int compCount, double* outTBP, double* Cuts, int NumCutPoints, bool isBPendPt = true, double IBP = FEMPTY, double FBP = FEMPTY)
         {
             return Blend_TBP(refVol, refNBP, compCount, outTBP, Cuts, NumCutPoints, isBPendPt, IBP, FBP);
         }

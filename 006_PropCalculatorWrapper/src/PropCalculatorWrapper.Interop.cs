@@ -324,8 +324,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double* Cuts,
          int NumCutPoints,
             bool isBPendPt = true,
-            double IBP = -32767.0,
-            double FBP = -32767.0
+            double IBP = FEMPTY,
+            double FBP = FEMPTY
         );	//--bool
 
         [DllImport("AFAMPropCalculator.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]

@@ -309,7 +309,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
                     {
                         continue; // prop value is undefined or negative. We'll not consider these for recutting...
                     }
-                    double calVal = -32767;
+                    double calVal = FEMPTY;
                     if (assay.IsBackBlend)
                         calVal = RecutBackblendProperty(assay, val.Key, cut);
                     else

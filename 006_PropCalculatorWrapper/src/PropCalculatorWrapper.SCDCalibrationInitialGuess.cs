@@ -328,9 +328,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         String cutname = SCDCalibBB.BackBlend.HeavyStreamRaw.Cuts.Cuts.ElementAt(cutindex).Name;
                         if ((cutindex == 0) || cutname.Equals("OGS"))
                         {
-                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP", -32767);
-                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP MIN", -32767);
-                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP MAX", -32767);
+                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP", FEMPTY);
+                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP MIN", FEMPTY);
+                            TowerCalibConfg.ChangeInitialGuess(cutname, "ECP MAX", FEMPTY);
                         }
 
                         else

@@ -57,7 +57,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 for (int n = 0; n < NumPrd; n++)
                 {                    
                     // skip product if its weight factor is -32767
-                    if (PrdYieldWtFactor[n] == -32767.0)
+                    if (PrdYieldWtFactor[n] == FEMPTY)
                     {
                         continue;
                     }
@@ -95,7 +95,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     double wtf_sum = 0.0;
                     for (int n = 0; n < numDist; n++)
                     {
-                        if (PrdTBPwtFactor[inew][n] == -32767.0)
+                        if (PrdTBPwtFactor[inew][n] == FEMPTY)
                         {
                             continue;
                         }
@@ -126,7 +126,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         else if (idist == 8) { sTag = "QT99" + sName; }
 
                         // skip product distillation data if it is undefined or its weight factor is negative
-                        if (ProdDistTBPs[inew][idist] != -32767.0 && iWf >= 0.0)
+                        if (ProdDistTBPs[inew][idist] != FEMPTY && iWf >= 0.0)
                         {
                             pWrapper.SetFixModelDataValue(sTag, ProdDistTBPs[inew][idist], dOOMFFeed, false, false);
                         }
@@ -174,7 +174,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 string script = "";
                 for (int i = 0; i < nProd; ++i)
                 {
-                    if (CalibECPini[i] == -32767.0) { continue; }
+                    if (CalibECPini[i] == FEMPTY) { continue; }
                     string firstValue = CalibECPini[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
                     script = "B1.BLK." + ColTag + "_SZ_" + ProdTag[i] + "_ECP" + "=" + firstValue;
                     bSuccess = pWrapper.ScriptExecute(SimulationID, script);
@@ -198,7 +198,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 string script = "";
                 for (int i = 0; i < nProd; ++i)
                 {
-                    if (CalibSItopIni[i] == -32767.0 || CalibSItopIni[i] == 0.0) { continue; }
+                    if (CalibSItopIni[i] == FEMPTY || CalibSItopIni[i] == 0.0) { continue; }
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_SITOP	Separation Factor Intercept Top
                     string sCutNum = iCutNum.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     double initialSITOP = 1.0 / CalibSItopIni[i]; // SITOP is treated as reciprocal value
@@ -225,7 +225,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 string script = "";
                 for (int i = 0; i < nProd; ++i)
                 {
-                    if (CalibSIbotIni[i] == -32767.0 || CalibSIbotIni[i] == 0.0) { continue; }
+                    if (CalibSIbotIni[i] == FEMPTY || CalibSIbotIni[i] == 0.0) { continue; }
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_SIBOT	Separation Factor Intercept Bottom
                     string sCutNum = iCutNum.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     double initialSIBOT = 1.0 / CalibSIbotIni[i]; // SIBOT is treated as reciprocal value
@@ -252,7 +252,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 string script = "";
                 for (int i = 0; i < nProd; ++i)
                 {
-                    if (CalibECPoffsetIni[i] == -32767.0) { continue; }
+                    if (CalibECPoffsetIni[i] == FEMPTY) { continue; }
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_ECPOFFSET
                     string sCutNum = iCutNum.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     double initialECPOFF = CalibECPoffsetIni[i]; // ECPOFFSET is treated as is
@@ -281,13 +281,13 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 string NewValue = "";
                 for (int i = 0; i < nProd; ++i)
                 {
-                    if (CalibECPmin[i] != -32767.0)
+                    if (CalibECPmin[i] != FEMPTY)
                     {
                         NewValue = CalibECPmin[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
                         script = "B1.BLK." + ColTag + "_SZ_" + ProdTag[i] + "_ECP" + ".LOWER=" + NewValue;
                         bSuccess = pWrapper.ScriptExecute(SimulationID, script);
                     }
-                    if (CalibECPmax[i] != -32767.0)
+                    if (CalibECPmax[i] != FEMPTY)
                     {
                         NewValue = CalibECPmax[i].ToString(System.Globalization.CultureInfo.InvariantCulture);
                         script = "B1.BLK." + ColTag + "_SZ_" + ProdTag[i] + "_ECP" + ".UPPER=" + NewValue;
@@ -307,20 +307,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 bool bSuccess = false;
                 string script = "";
-                double tmp = -32767.0;
+                double tmp = FEMPTY;
                 string NewValue = "";
                 for (int i = 0; i < nProd; ++i)
                 {
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_SITOP
                     string sCutNum = iCutNum.ToString();
-                    if (CalibSItopMin[i] != -32767.0 && CalibSItopMin[i] != 0.0)
+                    if (CalibSItopMin[i] != FEMPTY && CalibSItopMin[i] != 0.0)
                     {
                         tmp = 1.0 / CalibSItopMin[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         script = "B1.BLK.TWR_1_CUTNO" + sCutNum + "_SITOP" + ".UPPER" + "=" + NewValue;
                         bSuccess = pWrapper.ScriptExecute(SimulationID, script);
                     }
-                    if (CalibSItopMax[i] != -32767.0 && CalibSItopMax[i] != 0.0)
+                    if (CalibSItopMax[i] != FEMPTY && CalibSItopMax[i] != 0.0)
                     {
                         tmp = 1.0 / CalibSItopMax[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -341,20 +341,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 bool bSuccess = false;
                 string script = "";
-                double tmp = -32767.0;
+                double tmp = FEMPTY;
                 string NewValue = "";
                 for (int i = 0; i < nProd; ++i)
                 {
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_SIBOT
                     string sCutNum = iCutNum.ToString();
-                    if (CalibSIbotMin[i] != -32767.0 && CalibSIbotMin[i] != 0.0)
+                    if (CalibSIbotMin[i] != FEMPTY && CalibSIbotMin[i] != 0.0)
                     {
                         tmp = 1.0 / CalibSIbotMin[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         script = "B1.BLK.TWR_1_CUTNO" + sCutNum + "_SIBOT" + ".UPPER" + "=" + NewValue;
                         bSuccess = pWrapper.ScriptExecute(SimulationID, script);
                     }
-                    if (CalibSIbotMax[i] != -32767.0 && CalibSIbotMax[i] != 0.0)
+                    if (CalibSIbotMax[i] != FEMPTY && CalibSIbotMax[i] != 0.0)
                     {
                         tmp = 1.0 / CalibSIbotMax[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -375,20 +375,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 bool bSuccess = false;
                 string script = "";
-                double tmp = -32767.0;
+                double tmp = FEMPTY;
                 string NewValue = "";
                 for (int i = 0; i < nProd; ++i)
                 {
                     int iCutNum = nProd - i; // B1.BLK.TWR_1_CUTNO10_ECPOFFSET
                     string sCutNum = iCutNum.ToString();
-                    if (CalibECPoffsetMin[i] != -32767.0)
+                    if (CalibECPoffsetMin[i] != FEMPTY)
                     {
                         tmp = CalibECPoffsetMin[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         script = "B1.BLK.TWR_1_CUTNO" + sCutNum + "_ECPOFFSET" + ".LOWER" + "=" + NewValue;
                         bSuccess = pWrapper.ScriptExecute(SimulationID, script);
                     }
-                    if (CalibECPoffsetMax[i] != -32767.0)
+                    if (CalibECPoffsetMax[i] != FEMPTY)
                     {
                         tmp = CalibECPoffsetMax[i];
                         NewValue = tmp.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -416,17 +416,17 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             {
                 bool bSuccess = false;
                 string sTempVar = "";
-                double iTempVal = -32767.0;
-                double dInit = -32767.0;
+                double iTempVal = FEMPTY;
+                double dInit = FEMPTY;
                 for (int i = 0; i < nProd; ++i)
                 {
                     int iCutNum = nProd - i;
                     string sCutNum = iCutNum.ToString();
                     // need SI intercepts
                     sTempVar = "B1.BLK.TWR_1_CUTNO" + (sCutNum) + "_SITOP";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                    if (iTempVal != 0.0 && iTempVal != -32767.0)
+                    if (iTempVal != 0.0 && iTempVal != FEMPTY)
                     {
                         siTop[i] = 1.0 / iTempVal;
                     }
@@ -435,9 +435,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         siTop[i] = dInit;
                     }
                     sTempVar = "B1.BLK.TWR_1_CUTNO" + (sCutNum) + "_SIBOT";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                    if (iTempVal != 0.0 && iTempVal != -32767.0)
+                    if (iTempVal != 0.0 && iTempVal != FEMPTY)
                     {
                         siBot[i] = 1.0 / iTempVal;
                     }
@@ -446,35 +446,35 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         siBot[i] = dInit;
                     }
                     sTempVar = "B1.BLK.TWR_1_CUTNO" + (sCutNum) + "_ECPOFFSET";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
                     ecpOffset[i] = iTempVal; // need ECPOFFSET
                     sTempVar = "B1.BLK." + (ProdTag[i]) + "ECP";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
                     ecpTemp[i] = iTempVal; // need ECP
                 } // for (int i = 0; i < nProd; ++i)
                 // Yields
                 double NegBias = 0;
                 double PosBias = 0;
-                double PrdYield = -32767.0;
-                double dPrdYield = -32767.0;
+                double PrdYield = FEMPTY;
+                double dPrdYield = FEMPTY;
                 for (int i = 0; i < nProd; ++i)
                 {
                     NegBias = 0.0;
                     PosBias = 0.0;
-                    dPrdYield = -32767.0;
-                    PrdYield = -32767.0;
-                    if (PrdYields[i] != -32767.0) { PrdYield = PrdYields[i]; }
+                    dPrdYield = FEMPTY;
+                    PrdYield = FEMPTY;
+                    if (PrdYields[i] != FEMPTY) { PrdYield = PrdYields[i]; }
                     sTempVar = "B1.BLK." + (ProdTag[i]) + "_PIMS_POSBIAS";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                    if (iTempVal != -32767.0) { PosBias = iTempVal; }
+                    if (iTempVal != FEMPTY) { PosBias = iTempVal; }
                     sTempVar = "B1.BLK." + (ProdTag[i]) + "_PIMS_NEGBIAS";
-                    iTempVal = -32767.0;
+                    iTempVal = FEMPTY;
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                    if (iTempVal != -32767.0) { NegBias = iTempVal; }
-                    if (PrdYield != -32767.0) { dPrdYield = PrdYield - PosBias + NegBias; }
+                    if (iTempVal != FEMPTY) { NegBias = iTempVal; }
+                    if (PrdYield != FEMPTY) { dPrdYield = PrdYield - PosBias + NegBias; }
                     // CalcPrdYields are non-lumped yield values with biases accounted
                     CalcPrdYields[i] = dPrdYield;
                 }
@@ -484,11 +484,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     string sName = (ProdTag[i]);
                     for (int idist = 0; idist < ProdDistNum; idist++)
                     {
-                        NegBias = -32767.0;
-                        PosBias = -32767.0;
-                        dPrdYield = -32767.0;
-                        PrdYield = -32767.0;
-                        if (ProdDistTBPs[i][idist] != -32767.0) { PrdYield = ProdDistTBPs[i][idist]; }
+                        NegBias = FEMPTY;
+                        PosBias = FEMPTY;
+                        dPrdYield = FEMPTY;
+                        PrdYield = FEMPTY;
+                        if (ProdDistTBPs[i][idist] != FEMPTY) { PrdYield = ProdDistTBPs[i][idist]; }
                         string CutTag = "";
                         if (idist == 0) { CutTag = "CT01" + sName; }
                         else if (idist == 1) { CutTag = "CT05" + sName; }
@@ -500,14 +500,14 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         else if (idist == 7) { CutTag = "CT95" + sName; }
                         else if (idist == 8) { CutTag = "CT99" + sName; }
                         sTempVar = "B1.BLK." + CutTag  + "_CUTPROP_PIMS_NEGBIAS";
-                        iTempVal = -32767.0;
+                        iTempVal = FEMPTY;
                         bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                        if (iTempVal != -32767.0) { NegBias = iTempVal; }
+                        if (iTempVal != FEMPTY) { NegBias = iTempVal; }
                         sTempVar = "B1.BLK." + CutTag  + "_CUTPROP_PIMS_POSBIAS";
-                        iTempVal = -32767.0;
+                        iTempVal = FEMPTY;
                         bSuccess = pWrapper.GetVariableValueByName(SimulationID, sTempVar, out iTempVal);
-                        if (iTempVal != -32767.0) { PosBias = iTempVal; }
-                        if (PrdYield != -32767.0 && PosBias != -32767.0 && NegBias != -32767.0) { dPrdYield = PrdYield - PosBias + NegBias; } 
+                        if (iTempVal != FEMPTY) { PosBias = iTempVal; }
+                        if (PrdYield != FEMPTY && PosBias != FEMPTY && NegBias != FEMPTY) { dPrdYield = PrdYield - PosBias + NegBias; } 
                         CalcProdDistTBPs[i][idist] = dPrdYield;
                     } // for (int idist = 0; idist < ProdDistNum; idist++)
                 } // for (int i = 0; i < nProd; ++i)
@@ -608,7 +608,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     double ecpOffsetIni = ecpOffsetini[i];
                     double siTop = siTopsini[i];
                     double siBot = siBottomsini[i];
-                    if (ecpTempIni == -32767.0) // atmos cut
+                    if (ecpTempIni == FEMPTY) // atmos cut
                     {
                         column = "";
                         pWrapper.AddColumnProductCut(sTowerNumTag, ProdNameTag[i], column);
@@ -728,7 +728,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     // 1...Solution converged and is locally optimal
                     // 2...Solution converged but is not optimal
                     // Get Calibration Objective
-                    double dObjVal = -32767.0;
+                    double dObjVal = FEMPTY;
                     script = "B1.BLK." + "RECONOBJ";
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, script, out dObjVal);
                     // reset script
@@ -767,7 +767,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     RelaxSIBOT(nProd, ProdTag, siBottomsMin, siBottomsMax, SimulationID);
                     RelaxECPoff(nProd, ProdTag, ecpOffsetMin, ecpOffsetMax, SimulationID);
                     pWrapper.SolveMethod(SimulationID, out iConvergeStatus);
-                    dObjVal = -32767.0;
+                    dObjVal = FEMPTY;
                     script = "B1.BLK." + "RECONOBJ";
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, script, out dObjVal);
                     // 1...Solution converged and is locally optimal
@@ -793,7 +793,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     } // if (iConvergeStatus !=1  || dObjVal > PROP_BLENDRULE_T35*nProd)
                     ConvergeStatus = iConvergeStatus;
                     // Get Calibration Objective
-                    dObjVal = -32767.0;
+                    dObjVal = FEMPTY;
                     script = "B1.BLK." + "RECONOBJ";
                     bSuccess = pWrapper.GetVariableValueByName(SimulationID, script, out dObjVal);
                     if (dObjVal > PROP_BLENDRULE_T35 * nProd)

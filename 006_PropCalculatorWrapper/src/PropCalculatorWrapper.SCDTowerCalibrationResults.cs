@@ -206,9 +206,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 // Get some inital parameters, and setup variable range
                 //
 
-                ecpOffsetMax[0] = ecpOffsetMin[0] = ecpOffsetini[0] = -32767.0;  //just in case, because this value will never be used
-                siTopsMax[0] = siTopsMin[0] = siTopsini[0] = -32767.0;
-                siBottomsMax[0] = siBottomsMin[0] = siBottomsini[0] = -32767.0;
+                ecpOffsetMax[0] = ecpOffsetMin[0] = ecpOffsetini[0] = FEMPTY;  //just in case, because this value will never be used
+                siTopsMax[0] = siTopsMin[0] = siTopsini[0] = FEMPTY;
+                siBottomsMax[0] = siBottomsMin[0] = siBottomsini[0] = FEMPTY;
 
                 // Estimate ECP individually for inital guess for this SCD calibration
 

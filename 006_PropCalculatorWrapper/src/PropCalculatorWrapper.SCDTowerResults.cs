@@ -106,8 +106,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         for (int i = 0; i < ProdName.Count(); i++)
                         {
                             string stringProdCom = ProdName[i] + " ";
-                            double cutIBP = -32767;
-                            double cutFBP = -32767;
+                            double cutIBP = FEMPTY;
+                            double cutFBP = FEMPTY;
                             var TemperatureUnit = string.Empty;
 
                             for (var j = 0; j < CutCrudeObject.CutInfoList.Count(); j++)
@@ -227,8 +227,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         for (var i = 0; i < ProdName.Count(); i++)
                         {
                             string stringProdCom = ProdName[i] + " ";
-                            double cutIBP = -32767;
-                            double cutFBP = -32767;
+                            double cutIBP = FEMPTY;
+                            double cutFBP = FEMPTY;
                             string TemperatureUnit = string.Empty;
 
                             for (var j = 0; j < CutCrudeObject.CutInfoList.Count(); j++)
@@ -733,7 +733,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 bool Result = false;
 
                 Result = Blend_TBP(MCBYWT_A, MCNBP_A,
-                    MCyield.Count(), OutTemp_A, Dist_A, distCurve.Count(), true, -32767, -32767);
+                    MCyield.Count(), OutTemp_A, Dist_A, distCurve.Count(), true, FEMPTY, FEMPTY);
 
                 if (Result == true)
                 {

@@ -411,7 +411,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     pWrapper.SolveMethod(SimulationID, out solvestatus);
                 }
 
-                double feedrate = -32767.0;
+                double feedrate = FEMPTY;
                 result = pWrapper.GetVariableValueByName(SimulationID, "B1.BLK.FEED1_FLOW", out feedrate);
                 double refFeedRate = feedrate;
 
@@ -461,20 +461,20 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 {
                     if (IsPureProd[iProd])
                     {
-                        feedrate = -32767.0;
+                        feedrate = FEMPTY;
                         queryStr = "B1.BLK." + ProdTag[iProd] + "_FLOW";
                         result = pWrapper.GetVariableValueByName(SimulationID, queryStr, out feedrate);
                         ProdFlows[iProd] = feedrate;
                         continue;
                     }
-                    feedrate = -32767.0;
+                    feedrate = FEMPTY;
                     queryStr = "B1.BLK.T_100_SZ_" + ProdTag[iProd] + "_FLOW";
                     result = pWrapper.GetVariableValueByName(SimulationID, queryStr, out feedrate);
                     ProdFlows[iProd] = feedrate;
 
                     for (int iComp = 0; iComp < nComp; iComp++)
                     {
-                        feedrate = -32767.0;
+                        feedrate = FEMPTY;
                         queryStr = "B1.BLK.T_100_SZ_" + ProdTag[iProd] + "_" + compTag[iComp] + "_COMP";
                         result = pWrapper.GetVariableValueByName(SimulationID, queryStr, out feedrate);
                         ProdComposition[iProd][iComp] = feedrate;
@@ -484,7 +484,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 for (int iProd = 0; iProd < nRow; iProd++)
                 {
                     queryStr = "B1.BLK.T_100_SZ_" + prodTag[iProd] + "_ECP";
-                    feedrate = -32767.0;
+                    feedrate = FEMPTY;
                     result = pWrapper.GetVariableValueByName(SimulationID, queryStr, out feedrate);
                     ProdECPs[iProd] = feedrate;
                 }
