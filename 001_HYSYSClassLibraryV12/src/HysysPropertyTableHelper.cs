@@ -539,7 +539,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     {
                         if(ibp < -273.15)
                         {
-                            ibp = -12345;//CC hysys will take cumvalue
+                            ibp = VALVARIAPreDefineValue.IBP;//CC hysys will take cumvalue
                         }
                         if(fbp< -273.15)
                         {

@@ -1684,7 +1684,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     // yield up to the previous cut point
                     lowTemp = cutUpperTemps[cutIdx - 1];
                     SloppyInfo lowInfo;
-                    molAssay.SetExtendedSloppyMCTemperatureRange(-12345.0, lowTemp, out lowInfo);
+                    molAssay.SetExtendedSloppyMCTemperatureRange(AFAMPreDefineValue.IBP, lowTemp, out lowInfo);
                     if (lowInfo.c2 < nc - 1)
                         startComp = lowInfo.c2 + 1;
                     else if (lowInfo.c2 == nc)
@@ -1764,7 +1764,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                     // check the new cumulative yield at the cut point
                     SloppyInfo checkInfo;
-                    molAssay.SetExtendedSloppyMCTemperatureRange(-12345.0, cutUpperTemps[cutIdx], out checkInfo);
+                    molAssay.SetExtendedSloppyMCTemperatureRange(AFAMPreDefineValue.IBP, cutUpperTemps[cutIdx], out checkInfo);
                     double newYield = 0.0;
                     for (int m = checkInfo.c1; m <= checkInfo.c2; ++m)
                         newYield += checkInfo.Factor(localTBK[m]) * fractions[m];

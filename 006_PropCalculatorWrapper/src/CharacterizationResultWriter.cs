@@ -140,8 +140,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 myPropCutTable = myAssay.CreatePropertiesForCutsTable("GCResultTable");
                 IAfamCutDescription cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeCrude";
-                cutdescription.LowerTemperature.ValueSI = -12345.0;
-                cutdescription.UpperTemperature.ValueSI = 12345.0;
+                cutdescription.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                cutdescription.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
                 cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeNaphtha";
                 cutdescription.LowerTemperature.ValueSI = 70.0;
@@ -207,8 +207,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 myPropCutTable = myAssay.CreatePropertiesForCutsTable("DistillationResultTable");
                 IAfamCutDescription cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeCrude";
-                cutdescription.LowerTemperature.ValueSI = -12345.0;
-                cutdescription.UpperTemperature.ValueSI = 12345.0;
+                cutdescription.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                cutdescription.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
                 double[] lvRates = new double[] { 0, 5, 10, 30, 50, 70, 90, 95, 100 };
                 for (int i = 0; i < lvRates.Count(); i++)
                 {
@@ -318,8 +318,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 myPropCutTable = myAssay.CreatePropertiesForCutsTable("GCResultTable");
                 IAfamCutDescription cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeCrude";
-                cutdescription.LowerTemperature.ValueSI = -12345.0;
-                cutdescription.UpperTemperature.ValueSI = 12345.0;
+                cutdescription.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                cutdescription.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
                 cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeNaphtha";
                 cutdescription.LowerTemperature.ValueSI = 70.0;
@@ -386,8 +386,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 myPropCutTable = myAssay.CreatePropertiesForCutsTable("DistillationResultTable");
                 IAfamCutDescription cutdescription = myPropCutTable.Cuts.CreateCut();
                 cutdescription.Name = "WholeCrude";
-                cutdescription.LowerTemperature.ValueSI = -12345.0;
-                cutdescription.UpperTemperature.ValueSI = 12345.0;
+                cutdescription.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                cutdescription.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
                 double[] lvRates = new double[] { 0, 5, 10, 30, 50, 70, 90, 95, 100 };
                 for (int i = 0; i < lvRates.Count(); i++)
                 {
@@ -742,7 +742,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             IAfamPropertyInstance spi1 = this.myAssay.CreatePropertyInstance("CutYieldByVol");
             IAfamCutDescription c = this.myAssay.CreateCut();
             c.Name = "firstcut";
-            c.LowerTemperature.ValueSI = -12345.0;
+            c.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
             c.UpperTemperature.ValueSI = 36.0;
             
             IAfamPropertyValue b = this.myAssay.CutProperty(spi,c);
@@ -759,8 +759,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             IAfamCutDescription cd = this.myAssay.CreateCut();
             cd.Name = "whole";
-            cd.LowerTemperature.ValueSI = -12345.0;
-            cd.UpperTemperature.ValueSI = 12345.0;
+            cd.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+            cd.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
 
             IAfamPropertyInstanceList headspi = this.myAssay.MicroCuts.Properties;
             string[] lnames = new string[] { "METHANE", "ETHANE", "PROPANE", "ISOBUTANE", "N-BUTANE", "ISOPENTANE" };

@@ -334,11 +334,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 //CBP writting
                 double beforeCBP = 0.0;
                 double afterCBP = 0.0;
-                if (t1 == -12345)
+                if (t1 == AFAMPreDefineValue.IBP)
                     beforeCBP = t2 - 30;
                 else
                     beforeCBP = t1;
-                if (t2 == 12345)
+                if (t2 == AFAMPreDefineValue.FBP)
                     afterCBP = t1 + 30;
                 else
                     afterCBP = t2;
@@ -387,11 +387,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 //CBP writting
                 double beforeCBP = 0.0;
                 double afterCBP = 0.0;
-                if (t1 == -12345)
+                if (t1 == AFAMPreDefineValue.IBP)
                     beforeCBP = t2 - 30;
                 else
                     beforeCBP = t1;
-                if (t2 == 12345)
+                if (t2 == AFAMPreDefineValue.FBP)
                     afterCBP = t1 + 30;
                 else
                     afterCBP = t2;

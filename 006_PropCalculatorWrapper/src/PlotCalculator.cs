@@ -438,8 +438,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             var plotPropertyInstance = this._assay.CreatePropertyInstance("Temperature");
             var propertiesForCutsTable = this._assay.CreatePropertiesForCutsTable("Yield Table");
             var cut = propertiesForCutsTable.Cuts.CreateCut();
-            cut.LowerTemperature.SetValueSI(-12345, false);
-            cut.UpperTemperature.SetValueSI(12345, false);
+            cut.LowerTemperature.SetValueSI(AFAMPreDefineValue.IBP, false);
+            cut.UpperTemperature.SetValueSI(AFAMPreDefineValue.FBP, false);
 
             List<double> temperatures = new List<double>();
 
@@ -526,8 +526,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         {
             var nonCumulativePropertiesForCutsTable = this._assay.CreatePropertiesForCutsTable("Limit Table");
             var cut = nonCumulativePropertiesForCutsTable.Cuts.CreateCut();
-            cut.LowerTemperature.SetValueSI(-12345, false);
-            cut.UpperTemperature.SetValueSI(12345, false);
+            cut.LowerTemperature.SetValueSI(AFAMPreDefineValue.IBP, false);
+            cut.UpperTemperature.SetValueSI(AFAMPreDefineValue.FBP, false);
 
             string distOption = this._property.Property.Name == "CutYieldByWt" ? "Distillation Mass @ Temp" : "Distillation Vol @ Temp";
             string yieldOption = this._property.Property.Name == "CutYieldByWt" ? "Distillation Mass @ X Pct" : "Distillation Vol @ X Pct";
@@ -542,8 +542,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             double lowerT = this._wrapper.ReCutProperty(this._assay, distProperty0, cut);
             double upperT = this._wrapper.ReCutProperty(this._assay, distProperty100, cut);
-            double tLower = this._cut.LowerTemperature.ValueSI == -12345 ? lowerT : this._cut.LowerTemperature.ValueSI;
-            double tUpper = this._cut.UpperTemperature.ValueSI == 12345 ? upperT : this._cut.UpperTemperature.ValueSI;
+            double tLower = this._cut.LowerTemperature.ValueSI == AFAMPreDefineValue.IBP ? lowerT : this._cut.LowerTemperature.ValueSI;
+            double tUpper = this._cut.UpperTemperature.ValueSI == AFAMPreDefineValue.FBP ? upperT : this._cut.UpperTemperature.ValueSI;
             double interval = GetNonCumulativeInterval(tLower, tUpper);
             if (this._property.Method != "TBP")
                 CalculateNonCumulativeDistillation(tLower, tUpper, interval);

@@ -291,7 +291,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             // Can do this only if all of cut values are complete...
             foreach (IAfamCutDescription cut in assay.MicroCuts.Cuts.Cuts)
             {
-                if (cut.LowerTemperature.ValueSI == -12345.0)
+                if (cut.LowerTemperature.ValueSI == IBP)
                 {
                     IAfamPropertyInstance densInst = assay.MicroCuts.Properties.PropertyInstancesForProperty("StdLiquidDensity").First();
                     if (assay.MicroCuts[cut, densInst] == null || assay.MicroCuts[cut, densInst].VType == AfamValueType.kValueType_Undefined

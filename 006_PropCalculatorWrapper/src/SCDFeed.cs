@@ -86,8 +86,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 // bulk cut
                 IAfamCutDescription selectCut = assay.CreateCut();
                 selectCut.Name = @"Bulk";
-                selectCut.LowerTemperature.ValueSI = -12345.0;
-                selectCut.UpperTemperature.ValueSI = 12345.0;
+                selectCut.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                selectCut.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
 
                 // property name
                 IAfamPropertyInstance yieldPropertyInstance = null;
@@ -437,8 +437,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 // bulk cut
                 IAfamCutDescription selectCut = _assay.CreateCut();
                 selectCut.Name = @"Bulk";
-                selectCut.LowerTemperature.ValueSI = -12345.0;
-                selectCut.UpperTemperature.ValueSI = 12345.0;
+                selectCut.LowerTemperature.ValueSI = AFAMPreDefineValue.IBP;
+                selectCut.UpperTemperature.ValueSI = AFAMPreDefineValue.FBP;
 
                 // property name
                 IAfamPropertyInstance yieldPropertyInstance = null;
