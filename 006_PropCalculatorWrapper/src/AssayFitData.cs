@@ -35,7 +35,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double sumFrac = molAssay.FracSum();
             ieqn = 0;
 
-            res[ieqn++] = ((double)(sumFrac - 1.0)) / stdSum;
+            res[ieqn++] = (sumFrac - 1.0) / stdSum;
             foreach (CutFitData cd in cutData)
             {
                 double ltemp = cd.lowTemp;
@@ -63,18 +63,18 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             continue;
                         case FitType.StdLiqDens:
                             actual = molAssay.ComputeStdDen(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * targetSI);
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * targetSI);
                             break;
                         case FitType.KinVisc:
                             if (!MolModelOption.ViscosityIndexCalculation)
                                 actual = molAssay.ComputeKinVisc(ltemp, utemp, target, null);
                             else
                                 actual = molAssay.ComputeKinMixVisc(ltemp, utemp, target, null);
-                            res[ieqn++] = ((double)(Math.Log(actual / targetSI))) / scaledStd;
+                            res[ieqn++] = Math.Log(actual / targetSI) / scaledStd;
                             break;
                         case FitType.DynVisc:
                             actual = molAssay.ComputeDynVisc(ltemp, utemp, target);
-                            res[ieqn++] = ((double)(Math.Log(actual / targetSI))) / scaledStd;
+                            res[ieqn++] = Math.Log(actual / targetSI) / scaledStd;
                             break;
                         case FitType.VolPpct:
                         case FitType.VolNpct:
@@ -82,7 +82,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             double[] pna = new double[3];
                             molAssay.ComputeVolPNAPercents(ltemp, utemp, ref pna);
                             actual = pna[ftype-FitType.VolPpct];
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.MassPpct:
                         case FitType.MassNpct:
@@ -90,106 +90,106 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             double[] mpna = new double[3];
                             molAssay.ComputeMassPNAPercents(ltemp, utemp, ref mpna);
                             actual = mpna[ftype - FitType.MassPpct];
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.YieldByVol:
                             actual = molAssay.ComputeVolFrac(ltemp, utemp) * 100.0;
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.YieldByWt:
                             actual = molAssay.ComputeMassFrac(ltemp, utemp) * 100.0;
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.SulfWtP:
                             actual = molAssay.ComputeSulfWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.VanadiumWtP:
                             actual = molAssay.ComputeVanadiumWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NickelWtP:
                             actual = molAssay.ComputeNickelWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.UopK:     
                             actual = molAssay.ComputeUopK(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;     
                         case FitType.BureauMinesCorrelationIndex:
                             actual = molAssay.ComputeBureauMinesCorrelationIndex(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.ReidVP:
                             actual = molAssay.ComputeReidVP(ltemp, utemp);
                             if (targetSI <= 0)
-                                res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                                res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             else
-                                res[ieqn++] = ((double)(Math.Log(actual / targetSI))) / scaledStd;
+                                res[ieqn++] = Math.Log(actual / targetSI) / scaledStd;
                             break;
                         case FitType.OlefinsByWt:
                             actual = molAssay.ComputeOlefinsWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.OlefinsByVol:
                             actual = molAssay.ComputeOlefinsVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.TrueVP:
                             actual = molAssay.ComputeTrueVP(ltemp, utemp);
                             if (targetSI <= 0)
-                                res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                                res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             else
-                                res[ieqn++] = ((double)(Math.Log(actual / targetSI))) / scaledStd;
+                                res[ieqn++] = Math.Log(actual / targetSI) / scaledStd;
                             break;
                         case FitType.CarbonWtP:
                             actual = molAssay.ComputeCarbWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydrogenWtP:
                             actual = molAssay.ComputeHydrWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.CtoHRatio:
                             actual = molAssay.ComputeCtoHRatio(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.ThiopheWtP:
                             actual = molAssay.ComputeThiopheWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.ThiopheVolP:
                             actual = molAssay.ComputeThiopheVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.LiquidDens:
                             actual = molAssay.ComputeDen(ltemp, utemp, target);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.SpecificVol:
                             actual = 1000.0 / molAssay.ComputeDen(ltemp, utemp, target);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.MolecularWt:
                             actual = molAssay.ComputeMW(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.TotalAcid:
                             actual = molAssay.ComputeTotalAcid(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.TotalAcidNumberByVol:
                             actual = molAssay.ComputeTotalAcidNumberByVol(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C5WtPercent:
                             actual = molAssay.ComputeC5WtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C5VolPercent:
                             actual = molAssay.ComputeC5VolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NP2AVolPercent:
@@ -201,62 +201,62 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                                 actual = pna1[1] + 2 * pna1[2];
                             else
                                 actual = pna1[1] + pna1[2];
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale)); ;
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale)); ;
                             break;
 
                         case FitType.BasicNitrogenByWt:
                             actual = molAssay.ComputeBasicNitrogenWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.ConradsonCarbonByWt:
                         case FitType.MicroCRWtPercent:
                             actual = molAssay.ComputeConradsonCarbonModifiedByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.RamsCarbonResidueByWt:
                             actual = molAssay.ComputeRamsCarbonResidueByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.WaxWtPercent:
                             actual = molAssay.ComputeWaxWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NitrogenByWt:
                             actual = molAssay.ComputeNitrogenWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.MercapSulfWtPercent:
                             actual = molAssay.ComputeMercapSulfWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.SulfideWtPercent:
                             actual = molAssay.ComputeSulfideWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.nC7WtPercent:
                             actual = molAssay.ComputenC7WtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NaphAcidWtPercent:
                             actual = molAssay.ComputeNaphAcidWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NaphAcidVolPercent:
                             actual = molAssay.ComputeNaphAcidVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.SaturatesVolPercent:
                             double[] pna2 = new double[3];
                             molAssay.ComputeVolPNAPercents(ltemp, utemp, ref pna2);
                             actual = pna2[0] + pna2[1];
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.SaturatesWtPercent:
@@ -265,395 +265,395 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                             actual = pna3[0] + pna3[1];
                             if (actual > 100)
                                 actual = 100;
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.RefracIdx:
                             actual = molAssay.ComputeRefracIdx(ltemp, utemp, target);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NaphthalVolPercent:
                             actual = molAssay.ComputeNaphthalVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NaphthalWtPercent:
                             actual = molAssay.ComputeNaphthalWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NParaffWtPercent:
                             actual = molAssay.ComputeNParaffWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NParaffVolPercent:
                             actual = molAssay.ComputeNParaffVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.iParaffWtPercent:
                             actual = molAssay.ComputeiParaffWtPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.iParaffVolPercent:
                             actual = molAssay.ComputeiParaffVolPercent(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.GrossHeatingValue:
                             actual = molAssay.ComputeGrossHeatingValue(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NetHeatingValue:
                             actual = molAssay.ComputeNetHeatingValue(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.AromaticityFactor:
                             actual = molAssay.ComputeAromaticityFactor(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.MONClear:
                             actual = molAssay.ComputeMONClear(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.RONClear:
                             actual = molAssay.ComputeRONClear(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.DONClear:
                             actual = molAssay.ComputeDONClear(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.AnilinePoint:
                             actual = molAssay.ComputeAnilinePoint(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.AnilineGravityProduct:
                             actual = molAssay.ComputeAnilineGravityProduct(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.DieselIndex:
                             actual = molAssay.ComputeDieselIndex(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.CetaneNumber:
                             actual = molAssay.ComputeCetaneNumber(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.YieldByMol:
                             actual = molAssay.ComputeMoleFrac(ltemp, utemp) * 100.0;
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.MonoAromByWt:
                             actual = molAssay.ComputeMonoAromByWt(ltemp, utemp, true);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.DiAromByWt:
                             actual = molAssay.ComputeDiAromByWt(ltemp, utemp, true);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.PolyAromByWt:
                             actual = molAssay.ComputePolyAromByWt(ltemp, utemp, true);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.Arom1RingByWt:
                             actual = molAssay.ComputeArom1RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Arom2RingByWt:
                             actual = molAssay.ComputeArom2RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Arom3RingByWt:
                             actual = molAssay.ComputeArom3RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Arom4RingByWt:
                             actual = molAssay.ComputeArom4RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.AromOver4RingByWt:
                             actual = molAssay.ComputeAromOver4RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.Naphthenes1RingByWt:
                             actual = molAssay.ComputeNaphthenes1RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Naphthenes2RingByWt:
                             actual = molAssay.ComputeNaphthenes2RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Naphthenes3RingByWt:
                             actual = molAssay.ComputeNaphthenes3RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Naphthenes4RingByWt:
                             actual = molAssay.ComputeNaphthenes4RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NaphthenesOver4RingByWt:
                             actual = molAssay.ComputeNaphthenesOver4RingByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.HydroArom1A1NByWt:
                             actual = molAssay.ComputeHydroArom1A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom1A2NByWt:
                             actual = molAssay.ComputeHydroArom1A2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom1A3NByWt:
                             actual = molAssay.ComputeHydroArom1A3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroAromNaphthalene1NByWt:
                             actual = molAssay.ComputeHydroAromNaphthalene1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroAromFluoreneByWt:
                             actual = molAssay.ComputeHydroAromFluoreneByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom2A2NByWt:
                             actual = molAssay.ComputeHydroArom2A2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom3A1NByWt:
                             actual = molAssay.ComputeHydroArom3A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom1AOver3NByWt:
                             actual = molAssay.ComputeHydroArom1AOver3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom2AOver2NByWt:
                             actual = molAssay.ComputeHydroArom2AOver2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroArom3AOver1NByWt:
                             actual = molAssay.ComputeHydroArom3AOver1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.HydroAromOver3AByWt:
                             actual = molAssay.ComputeHydroAromOver3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.NeutralNitrogenOnlyByWt:
                             actual = molAssay.ComputeNeutralNitrogenOnlyByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen1AByWt:
                             actual = molAssay.ComputeNeutralNitrogen1AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen2AByWt:
                             actual = molAssay.ComputeNeutralNitrogen2AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen3AByWt:
                             actual = molAssay.ComputeNeutralNitrogen3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen1NByWt:
                             actual = molAssay.ComputeNeutralNitrogen1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen2NByWt:
                             actual = molAssay.ComputeNeutralNitrogen2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen3NByWt:
                             actual = molAssay.ComputeNeutralNitrogen3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen1A1NByWt:
                             actual = molAssay.ComputeNeutralNitrogen1A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen2A1NByWt:
                             actual = molAssay.ComputeNeutralNitrogen2A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen1A2NByWt:
                             actual = molAssay.ComputeNeutralNitrogen1A2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen2AOver1NByWt:
                             actual = molAssay.ComputeNeutralNitrogen2AOver1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen1AOver2NByWt:
                             actual = molAssay.ComputeNeutralNitrogen1AOver2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogenOver3AByWt:
                             actual = molAssay.ComputeNeutralNitrogenOver3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NeutralNitrogen0AOver3NByWt:
                             actual = molAssay.ComputeNeutralNitrogen0AOver3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.BasicNitrogenRingOnlyByWt:
                             actual = molAssay.ComputeBasicNitrogenRingOnlyByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing1NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing1AByWt:
                             actual = molAssay.ComputeBasicNitrogenRing1AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing1A1NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing1A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing2AByWt:
                             actual = molAssay.ComputeBasicNitrogenRing2AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing2NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing2A1NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing2A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing1A2NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing1A2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing3AByWt:
                             actual = molAssay.ComputeBasicNitrogenRing3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing3NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing2AOver1NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing2AOver1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing1AOver2NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing1AOver2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRingOver3AByWt:
                             actual = molAssay.ComputeBasicNitrogenRingOver3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.BasicNitrogenRing0AOver3NByWt:
                             actual = molAssay.ComputeBasicNitrogenRing0AOver3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
                         case FitType.ThiophenesOnlyByWt:
                             actual = molAssay.ComputeThiophenesOnlyByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes1AByWt:
                             actual = molAssay.ComputeThiophenes1AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes1NByWt:
                             actual = molAssay.ComputeThiophenes1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes1A1NByWt:
                             actual = molAssay.ComputeThiophenes1A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes2AByWt:
                             actual = molAssay.ComputeThiophenes2AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes2NByWt:
                             actual = molAssay.ComputeThiophenes2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes2A1NByWt:
                             actual = molAssay.ComputeThiophenes2A1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes1A2NByWt:
                             actual = molAssay.ComputeThiophenes1A2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes3AByWt:
                             actual = molAssay.ComputeThiophenes3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes3NByWt:
                             actual = molAssay.ComputeThiophenes3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes1AOver2NByWt:
                             actual = molAssay.ComputeThiophenes1AOver2NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes2AOver1NByWt:
                             actual = molAssay.ComputeThiophenes2AOver1NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.ThiophenesOver3AByWt:
                             actual = molAssay.ComputeThiophenesOver3AByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.Thiophenes0AOver3NByWt:
                             actual = molAssay.ComputeThiophenes0AOver3NByWt(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.AromaticCarbon_Ca:
                             actual = molAssay.ComputeAromaticCarbon_Ca(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.NaphthenicCarbon_Cn:
                             actual = molAssay.ComputeNaphthenicCarbon_Cn(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C13NMRNParaffinicCarbon_Cnp:
                             actual = molAssay.ComputeC13NMRNParaffinicCarbon_Cnp(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C13NMRIsoParaffinicCarbon_Cip:
                             actual = molAssay.ComputeC13NMRIsoparaffinicCarbon_Cip(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C13NMRTotalParaffinicCarbon_Ctp:
                             actual = molAssay.ComputeC13NMRTotalParaffinicCarbon_Ctp(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C13NMRNaphthenicCarbon_Cn:
                             actual = molAssay.ComputeC13NMRNaphthenicCarbon_Cn(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
                         case FitType.C13NMRAromaticCarbon_Ca:
                             actual = molAssay.ComputeC13NMRAromaticCarbon_Ca(ltemp, utemp);
-                            res[ieqn++] = ((double)(actual - targetSI)) / (scaledStd * Math.Max(targetSI, minScale));
+                            res[ieqn++] = (actual - targetSI) / (scaledStd * Math.Max(targetSI, minScale));
                             break;
 
 
