@@ -159,7 +159,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         private static Dictionary<double, double[]> densityDictionary = new Dictionary<double, double[]>();
         private static Dictionary<double, double[]> kinematicViscosityDictionary = new Dictionary<double, double[]>();
 
-        public static double FEMPTY = (double)-32767.0;
+        public static double FEMPTY = -32767.0;
 
         private static Dictionary<string, int> compDict;
 

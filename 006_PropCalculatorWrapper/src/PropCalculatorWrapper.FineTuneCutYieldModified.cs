@@ -270,7 +270,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     {
                         cutNV = cutNV + newYield[ll];
                     }
-                    DX = System.Math.Max((double)(100 - cutNV), (double)0);
+                    DX = System.Math.Max(100 - cutNV, 0.0);
 
                     temp2 = 0.0;
                     for (int ll = Idx1[connectedDict[i]] + 1; ll< nCounts; ll++)
@@ -537,7 +537,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         {
                             cutYield = cutYield + newYield[ll];
                         }
-                        double t1 = System.Math.Max((double)(100 - cutYield), (double)0);
+                        double t1 = System.Math.Max(100 - cutYield, 0.0);
 
                         for (int l = Idx1[i] + 1; l < nCounts; l++)
                         {

@@ -605,15 +605,15 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             
             double* midT = stackalloc double[midtemp.Count];
             for (int i = 0; i < midtemp.Count; i++)
-                midT[i] = (double)midtemp[i];
+                midT[i] = midtemp[i];
 
             double* density2 = stackalloc double[density.Count];
             for (int i = 0; i < density.Count; i++)
-                density2[i] = (double)density[i];
+                density2[i] = density[i];
 
             double* BT = stackalloc double[bt.Count];
             for (int i = 0; i < bt.Count; i++)
-                BT[i] = (double)bt[i];
+                BT[i] = bt[i];
 
             double* yTemp = stackalloc double[bt.Count];
             Simple_spline(midtemp.Count, midT, density2, bt.Count, BT, yTemp);

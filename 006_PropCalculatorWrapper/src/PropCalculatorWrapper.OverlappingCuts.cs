@@ -493,10 +493,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         i++;
 
                         if (!TmpLowerSortedList.ContainsKey(c.LowerTemperature.ValueSI))
-                            TmpLowerSortedList.Add((double)c.LowerTemperature.ValueSI, (IAfamCutDescription)c);
+                            TmpLowerSortedList.Add(c.LowerTemperature.ValueSI, c);
 
                         if (!TmpUpperSortedList.ContainsKey(c.UpperTemperature.ValueSI))
-                            TmpUpperSortedList.Add((double)c.UpperTemperature.ValueSI, (IAfamCutDescription)c);
+                            TmpUpperSortedList.Add(c.UpperTemperature.ValueSI, c);
                     }
                 }
 

@@ -240,17 +240,17 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             for (int i = 0; i < inputT.Count(); i++)
             {
-                xin[i] = (double)inputT[i];
+                xin[i] = inputT[i];
             }
 
             for (int i = 0; i < inputVal.Count(); i++)
             {
-                yin[i] = (double)inputVal[i];
+                yin[i] = inputVal[i];
             }
 
             for (int i = 0; i < bt.Count(); i++)
             {
-                xout[i] = (double)bt[i];
+                xout[i] = bt[i];
             }
 
             double lowerLimit = prop.Property.LowerLimit;
@@ -310,17 +310,17 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
             for (int i = 0; i < inputT.Count(); i++)
             {
-                xin[i] = (double)inputT[i];
+                xin[i] = inputT[i];
             }
 
             for (int i = 0; i < inputVal.Count(); i++)
             {
-                yin[i] = (double)inputVal[i];
+                yin[i] = inputVal[i];
             }
 
             for (int i = 0; i < bt.Count(); i++)
             {
-                xout[i] = (double)bt[i];
+                xout[i] = bt[i];
             }
 
             Blend_spline(inputT.Count,
@@ -360,11 +360,11 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (Math.Abs(cut.LowerTemperature.ValueSI - AFAMPreDefineValue.IBP) < AFAMPreDefineValue.Tol)
                     lowTemp = assay.InitialBoilingPoint.ValueSI;
                 else
-                    lowTemp = (double)cut.LowerTemperature.ValueSI;
+                    lowTemp = cut.LowerTemperature.ValueSI;
                 if (Math.Abs(cut.UpperTemperature.ValueSI - AFAMPreDefineValue.FBP) < AFAMPreDefineValue.Tol)
                     highTemp = assay.FinalBoilingPoint.ValueSI;
                 else
-                    highTemp = (double)cut.UpperTemperature.ValueSI;
+                    highTemp = cut.UpperTemperature.ValueSI;
                 recutTryVal = (lowTemp + highTemp) / 2;
             }
             return recutTryVal;
