@@ -50,7 +50,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             foreach (IValvariaCutDescription cutDesc in cutPropTable.Cuts.Cuts)
             {
                 string headerText = cutDesc.Name;
-                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.IBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.IBP) <= 0.01)
                 {
                     headerText = headerText + " " + "IBP" + "-";
                 }
@@ -59,7 +59,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     headerText = headerText + " " + this.formatCutIBPAndFBP(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius)) + "C" + "-";
                 }
 
-                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.FBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.FBP) <= 0.01)
                 {
                     headerText = headerText + "FBP";
                 }
@@ -95,7 +95,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             foreach (IValvariaCutDescription cutDesc in cutPropTable.Cuts.Cuts)
             {
                 string headerText = cutDesc.Name;
-                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.IBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.IBP) <= 0.01)
                 {
                     headerText = headerText + " " + "IBP" + "-";
                 }
@@ -104,7 +104,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     headerText = headerText + " " + this.formatCutIBPAndFBP(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius)) + "C" + "-";
                 }
 
-                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.FBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.FBP) <= 0.01)
                 {
                     headerText = headerText + "FBP";
                 }
@@ -177,7 +177,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
             foreach (IValvariaCutDescription cutDesc in cutPropTable.Cuts.Cuts)
             {
                 string headerText = cutDesc.Name;
-                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.IBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.IBP) <= 0.01)
                 {
                     headerText = headerText + " " + "IBP" + "-";
                 }
@@ -186,7 +186,7 @@ namespace BelneLia.TorroRex.HysysHostWrapper
                     headerText = headerText + " " + this.formatCutIBPAndFBP(cutDesc.LowerTemperature.GetValueInUnits(HYSYSCelsius)) + "C" + "-";
                 }
 
-                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - (double)VALVARIAPreDefineValue.FBP) <= 0.01)
+                if (System.Math.Abs(cutDesc.UpperTemperature.GetValueInUnits(HYSYSCelsius) - VALVARIAPreDefineValue.FBP) <= 0.01)
                 {
                     headerText = headerText + "FBP";
                 }
