@@ -11,13 +11,13 @@ namespace BelneLia.TorroRex.DataTest
 {
     public class AFAMTestData : IAfamTestData
     {
-	    private const short FLOWBASIS_VOL = (short)0;
-		private const short FLOWBASIS_WT = (short)1;
+	    private const short FLOWBASIS_VOL = 0;
+		private const short FLOWBASIS_WT = 1;
 		
 
 
-		private const short METHOD_SCHUBERT = (short)1;
-		private const short METHOD_REGULAR = (short)0;
+		private const short METHOD_SCHUBERT = 1;
+		private const short METHOD_REGULAR = 0;
 		
 		private const int PROP_BLENDRULE_DONOTBLEND	= 0;
 		private const int PROP_BLENDRULE_WT			= 1;
