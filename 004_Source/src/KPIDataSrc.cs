@@ -13,8 +13,8 @@ namespace Belnelia.Integration.Pims.Integrator
 			string tag = row.ItemArray[3].ToString();
 			double value = System.Convert.ToDouble(row.ItemArray[4]);
 			double marginalValue = System.Convert.ToDouble(row.ItemArray[5]);
-			double minValue = (double)EMPTY;
-			double maxValue = (double)EMPTY;
+			double minValue = EMPTY;
+			double maxValue = EMPTY;
 			string description = "";
 
 			if (row.ItemArray[6] != System.DBNull.Value)
