@@ -74,9 +74,7 @@ public partial class PropCalculatorWrapper : IAfamCalculateAssay
    
     private bool CharacterizeBBAssay(IAfamAssay assay)
     {
-        bool Bluff = false;
         bool Bvacuum = false;
-        bool BCut2Cut1 = false;
         bool BMW1 = false;
         bool characterized = true;
         ViscosityHandler = -1;
