@@ -437,14 +437,12 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
         public bool WriteAssay_Description()
         {
-            bool result = true;
-            return result;
+            return true;
         }
 
         public bool WriteAssay_Details()
         {
-            bool result = true;
-            return result;
+            return true;
         }
 
         public bool WriteMicroCutTable()
