@@ -165,7 +165,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             double[] ecpTempMin, double[] siTopsMin, double[] siBottomsMin, double[] ecpOffsetMin,
             double[] ecpTempMax, double[] siTopsMax, double[] siBottomsMax, double[] ecpOffsetMax)
         {
-            Dictionary<string, double[]> InitialGuess = towerCalibConfg.InitialGuess;
+            Dictionary<string, double[]> InitialGuess = towerCalibConfg?.InitialGuess;
             if (InitialGuess == null ||
                 InitialGuess.Count() != ecpTempini.Count() - (isFirstTower ? 0 : 1))
                 return false;

@@ -50,7 +50,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 return false;
 
             int actual_length = 0;
-            for (int j = 0; j < BelreNoSCDCalibGuiConfiguration.WeightFactors.Count(); j++)
+            for (int j = 0; BelreNoSCDCalibGuiConfiguration != null && j < BelreNoSCDCalibGuiConfiguration.WeightFactors.Count(); j++)
             {
                 var tempRow = new double[3];
                 string key = BelreNoSCDCalibGuiConfiguration.WeightFactors.ElementAt(j).Key;
@@ -105,7 +105,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
 
                     var key = ProdName[j] + propName;
 
-                    if (BelreNoSCDCalibGuiConfiguration.WeightFactors.ContainsKey(key))
+                    if (BelreNoSCDCalibGuiConfiguration != null && BelreNoSCDCalibGuiConfiguration.WeightFactors.ContainsKey(key))
                     {
                         double weightfactor = BelreNoSCDCalibGuiConfiguration.WeightFactors[key];
                         double[] tempRow = new double[] { oriVal, weightfactor, calVal };
