@@ -1140,38 +1140,18 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         );	//--void
 
         [DllImport("AFAMPropCalculator.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi, EntryPoint = "?Afam_ComputeNewDelta@@YAXPEAPEANPEAN1@Z")]
-        private static extern unsafe void ComputeNewDeltaNative64(
+        private static extern unsafe void ComputeNewDelta64(
              double** FJac,
              double* Fvec,
              double* dx
             );	//--void
-
-        private static unsafe bool ComputeNewDelta64(
-             double** FJac,
-             double* Fvec,
-             double* dx
-            )	//--bool
-        {
-            ComputeNewDeltaNative64(FJac, Fvec, dx);
-            return true;
-        }
 
         [DllImport("AFAMPropCalculator.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi, EntryPoint = "?Afam_ComputeNewDelta@@YGXPAPANPAN1@Z")]
-        private static extern unsafe void ComputeNewDeltaNative32(
+        private static extern unsafe void ComputeNewDelta32(
              double** FJac,
              double* Fvec,
              double* dx
             );	//--void
-
-        private static unsafe bool ComputeNewDelta32(
-             double** FJac,
-             double* Fvec,
-             double* dx
-            )	//--bool
-        {
-            ComputeNewDeltaNative32(FJac, Fvec, dx);
-            return true;
-        }
 
         [DllImport("AFAMPropCalculator.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi, EntryPoint = "?Afam_SetCallbacks@@YAXPEAX0@Z")]
         private static extern void SetCallbacks64(

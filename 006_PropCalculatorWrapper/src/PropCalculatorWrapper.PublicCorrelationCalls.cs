@@ -403,8 +403,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
         }
         public unsafe bool PC_ComputeNewDelta(double** FJac, double* Fvec, double* dx)
         {
-            if (Environment.Is64BitProcess) return ComputeNewDelta64(FJac, Fvec, dx);
-            else return ComputeNewDelta32(FJac, Fvec, dx);
+            if (Environment.Is64BitProcess) ComputeNewDelta64(FJac, Fvec, dx);
+            else ComputeNewDelta32(FJac, Fvec, dx);
+            return true;
         }
         public void PC_SetCallbacks(NewIndepVars cbni, ObjectiveFunction cbof)
         {
