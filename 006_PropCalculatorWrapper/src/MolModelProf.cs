@@ -581,12 +581,10 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper {
       }
 
       for (int i = 0; i < nComp; i++) {
-        if (userSelectedMassFracDataQuality[i] == DataQuality.USERINPUT) {
+        if (userSelectedMassFracDataQuality[i] == DataQuality.USERINPUT || userSelectedMassFracDataQuality[i] == DataQuality.FIXED) {
           moleFrac[i] = 0.0;
           moleFrac[i] = advDataMassFrac[i] / compMWs[i];
           storedProfMassFrac[i] = advDataMassFrac[i];
-        } else if (userSelectedMassFracDataQuality[i] == DataQuality.FIXED) {
-          continue;
         } else if (userSelectedMassFracDataQuality[i] == DataQuality.ADVBLEND) {
           continue;
         }
