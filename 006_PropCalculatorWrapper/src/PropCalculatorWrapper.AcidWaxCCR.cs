@@ -278,7 +278,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
             if (numGoodMid >= 3) return; //spline will be able to do this better
 
             double[] frac = new double[] { 0.0055556, 0.0273043, 0.0540481, 0.1160405, 0.9277239, 9.405533, 16.40148, 21.146903 };
-            double[] Boil = new double[] { 34.024, 155.79, 278.666, 180.417, 455.086, 544.598, 621.161, 733.042 };
+            double[] Boil = new double[] { 34.024, 155.79, 278.666, 380.417, 455.086, 544.598, 621.161, 733.042 };
             var x = frac.ToList();
             var y = Boil.ToList();
 

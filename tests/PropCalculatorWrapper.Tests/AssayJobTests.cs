@@ -83,6 +83,20 @@ namespace PropCalculatorWrapper.Tests
             Assert.Equal(EngineHost.CrudeSulfur, Value(table, "Whole crude", "SulfurByWt"), 0.01);
         }
 
+        // Rule: a crude with fewer than three carbon residue cuts takes the fallback curve, which rises with boiling
+        // point; from 340 C, below which the micro-cuts have none, to 450 C they lie between its values at 278.7 C
+        // (0.054 %) and 455.1 C (0.93 %).
+        [Fact]
+        public void CarbonResidueWithoutCutDataFollowsTheRisingFallbackCurve()
+        {
+            IAfamAssay assay = EngineHost.CharacterizedCrude();
+
+            double[] ccr = Column(assay.MicroCuts, "ConradsonCarbonByWt");
+            IAfamCutDescription[] cuts = assay.MicroCuts.Cuts.Cuts.ToArray();
+            Assert.All(Enumerable.Range(0, ccr.Length).Where(i => cuts[i].LowerTemperature.ValueSI >= 340 && cuts[i].UpperTemperature.ValueSI <= 450),
+                i => Assert.InRange(ccr[i], 0.054, 0.93));
+        }
+
         // The characterized TBP rises through the input points.
         [Fact]
         public void CharacterizedTbpRisesThroughTheInputPoints()
