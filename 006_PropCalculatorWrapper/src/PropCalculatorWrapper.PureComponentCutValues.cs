@@ -80,7 +80,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (tempTotalYield == weights[i])
                     propWeightedSum[i] = FEMPTY;
                 else
-                    propWeightedSum[i] /= tempTotalYield;
+                    propWeightedSum[i] /= tempTotalYield - weights[i];
             }
             for (int i = 0; i < PureVolume.Count(); i++)
             {
@@ -211,7 +211,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (tempTotalYield == weights[i])
                     propWeightedSum[i] = FEMPTY;
                 else
-                    propWeightedSum[i] /= tempTotalYield;
+                    propWeightedSum[i] /= tempTotalYield - weights[i];
             }
             for (int i = 0; i < PureMass.Count(); i++)
             {
@@ -454,7 +454,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (tempTotalYield == weights[i])
                     propWeightedSum[i] = FEMPTY;
                 else
-                    propWeightedSum[i] /= tempTotalYield;
+                    propWeightedSum[i] /= tempTotalYield - weights[i];
             }
             for (int i = 0; i < PureIndex.Count(); i++)
             {
