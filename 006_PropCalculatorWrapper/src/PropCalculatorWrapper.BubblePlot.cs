@@ -605,7 +605,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         }
 
                         // Then, check if there are static coefficients
-                        IAfamPropertyCutTableInfo t = curCrude.PropertyCutTableInfoDic.First().Value[PIMSPropCode];
+                        curCrude.PropertyCutTableInfoDic.First().Value.TryGetValue(PIMSPropCode, out IAfamPropertyCutTableInfo t);
                         if (t != null && (!string.IsNullOrEmpty(t.AdjustmentFormula) || t.AdjustmentValue != null))
                         {
                             propInfo = t;   // Feedstock adjustment or crude pool adjustment
