@@ -643,6 +643,8 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                         volBulkCont[j] = FEMPTY; // To signify that the property has no values
                     else
                         volBulkCont[j] /= (sum - volBulkSum[j]);
+                    if ((VolProps[j] == "AnilinePoint" || VolProps[j] == "FreezePoint") && volBulkCont[j] != FEMPTY)
+                        volBulkCont[j] -= 273.15; // back from Kelvin
                 }
                 sum = 0;
 
