@@ -429,9 +429,9 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                 if (bywt)
                 {
                     assaymassfraction.Add(Assayfraction[arcIndex]);
-                    massfraction = Assayfraction[arcIndex] / sglis[arcIndex] / totsg;
+                    massfraction = sglis[arcIndex] > 0 ? Assayfraction[arcIndex] / sglis[arcIndex] / totsg : 0;
                     volfractions.Add(massfraction);
-                    molefraction = Assayfraction[arcIndex] / mws[arcIndex] / totmw;
+                    molefraction = mws[arcIndex] > 0 ? Assayfraction[arcIndex] / mws[arcIndex] / totmw : 0;
                     molefractions.Add(molefraction);
                 }
                 else
@@ -439,7 +439,7 @@ namespace BelneLia.TorroRex.PropCalculatorWrapper
                     volfractions.Add(Assayfraction[arcIndex]);
                     massfraction = Assayfraction[arcIndex] * sglis[arcIndex] / totsg;
                     assaymassfraction.Add(massfraction);
-                    molefraction = Assayfraction[arcIndex] * sglis[arcIndex] / mws[arcIndex] / totmw;
+                    molefraction = mws[arcIndex] > 0 ? Assayfraction[arcIndex] * sglis[arcIndex] / mws[arcIndex] / totmw : 0;
                     molefractions.Add(molefraction);// for naphtha
                 }
                 arcIndex++;
