@@ -151,5 +151,19 @@ namespace SCDVisualization.Tests
             Assert.Equal(new[] { 40.0, 60.0 }, values);
             Assert.Equal(0, scd.XSCDdestroy());
         }
+
+        [Fact]
+        public void RemovedFeedLeavesTheMixerFeedsToo()
+        {
+            using (Session s = new Session())
+            {
+                s.Model.OpenFile(Case.Copy());
+                CSimulationCrudeColumn column = Case.Solved(s.Model);
+
+                column.RemoveFeed("FEEDH");
+
+                Assert.Equal(new[] { "FEEDL" }, column.MixerFeeds.Cast<CSimulationData>().Select(d => d.Name));
+            }
+        }
     }
 }

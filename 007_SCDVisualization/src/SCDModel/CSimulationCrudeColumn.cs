@@ -249,6 +249,7 @@ namespace SCDVisualization.SCDModel
                 if ( data.Name.Equals( feedName ) )
                 {
                     _feeds.Remove( data );
+                    ((IList)_mixerFeeds).Remove( data );
                     break;
                 }
             }
